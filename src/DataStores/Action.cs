@@ -7,13 +7,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 	using System.Text;
 	using System.Windows.Forms;
 
-	using Helpers.Logging;
+	using torneTec.SetupGen.Helpers.Logging;
 
 	using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
     using torneTec.SetupGen.Bootstrapper.DataStores.Exceptions;
     using torneTec.SetupGen.Bootstrapper.ErrorStates;
     using torneTec.SetupGen.Bootstrapper.UserInterface;
-	using Interfaces = DataStores.Interfaces;
 
 	using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
     
@@ -105,7 +104,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 }
 
                 // Resolve the executable taking the searchpath into account
-                resolvedExecutable = Helpers.Filesystem.FindFile(
+                resolvedExecutable = torneTec.SetupGen.Helpers.Filesystem.FindFile(
 					executable,
                     CmdLineOptions.ClOptions.SearchPath);
 				// A missing executable is fatal even for a non-vital action.

@@ -5,7 +5,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
     using System.Text;
     using System.Text.RegularExpressions;
 
-    using Helpers.Logging;
+    using torneTec.SetupGen.Helpers.Logging;
 
     /// <summary>
     /// Parses helper output into setup commands. Each line must be exactly one SetProperty,

@@ -1488,19 +1488,19 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     stringBuilder.Append(keyValuePair.Value.IsInternal);
 
                     stringBuilder.Append("><");
-                    stringBuilder.Append(Parser.Parser.EscapeSaveString(keyValuePair.Value.Executable));
+                    stringBuilder.Append(Parser.EscapeSaveString(keyValuePair.Value.Executable));
 
                     stringBuilder.Append("><");
-                    stringBuilder.Append(Parser.Parser.EscapeSaveString(keyValuePair.Value.TrueActionArguments));
+                    stringBuilder.Append(Parser.EscapeSaveString(keyValuePair.Value.TrueActionArguments));
 
                     stringBuilder.Append("><");
-                    stringBuilder.Append(Parser.Parser.EscapeSaveString(keyValuePair.Value.FalseActionArguments));
+                    stringBuilder.Append(Parser.EscapeSaveString(keyValuePair.Value.FalseActionArguments));
 
                     stringBuilder.Append("><");
-                    stringBuilder.Append(Parser.Parser.EscapeSaveString(keyValuePair.Value.QueryValue));
+                    stringBuilder.Append(Parser.EscapeSaveString(keyValuePair.Value.QueryValue));
 
                     stringBuilder.Append("><");
-                    stringBuilder.Append(Parser.Parser.EscapeSaveString(keyValuePair.Value.UiErrorMessage));
+                    stringBuilder.Append(Parser.EscapeSaveString(keyValuePair.Value.UiErrorMessage));
                     stringBuilder.AppendLine(">");
                 }
             }
@@ -1559,11 +1559,11 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                             // This field holds ExecutePostMsiInstall, despite its local name.
                             bool PreMsiInstall = bool.Parse(match.Groups["ExecutePostMsiInstall"].Captures[0].ToString());
                             bool IsInternal = bool.Parse(match.Groups["IsInternal"].Captures[0].ToString());
-                            string Executable = Parser.Parser.UnescapeSaveString(match.Groups["Executable"].Captures[0].ToString());
-                            string TrueActionArguments = Parser.Parser.UnescapeSaveString(match.Groups["TrueActionArguments"].Captures[0].ToString());
-                            string FalseActionArguments = Parser.Parser.UnescapeSaveString(match.Groups["FalseActionArguments"].Captures[0].ToString());
-                            string QueryValue = Parser.Parser.UnescapeSaveString(match.Groups["QueryValue"].Captures[0].ToString());
-                            string UiErrorMessage = Parser.Parser.UnescapeSaveString(match.Groups["UiErrorMessage"].Captures[0].ToString());
+                            string Executable = Parser.UnescapeSaveString(match.Groups["Executable"].Captures[0].ToString());
+                            string TrueActionArguments = Parser.UnescapeSaveString(match.Groups["TrueActionArguments"].Captures[0].ToString());
+                            string FalseActionArguments = Parser.UnescapeSaveString(match.Groups["FalseActionArguments"].Captures[0].ToString());
+                            string QueryValue = Parser.UnescapeSaveString(match.Groups["QueryValue"].Captures[0].ToString());
+                            string UiErrorMessage = Parser.UnescapeSaveString(match.Groups["UiErrorMessage"].Captures[0].ToString());
 
                             Action action = new Action();
                             action.SequenceNumber = SequenceNumber;

@@ -134,7 +134,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
          // The text is passed through Compact; InfoListFromString calls Expand before parsing, so
          // both sides must stay paired.
-         return Bootstrapper.Helpers.Compact(infoListsAsText.ToString());
+         return Helpers.Compact(infoListsAsText.ToString());
       }
 
       /// <summary>
@@ -154,7 +154,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
          try
          {
-            using (TextReader tr = new StringReader(Bootstrapper.Helpers.Expand(infoListString)))
+            using (TextReader tr = new StringReader(Helpers.Expand(infoListString)))
             {
                string line = tr.ReadLine();
 

@@ -10,7 +10,7 @@ using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Logging;
-using torneTec.SetupGen.PropertyStore;
+using static torneTec.SetupGen.Bootstrapper.DataStores.PropertyStore;
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores
 {

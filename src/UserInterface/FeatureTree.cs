@@ -257,7 +257,7 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         {
             long size = 0;
             ICollection<Feature> featureList = new System.Collections.Generic.List<Feature>();
-            System.Collections.Generic.List<System.Guid> guidList = Globals.Features.SelectedPackageGuids;
+            System.Collections.Generic.ICollection<System.Guid> guidList = Globals.Features.SelectedPackageGuids;
             bool isSelected;
             Log.Logger.Trace("Packages to be installed start");
             foreach (Feature feature in FeatureStore.Features)
