@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using torneTec.SetupGen.Helpers.Logging;
+using Logging = torneTec.SetupGen.Helpers.Logging;
 using torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper;
 using System.Xml;
 

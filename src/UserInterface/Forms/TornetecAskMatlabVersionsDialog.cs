@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
-using torneTec.SetupGen.Bootstrapper.DataStores.Globals;
 using torneTec.SetupGen.Bootstrapper.DataStores;
 using torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;

@@ -6,10 +6,9 @@ using System.Text;
 using System.Windows.Forms;
 
 using torneTec.SetupGen.Bootstrapper.DataStores;
-using torneTec.SetupGen.Bootstrapper.DataStores.Globals;
 using torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
-using torneTec.SetupGen.Bootstrapper.DataStores.PropertyStore;
+using static torneTec.SetupGen.Bootstrapper.DataStores.PropertyStore;
 
 using torneTec.SetupGen.Helpers.Logging;
 
