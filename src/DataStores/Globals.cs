@@ -4,7 +4,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
     using torneTec.SetupGen.Bootstrapper.DataStores.Interfaces;
     using torneTec.SetupGen.Bootstrapper.ErrorStates;
     using torneTec.SetupGen.Bootstrapper.Exceptions;
-    using torneTec.SetupGen.Bootstrapper.SpecialProps;
     using torneTec.SetupGen.Helpers;
     using torneTec.SetupGen.Helpers.IniFile;
     using torneTec.SetupGen.Helpers.Logging;
@@ -12,7 +11,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
     using torneTec.SetupGen.Helpers.MsiFileAccess;
     using torneTec.SetupGen.Helpers.MsiGuid;
     using torneTec.SetupGen.PackageDB;
-    using torneTec.SetupGen.PropertyStore;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;

@@ -21,8 +21,6 @@ using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Logging;
 using torneTec.SetupGen.Helpers.Parser;
 using torneTec.SetupGen.Helpers.SystemInfo;
-using torneTec.SetupGen.PropertyStore;
-using torneTec.SetupGen.SetupGenDB.DataObjects;
 using Microsoft.Win32;
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores

@@ -1,6 +1,5 @@
 using System;
 using torneTec.SetupGen.Helpers.MsInstallerInterface;
-using torneTec.SetupGen.PropertyStore;
 using torneTec.SetupGen.Helpers.MsiFileAccess;
 using torneTec.SetupGen.Helpers.Logging;
 using torneTec.SetupGen.Helpers;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using torneTec.Common._torneTecManagedWrapper;
-using torneTec.SetupGen.PropertyStore;
-using torneTec.SetupGen.SetupGenDB.Interfaces.DatabaseClasses;
 using torneTec.SetupGen.Helpers.Logging;
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores

@@ -4,26 +4,13 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
-using torneTec.SetupGen.Bootstrapper.UninstallManager;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;
-using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Controls.CustomControls.ControlBase;
-using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Controls.MessageBoxExtended;
-using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Controls.Products;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
-using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.StartWizard;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Logging;
-using torneTec.SetupGen.InternalBSFunctions;
-using torneTec.SetupGen.Logging;
-using torneTec.SetupGen.PropertyStore;
-using torneTec.SetupGen.SetupGenDB.Data;
-using torneTec.SetupGen.SetupGenDB.Data.DataTypes;
 using torneTec.SetupGen.Bootstrapper.DataStores;
-using torneTec.SetupGen.Bootstrapper.Logging;
-using torneTec.SetupGen.Bootstrapper.RemoteUninstallScript;
 using torneTec.SetupGen.Bootstrapper.ErrorStates;
-using torneTec.SetupGen.Bootstrapper.Controllers;
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores
 {

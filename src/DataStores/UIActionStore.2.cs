@@ -6,15 +6,11 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
-using torneTec.SetupGen.Bootstrapper.Statistics;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
-using torneTec.SetupGen.Bootstrapper.XmlV2Parsing;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Logging;
-using torneTec.SetupGen.PropertyStore;
-using torneTec.SetupGen.SetupGenDB.Interfaces;
 
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores

@@ -6,7 +6,6 @@ using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Arp;
 using torneTec.SetupGen.Helpers.Logging;
 using torneTec.SetupGen.Bootstrapper.InternalBSFunctions;
-using torneTec.SetupGen.Bootstrapper.ResumeSetupEngine;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;

@@ -1,6 +1,5 @@
 using System;
 using torneTec.SetupGen.Helpers.Logging;
-using torneTec.SetupGen.Bootstrapper.JobResults;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;

@@ -2,7 +2,6 @@ using torneTec.SetupGen.Bootstrapper.ErrorStates;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Arp;
 using torneTec.SetupGen.Helpers.Logging;
-using torneTec.SetupGen.InternalBSFunctions.DSI.Helpers;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System;

@@ -3,17 +3,12 @@ using System.Windows.Forms;
 using System.IO;
 using Microsoft.Win32;
 
-using torneTec.SetupGen.PropertyStore;
 using torneTec.SetupGen.Helpers.Logging;
-using torneTec.SetupGen.Bootstrapper.Controller;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
-using torneTec.SetupGen.Bootstrapper.DataStores.Actions.InternalFunctions;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Bootstrapper.InternalBSFunctions;
-using torneTec.SetupGen.Helpers.Version;
 using torneTec.SetupGen.PackageDB;
-using C5;
 using System.IO.Compression;
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
-using torneTec.SetupGen.Bootstrapper.ContentClasses;
 using torneTec.SetupGen.Bootstrapper.ErrorStates;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;

@@ -1,4 +1,3 @@
-using torneTec.SetupGen.SetupGenDB.Interfaces;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System;
@@ -14,19 +13,15 @@ using System.ServiceProcess;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
 using torneTec.SetupGen.Bootstrapper.InternalBSFunctions;
 using Microsoft.Win32;
-using torneTec.SetupGen.InternalBSFunctions;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores
 {
-    using torneTec.SetupGen.Database.VirtualPackage;
     using torneTec.SetupGen.Helpers.Logging;
     using torneTec.SetupGen.PackageDB;
-    using torneTec.SetupGen.PropertyStore;
     using torneTec.SetupGen.Bootstrapper;
     using torneTec.SetupGen.Bootstrapper.ErrorStates;
     using torneTec.SetupGen.Bootstrapper.InternalBSFunctions;
-    using torneTec.SetupGen.PropertyStore.InternalBSFunctions;
     using torneTec.SetupGen.Bootstrapper.UserInterface;
     using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
     using torneTec.SetupGen.Helpers;
