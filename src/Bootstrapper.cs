@@ -962,6 +962,7 @@ namespace torneTec.SetupGen.Bootstrapper
                 if (installedInstances.Count == 0)
                 {
                     doInstall = true;
+                    DoInstall();
                 }
                 else if (0 < installedInstances.Count)
                 {
@@ -1338,6 +1339,8 @@ namespace torneTec.SetupGen.Bootstrapper
                 else if (installedInstances.Count == 0)
                 {
                     doInstall = true;
+                    CmdLineOptions.ClOptions.Install = true;
+                    DoInstall();
                 }
                 else if (0 < installedInstances.Count)
                 {
