@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Console = System.Console;
 
 using Plossum.CommandLine;
 
