@@ -3857,7 +3857,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 CDNG.CreatePlatformManagerShortcut(version);
             }
-            catch (SystemDeskFunctionsException ex)
+            catch (ControlDeskNGFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -3898,7 +3898,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 CDNG.CreateCDNGLoaaderHelpDeskShortcut(parsedCommandLine["ver"][0].ToString(), parsedCommandLine["release"][0].ToString());
             }
-            catch (SystemDeskFunctionsException ex)
+            catch (ControlDeskNGFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -3938,7 +3938,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 CDNG.CreateCDNGHelpDeskShortcut(parsedCommandLine["ver"][0].ToString(), parsedCommandLine["release"][0].ToString());
             }
-            catch (SystemDeskFunctionsException ex)
+            catch (ControlDeskNGFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -3975,7 +3975,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 // Remove Shortcut
                 CDNG.RemoveHelpDeskShortcut(ver);
             }
-            catch (SystemDeskFunctionsException ex)
+            catch (ControlDeskNGFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -4686,7 +4686,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 PEFunctions.ConfigurePythonSearchPath(pythonPathString);
             }
-            catch (ControlDeskNGFunctionsException ex)
+            catch (Exception ex)
             {
                 Log.Logger.Error("Caught exception executing ConfigurePythonSearchPath: \"{0}\".", ex.Message);
                 Log.FullStackTrace(ex);
@@ -4744,7 +4744,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 PEFunctions.CleanUpPythonSearchPath(pythonPathString);
             }
-            catch (ControlDeskNGFunctionsException ex)
+            catch (Exception ex)
             {
                 Log.Logger.Error("Caught exception executing CleanUpPythonSearchPath: \"{0}\".", ex.Message);
                 Log.FullStackTrace(ex);

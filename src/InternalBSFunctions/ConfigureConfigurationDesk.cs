@@ -51,7 +51,6 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
     [Serializable]
     public class ConfigureConfigurationDeskException : Exception
     {
-        public ConfigureConfigurationDeskException(string message) : base(message) { }
         public ConfigureConfigurationDeskException(string message, Exception inner) : base(message, inner) { }
         protected ConfigureConfigurationDeskException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
