@@ -34,12 +34,12 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         private const string PluginsFileName = "Plugins.xml";
 
         /// <summary>
-        /// Writes the installation set entry of ControlDesk.
+        /// Registers the installation set of ControlDesk as instance "ControlDeskNG &lt;version&gt;".
         /// </summary>
         public void CreateCDNGInstallationSetInfo(string setupBuildNumber, string version)
         {
             Do("Writing the ControlDesk installation set entry", () =>
-                ProductConfiguration.WriteInstallationSetInfo(Product, setupBuildNumber, version));
+                ProductConfiguration.WriteInstallationSetInfo("ControlDeskNG", setupBuildNumber, version));
         }
 
         /// <summary>

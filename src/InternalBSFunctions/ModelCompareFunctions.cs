@@ -53,7 +53,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Writes the installation set entry of ModelCompare.
+        /// Registers the installation set of ModelCompare as instance "ModelCompare &lt;version&gt;".
         /// </summary>
         public static void CreateMOCInstallationSetInfo(string setupBuildNumber, string version)
         {

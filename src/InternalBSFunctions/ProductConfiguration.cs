@@ -201,24 +201,36 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Writes the installation set instance entry "&lt;product&gt; &lt;version&gt;" of the
-        /// installation set shipped with a single product setup.
+        /// Registers the installation set shipped with a single product setup as the instance
+        /// "&lt;unique name&gt; &lt;version&gt;" of the target folder, and sets setup build number and
+        /// version in its file InstallationSet\Info\InstallationSetInstance.xml where there is one.
         /// </summary>
-        internal static void WriteInstallationSetInfo(string product, string setupBuildNumber, string version)
+        internal static void WriteInstallationSetInfo(string uniqueName, string setupBuildNumber, string version)
         {
-            WriteRegistryValues(Registry.LocalMachine, InstallationInstancesKey + "\\" + product + " " + version,
-                                "InstallationRoot", TargetDir,
-                                "ProductName", product,
+            string root = Property("DSTARGETDIR");
+            string infoFile = Folder(root) + "InstallationSet\\Info\\InstallationSetInstance.xml";
+            if (File.Exists(infoFile))
+            {
+                XmlDocument document = LoadXml(infoFile);
+                document.DocumentElement.SetAttribute("SetupBuildNumber", setupBuildNumber);
+                document.DocumentElement.SetAttribute("Version", version);
+                SaveXml(document, infoFile);
+            }
+
+            WriteRegistryValues(Registry.LocalMachine, InstallationInstancesKey + "\\" + uniqueName + " " + version,
+                                "InstallationRoot", root,
+                                "InstallationSetInfo", infoFile,
+                                "ProductName", uniqueName,
                                 "Version", version,
                                 "SetupBuildNumber", setupBuildNumber);
         }
 
         /// <summary>
-        /// Deletes the installation set instance entry "&lt;product&gt; &lt;version&gt;".
+        /// Deletes the installation set instance "&lt;unique name&gt; &lt;version&gt;".
         /// </summary>
-        internal static void RemoveInstallationSetInfo(string product, string version)
+        internal static void RemoveInstallationSetInfo(string uniqueName, string version)
         {
-            DeleteRegistryKey(Registry.LocalMachine, InstallationInstancesKey + "\\" + product + " " + version);
+            DeleteRegistryKey(Registry.LocalMachine, InstallationInstancesKey + "\\" + uniqueName + " " + version);
         }
 
         /// <summary>

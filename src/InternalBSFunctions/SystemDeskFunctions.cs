@@ -91,7 +91,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Writes the installation set entry of SystemDesk.
+        /// Registers the installation set of SystemDesk as instance "SystemDesk &lt;version&gt;".
         /// </summary>
         public void CreateSDInstallationSetInfo(string setupBuildNumber, string version)
         {
@@ -100,7 +100,8 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Writes or deletes the installation set entry of the SystemDesk Offline Simulator.
+        /// Registers the installation set of the SystemDesk Offline Simulator as instance
+        /// "DSOffSim &lt;version&gt;", or deletes that instance.
         /// </summary>
         public void ConfigureDSOffSimInstallationSetInstance(string version, string setupBuildNumber, bool install)
         {
@@ -108,22 +109,23 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
             {
                 if (install)
                 {
-                    ProductConfiguration.WriteInstallationSetInfo("SystemDesk Offline Simulator", setupBuildNumber, version);
+                    ProductConfiguration.WriteInstallationSetInfo("DSOffSim", setupBuildNumber, version);
                 }
                 else
                 {
-                    ProductConfiguration.RemoveInstallationSetInfo("SystemDesk Offline Simulator", version);
+                    ProductConfiguration.RemoveInstallationSetInfo("DSOffSim", version);
                 }
             });
         }
 
         /// <summary>
-        /// Writes the installation set entry of the SimKernel Server.
+        /// Registers the installation set of the SimKernel Server (Offline Simulator) as instance
+        /// "SimKernelServer &lt;version&gt;".
         /// </summary>
         public void ConfigureSimKernelServerInstallationSetInstance(string setupBuildNumber, string version)
         {
             Do("Writing the SimKernel Server installation set entry", () =>
-                ProductConfiguration.WriteInstallationSetInfo("SimKernel Server", setupBuildNumber, version));
+                ProductConfiguration.WriteInstallationSetInfo("SimKernelServer", setupBuildNumber, version));
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Writes the installation set entry of TargetLink (full featured).
+        /// Registers the installation set of TargetLink (full featured) as instance "TargetLink &lt;version&gt;".
         /// </summary>
         public static void CreateTLFFInstallationSetInfo(string setupBuildNumber, string version)
         {
@@ -77,15 +77,15 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Writes the installation set entry of the TargetLink Blockset.
+        /// Registers the installation set of the TargetLink Blockset as instance "TargetLinkBS &lt;version&gt;".
         /// </summary>
         public static void CreateTLBSInstallationSetInfo(string setupBuildNumber, string version)
         {
-            WriteInstallationSetInfo("TargetLink Blockset", setupBuildNumber, version);
+            WriteInstallationSetInfo("TargetLinkBS", setupBuildNumber, version);
         }
 
         /// <summary>
-        /// Writes the installation set entry; a failure becomes a TargetLinkFunctionsException.
+        /// Registers the installation set; a failure becomes a TargetLinkFunctionsException.
         /// </summary>
         private static void WriteInstallationSetInfo(string product, string setupBuildNumber, string version)
         {
