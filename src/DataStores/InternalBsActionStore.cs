@@ -4077,7 +4077,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             // check argument filename
             if (null == parsedCommandLine["filename"] || null == parsedCommandLine["filename"][0])
             {
-                result = "No parameter ver issued.";
+                result = "No parameter filename issued.";
                 return false;
             }
 

@@ -146,7 +146,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         internal static void CreateMaintenanceShortcut(string product, string version)
         {
             CreateShortcut(MaintenanceShortcutFile(product, version),
-                           Folder(Property("InstalledBootstrapperPath")) + "BootStrapper.exe",
+                           Folder(Property("InstalledBootstrapperPath")) + "Bootstrapper.exe",
                            "Modify, repair or uninstall torneTec " + product + " " + version);
         }
 
