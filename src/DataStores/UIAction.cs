@@ -173,14 +173,14 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         DialogResult dialogResult = MessageBoxes.ShowUIDialogWithStdSize_ConfirmCancel(dialog);
                         if (DialogResult.Yes == dialogResult)
                         {
-                            Logging.Log.Logger.Trace("Cancel confirmed.");
+                            Log.Logger.Trace("Cancel confirmed.");
                             // Records for later steps whether the user chose to skip setup.
                             Globals.Properties.AddProperty("_BsSkipSetupByUser", "1");
                             uiActionResult = UIActionResult.Cancel;
                         }
                         else
                         {
-                            Logging.Log.Logger.Trace("Cancel canceled.");
+                            Log.Logger.Trace("Cancel canceled.");
                             Globals.Properties.AddProperty("_BsSkipSetupByUser", "0");
                             repeatDialogBecauseOfCancel = true;
                         }
