@@ -56,6 +56,20 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
             }
             if (createError != null)
                 throw new InvalidOperationException("The background window could not be created: " + createError.Message, createError);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => EndBackgroundWindow();
+        }
+
+        /// <summary>
+        /// Ends the UI thread of the background form when the program ends. The form cancels
+        /// every attempt to close it, so its message loop is ended instead.
+        /// </summary>
+        private static void EndBackgroundWindow()
+        {
+            if (m_UIThread.IsAlive)
+            {
+                backgroundForm.BeginInvoke((MethodInvoker)Application.ExitThread);
+                m_UIThread.Join(2000);
+            }
         }
 
         /// <summary>
