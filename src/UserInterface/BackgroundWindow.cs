@@ -1,14 +1,13 @@
-using System;
-using System.Threading;
 using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;
 
 namespace torneTec.SetupGen.Bootstrapper.UserInterface
 {
     /// <summary>
-    /// The main window of the setup, shown behind all wizard pages. It runs on a UI thread of its
-    /// own, so it stays responsive while the setup works; every wizard page is shown on that thread
-    /// through backgroundForm.Invoke, and the window owns the message boxes.
+    /// The main window of the setup, shown behind all wizard pages. It belongs to the thread that
+    /// shows it (the UI thread of the setup); the wizard pages are shown on that thread through
+    /// backgroundForm.Invoke, and the window owns the message boxes. The form refuses to close, so
+    /// it simply ends with the program.
     /// </summary>
     public static class BackgroundWindow
     {
@@ -19,57 +18,13 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         public static MainBackgroundForm backgroundForm = null;
 
         /// <summary>
-        /// The UI thread that owns the background form.
-        /// </summary>
-        private static Thread m_UIThread = null;
-
-        /// <summary>
-        /// Creates the background form on a new UI thread, shows it and returns once it is shown.
-        /// The form refuses to close, so the thread is a background thread that ends with the
-        /// program. An error while creating the form is thrown to the caller.
+        /// Creates the background form and shows it.
         /// </summary>
         public static void ShowBackgroundWindow()
         {
-            Exception createError = null;
-            using (ManualResetEvent formShown = new ManualResetEvent(false))
-            {
-                m_UIThread = new Thread(() =>
-                {
-                    try
-                    {
-                        backgroundForm = new MainBackgroundForm();
-                    }
-                    catch (Exception ex)
-                    {
-                        createError = ex;
-                        formShown.Set();
-                        return;
-                    }
-                    backgroundForm.Shown += (sender, e) => formShown.Set();
-                    Application.Run(backgroundForm);
-                });
-                m_UIThread.Name = "BackgroundWindow";
-                m_UIThread.IsBackground = true;
-                m_UIThread.SetApartmentState(ApartmentState.STA);
-                m_UIThread.Start();
-                formShown.WaitOne();
-            }
-            if (createError != null)
-                throw new InvalidOperationException("The background window could not be created: " + createError.Message, createError);
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => EndBackgroundWindow();
-        }
-
-        /// <summary>
-        /// Ends the UI thread of the background form when the program ends. The form cancels
-        /// every attempt to close it, so its message loop is ended instead.
-        /// </summary>
-        private static void EndBackgroundWindow()
-        {
-            if (m_UIThread.IsAlive)
-            {
-                backgroundForm.BeginInvoke((MethodInvoker)Application.ExitThread);
-                m_UIThread.Join(2000);
-            }
+            backgroundForm = new MainBackgroundForm();
+            backgroundForm.Show();
+            Application.DoEvents();
         }
 
         /// <summary>
@@ -78,7 +33,8 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// <param name="activity">The activity text.</param>
         public static void SetProgressBarActivity(string activity)
         {
-            RunOnFormThread(() => backgroundForm.lblActivity.Text = activity);
+            backgroundForm.lblActivity.Text = activity;
+            Paint();
         }
 
         /// <summary>
@@ -87,12 +43,10 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// <param name="maximum">The number of steps.</param>
         public static void SetProgressBarMaximum(int maximum)
         {
-            RunOnFormThread(() =>
-            {
-                backgroundForm.pbarProgress.Maximum = maximum;
-                backgroundForm.lblProgressTotal.Text = maximum.ToString();
-                backgroundForm.lblProgressCount.Text = backgroundForm.pbarProgress.Value.ToString();
-            });
+            backgroundForm.pbarProgress.Maximum = maximum;
+            backgroundForm.lblProgressTotal.Text = maximum.ToString();
+            backgroundForm.lblProgressCount.Text = backgroundForm.pbarProgress.Value.ToString();
+            Paint();
         }
 
         /// <summary>
@@ -101,11 +55,9 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// <param name="value">The current step.</param>
         public static void SetProgressBarValue(int value)
         {
-            RunOnFormThread(() =>
-            {
-                backgroundForm.pbarProgress.Value = value;
-                backgroundForm.lblProgressCount.Text = value.ToString();
-            });
+            backgroundForm.pbarProgress.Value = value;
+            backgroundForm.lblProgressCount.Text = value.ToString();
+            Paint();
         }
 
         /// <summary>
@@ -115,11 +67,9 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// <param name="steps">The number of steps.</param>
         public static void ProgressBarIncrement(int steps)
         {
-            RunOnFormThread(() =>
-            {
-                backgroundForm.pbarProgress.Increment(steps);
-                backgroundForm.lblProgressCount.Text = backgroundForm.pbarProgress.Value.ToString();
-            });
+            backgroundForm.pbarProgress.Increment(steps);
+            backgroundForm.lblProgressCount.Text = backgroundForm.pbarProgress.Value.ToString();
+            Paint();
         }
 
         /// <summary>
@@ -127,7 +77,8 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// </summary>
         public static void ShowProgressBar()
         {
-            RunOnFormThread(() => backgroundForm.pnlProgress.Visible = true);
+            backgroundForm.pnlProgress.Visible = true;
+            Paint();
         }
 
         /// <summary>
@@ -136,7 +87,8 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// <param name="displayName">The display name.</param>
         public static void SetLblDisplayname(string displayName)
         {
-            RunOnFormThread(() => backgroundForm.lblDisplaynameSetupInfo.Text = displayName);
+            backgroundForm.lblDisplaynameSetupInfo.Text = displayName;
+            Paint();
         }
 
         /// <summary>
@@ -145,19 +97,17 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// <param name="subtitle">The subtitle.</param>
         public static void SetLblSubtitle(string subtitle)
         {
-            RunOnFormThread(() => backgroundForm.lblSubtitle.Text = subtitle);
+            backgroundForm.lblSubtitle.Text = subtitle;
+            Paint();
         }
 
         /// <summary>
-        /// Runs the given change of the form on the thread that owns the form and waits for it.
+        /// Paints the window at once: while the setup works between the dialogs, no message loop
+        /// runs that would paint it later.
         /// </summary>
-        /// <param name="change">The change.</param>
-        private static void RunOnFormThread(MethodInvoker change)
+        private static void Paint()
         {
-            if (backgroundForm.InvokeRequired)
-                backgroundForm.Invoke(change);
-            else
-                change();
+            Application.DoEvents();
         }
     }
 }
