@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Text;
+using Mono.Data.Sqlite;
+
+namespace torneTec.SetupGen.Bootstrapper.Tests.Support
+{
+    /// <summary>
+    /// Writes a small installation set into a folder: two packages (SQLite databases with the
+    /// tables the setup reads) and SetupInfo.xml.
+    /// </summary>
+    /// <remarks>
+    /// Main.msi (install sequence 1) carries the features of packages A and C, the actions, the
+    /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
+    /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...).
+    /// </remarks>
+    internal sealed class InstallationSet
+    {
+        public const string MainProductCode = "{5D2C8A41-7E3B-4F69-B1A2-9C4E7D3F2B10}";
+        public const string MainUpgradeCode = "{0C7E2B55-1A9D-4E3C-8F26-7B4D1E9A6C30}";
+        public const string SecondProductCode = "{8A3F6D12-4C7B-4B91-A5E8-3D2F9C1B7E40}";
+        public const string SecondUpgradeCode = "{2E9B4C73-6D1A-4F85-B3C7-5A8E2D4F1B60}";
+        public const string ProductVersion = "1.2.3";
+        public const string DisplayName = "torneTec Sample";
+
+        public static readonly Guid PackageA = new Guid("3B8D2F4E-9A1C-4E67-8B25-D4C7E1F9A2B3");
+        public static readonly Guid PackageB = new Guid("7C1E5A9D-2B4F-4D83-9E61-A3B8C5D2F7E4");
+        public static readonly Guid PackageC = new Guid("E4A7C2B9-5D3E-4F16-A8C9-1B6D4E7F3A25");
+
+        private InstallationSet(string folder)
+        {
+            Folder = folder;
+        }
+
+        /// <summary>The folder of the set (the MSI search path).</summary>
+        public string Folder { get; private set; }
+
+        /// <summary>The package with install sequence 1.</summary>
+        public string MainPackage
+        {
+            get { return Path.Combine(Folder, "Main.msi"); }
+        }
+
+        /// <summary>The package with install sequence 2.</summary>
+        public string SecondPackage
+        {
+            get { return Path.Combine(Folder, "Second.msi"); }
+        }
+
+        /// <summary>
+        /// Writes the set into <paramref name="folder"/>.
+        /// </summary>
+        /// <param name="folder">the folder, created if needed</param>
+        /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
+        /// every operation on the second package gives (its FORCERESULT property), or null</param>
+        public static InstallationSet Write(string folder, string secondPackageResult = null)
+        {
+            Directory.CreateDirectory(folder);
+            InstallationSet set = new InstallationSet(folder);
+
+            using (SqliteConnection db = Create(set.MainPackage))
+            {
+                WriteProperties(db, MainProductCode, MainUpgradeCode, null);
+                Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
+                WriteFeatures(db, PackageA, 1000, PackageC, 500);
+                WriteInfo(db, 1);
+                CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
+                Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
+                CreateTable(db, "CT_BS_Action", "`Name` TEXT PRIMARY KEY", "`Query` TEXT", "`IsUI` INTEGER", "`Executable` TEXT",
+                    "`TrueActionArguments` TEXT", "`FalseActionArguments` TEXT", "`UiErrorMessage` TEXT", "`IsVital` INTEGER",
+                    "`PreMsiInstall` INTEGER", "`Index` INTEGER", "`IsInternal` INTEGER");
+                // Name, Query, IsUI, Executable, True/False arguments, UiErrorMessage, IsVital, PreMsiInstall (1 = post-MSI), Index, IsInternal
+                Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "SAMPLEPRE;1", "", "", 0, 0, 1, 1);
+                Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "SAMPLEPOST;1", "", "", 0, 1, 10, 1);
+                CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
+                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml()));
+                Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
+            }
+
+            using (SqliteConnection db = Create(set.SecondPackage))
+            {
+                WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult);
+                WriteFeatures(db, PackageB, 2000);
+                WriteInfo(db, 2);
+                CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
+            }
+
+            File.WriteAllText(Path.Combine(folder, "SetupInfo.xml"),
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+                "<SetupInfo ReleaseVersion=\"2026-A\" DefaultTargetDir=\"[%ProgramFiles]\\torneTec\\Sample\" MainProductCode=\"" + MainProductCode + "\"" +
+                " DisplayName=\"" + DisplayName + "\" Subtitle=\"Sample set\" MsiPlatform=\"x64\" PreRelease=\"false\" />\n");
+            return set;
+        }
+
+        /// <summary>
+        /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
+        /// child C, and package B.
+        /// </summary>
+        private static string PackageTreeXml()
+        {
+            return "<PackageTree Name=\"" + DisplayName + "\">" +
+                "<Package GUID=\"" + PackageA + "\" Name=\"PackageA\" UIName=\"Package A\" UIDescription=\"The main part\">" +
+                "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" /></Package>" +
+                "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\" />" +
+                "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\" />" +
+                "<TopLevelPackage GUID=\"" + PackageA + "\" /><TopLevelPackage GUID=\"" + PackageB + "\" />" +
+                "</PackageTree>";
+        }
+
+        private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult)
+        {
+            CreateTable(db, "Property", "`Property` TEXT PRIMARY KEY", "`Value` TEXT NOT NULL");
+            Insert(db, "Property", "ProductCode", productCode);
+            Insert(db, "Property", "UpgradeCode", upgradeCode);
+            Insert(db, "Property", "MAINPRODUCTCODE", MainProductCode);
+            Insert(db, "Property", "ProductName", DisplayName);
+            Insert(db, "Property", "ProductVersion", ProductVersion);
+            Insert(db, "Property", "Manufacturer", "torneTec");
+            if (forcedResult != null)
+            {
+                Insert(db, "Property", "FORCERESULT", forcedResult);
+            }
+        }
+
+        /// <summary>
+        /// One feature per (package GUID, size) pair; the size comes from one file of one component.
+        /// </summary>
+        private static void WriteFeatures(SqliteConnection db, params object[] guidsAndSizes)
+        {
+            CreateTable(db, "Feature", "`Feature` TEXT PRIMARY KEY", "`Feature_Parent` TEXT", "`Title` TEXT", "`Description` TEXT",
+                "`Display` INTEGER", "`Level` INTEGER NOT NULL", "`Directory_` TEXT", "`Attributes` INTEGER NOT NULL");
+            CreateTable(db, "FeatureComponents", "`Feature_` TEXT", "`Component_` TEXT");
+            CreateTable(db, "File", "`File` TEXT PRIMARY KEY", "`Component_` TEXT", "`FileName` TEXT", "`FileSize` INTEGER");
+            for (int i = 0; i < guidsAndSizes.Length; i += 2)
+            {
+                string id = FeatureId((Guid)guidsAndSizes[i]);
+                Insert(db, "Feature", id, null, id, null, 2 * i + 1, 1, "TARGETDIR", 0);
+                Insert(db, "FeatureComponents", id, "C" + id);
+                Insert(db, "File", "File" + id, "C" + id, "file" + i + ".txt", guidsAndSizes[i + 1]);
+            }
+        }
+
+        private static void WriteInfo(SqliteConnection db, int installSequence)
+        {
+            CreateTable(db, "CT_BS_Info", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
+            Insert(db, "CT_BS_Info", "MsiInstallSequence", installSequence.ToString());
+            Insert(db, "CT_BS_Info", "DisplayName", DisplayName);
+            Insert(db, "CT_BS_Info", "DisplayVersion", ProductVersion);
+            Insert(db, "CT_BS_Info", "Publisher", "torneTec");
+            Insert(db, "CT_BS_Info", "Subtitle", "Sample set");
+        }
+
+        /// <summary>
+        /// The feature identifier carrying a package GUID.
+        /// </summary>
+        public static string FeatureId(Guid package)
+        {
+            return "F_" + package.ToString("D").ToUpperInvariant().Replace('-', '_');
+        }
+
+        private static SqliteConnection Create(string path)
+        {
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
+            SqliteConnection db = new SqliteConnection("Data Source=" + path);
+            db.Open();
+            return db;
+        }
+
+        private static void CreateTable(SqliteConnection db, string table, params string[] columns)
+        {
+            using (SqliteCommand command = new SqliteCommand("CREATE TABLE `" + table + "` (" + string.Join(", ", columns) + ")", db))
+            {
+                command.ExecuteNonQuery();
+            }
+        }
+
+        private static void Insert(SqliteConnection db, string table, params object[] values)
+        {
+            string[] markers = new string[values.Length];
+            for (int i = 0; i < markers.Length; i++)
+            {
+                markers[i] = "?";
+            }
+            using (SqliteCommand command = new SqliteCommand("INSERT INTO `" + table + "` VALUES (" + string.Join(", ", markers) + ")", db))
+            {
+                foreach (object value in values)
+                {
+                    command.Parameters.Add(new SqliteParameter { Value = value ?? DBNull.Value });
+                }
+                command.ExecuteNonQuery();
+            }
+        }
+    }
+}
