@@ -12,7 +12,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// <remarks>
     /// Main.msi (install sequence 1) carries the features of packages A and C, the actions, the
     /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
-    /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...).
+    /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
+    /// carry the instance transforms "_Set 1" to "_Set 3".
     /// </remarks>
     internal sealed class InstallationSet
     {
@@ -119,6 +120,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             if (forcedResult != null)
             {
                 Insert(db, "Property", "FORCERESULT", forcedResult);
+            }
+            // embedded instance transforms ":_Set 1" to ":_Set 3": the product code with the instance digit
+            CreateTable(db, "_TransformProperty", "`Transform` TEXT", "`Property` TEXT", "`Value` TEXT");
+            for (int instance = 1; instance <= 3; instance++)
+            {
+                Insert(db, "_TransformProperty", "_Set " + instance, "ProductCode", productCode.Substring(0, productCode.Length - 2) + instance + "}");
             }
         }
 
