@@ -421,6 +421,16 @@ namespace WindowsInstaller
         /// </summary>
         private static uint RunOperation(Package package, Dictionary<string, string> commandLine, string productCode, bool uninstall)
         {
+            // outside a transaction the operation itself is the running installation
+            bool alone = s_Transaction == null;
+            if (alone)
+            {
+                if (IsInstallationInProgress())
+                {
+                    return ERROR_INSTALL_ALREADY_RUNNING;
+                }
+                SetInProgress(package.Path);
+            }
             List<string> log = new List<string>();
             log.Add(string.Format("Package: {0}, command line properties: {1}, UI level: {2}.", package.Path, string.Join(" ", ToStrings(commandLine)), s_UILevel));
             try
@@ -431,6 +441,10 @@ namespace WindowsInstaller
             }
             finally
             {
+                if (alone)
+                {
+                    ClearInProgress();
+                }
                 WriteLog(log);
             }
         }
