@@ -7,22 +7,7 @@ here="$(cd "$(dirname "$0")/.." && pwd)"
 exe="$here/src/bin/Debug/net48/BootStrapper.exe"
 [ -f "$exe" ] || dotnet build "$here/src/Bootstrapper.csproj" -nologo -v q >&2
 root="${BOOTSTRAPPER_ROOT:-$HOME/.bootstrapper-root}"
-set_dir() { local name="$1" dir="$2"; if [ -z "${!name:-}" ]; then export "$name=$dir"; fi; mkdir -p "${!name}"; }
-set_dir ProgramFiles "$root/Program Files"
-set_dir ProgramW6432 "$root/Program Files"
-set_dir CommonProgramFiles "$root/Program Files/Common Files"
-set_dir CommonProgramW6432 "$root/Program Files/Common Files"
-set_dir ProgramData "$root/ProgramData"
-set_dir ALLUSERSPROFILE "$root/ProgramData"
-set_dir windir "$root/Windows"
-set_dir WINDIR "$root/Windows"
-# the code searches %WINDIR%\assembly (the assembly cache) for the MATLAB install-service assembly
-mkdir -p "$WINDIR/assembly"
-set_dir SystemRoot "$root/Windows"
-set_dir TEMP "$root/Temp"
-set_dir TMP "$root/Temp"
-set_dir MONO_REGISTRY_PATH "$root/registry"
-export TMPDIR="$TEMP" MONO_IOMAP=all
+. "$here/tools/host-env.sh"
 if [ -n "${DISPLAY:-}" ]; then
   exec mono "$exe" "$@"
 else

@@ -11,7 +11,9 @@ dotnet build tests/Tests.csproj -c Debug -nologo -v q
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 out=tests/bin/Debug/net48
 results="$(mktemp -d)/results.xml"
-export MONO_IOMAP=all
+# each run gets fresh Windows folders and a fresh registry
+root="$(mktemp -d)"
+. tools/host-env.sh
 status=0
 if [ -n "${DISPLAY:-}" ]; then
   mono "$runner" "$out/Tests.dll" -xml "$results" -noshadow "$@" || status=$?

@@ -1,0 +1,18 @@
+# Sourced by run.sh and test.sh. Windows' known folders are host settings: those the code reads and that
+# are unset point to folders under $root; Mono's emulated registry (MONO_REGISTRY_PATH) lives there too.
+set_dir() { local name="$1" dir="$2"; if [ -z "${!name:-}" ]; then export "$name=$dir"; fi; mkdir -p "${!name}"; }
+set_dir ProgramFiles "$root/Program Files"
+set_dir ProgramW6432 "$root/Program Files"
+set_dir CommonProgramFiles "$root/Program Files/Common Files"
+set_dir CommonProgramW6432 "$root/Program Files/Common Files"
+set_dir ProgramData "$root/ProgramData"
+set_dir ALLUSERSPROFILE "$root/ProgramData"
+set_dir windir "$root/Windows"
+set_dir WINDIR "$root/Windows"
+# the code searches %WINDIR%\assembly (the assembly cache) for the MATLAB install-service assembly
+mkdir -p "$WINDIR/assembly"
+set_dir SystemRoot "$root/Windows"
+set_dir TEMP "$root/Temp"
+set_dir TMP "$root/Temp"
+set_dir MONO_REGISTRY_PATH "$root/registry"
+export TMPDIR="$TEMP" MONO_IOMAP=all
