@@ -3,14 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
-using torneTec.SetupGen.Bootstrapper.ContentClasses;
 using torneTec.SetupGen.Bootstrapper.ErrorStates;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Logging;
-using torneTec.SetupGen.PropertyStore;
+using static torneTec.SetupGen.Bootstrapper.DataStores.PropertyStore;
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores
 {
