@@ -11,7 +11,8 @@ namespace SystemRestart
     public static class User32
     {
         /// <summary>
-        /// Logs off, shuts down or restarts the system (here: records the request only).
+        /// Logs off, shuts down or restarts the system. Here the request is only recorded, as one
+        /// line "ExitWindowsEx &lt;uFlags&gt; &lt;dwReason&gt;" appended to %windir%\host-calls.log.
         /// </summary>
         /// <param name="uFlags">EWX_* shutdown type and options.</param>
         /// <param name="dwReason">SHTDN_REASON_* reason code.</param>
@@ -20,8 +21,7 @@ namespace SystemRestart
         {
             string windir = Environment.GetEnvironmentVariable("windir");
             Directory.CreateDirectory(windir);
-            string line = String.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-ddTHH:mm:ss} ExitWindowsEx uFlags=0x{1:X8} dwReason=0x{2:X8}",
-                DateTime.Now, uFlags, dwReason);
+            string line = String.Format(CultureInfo.InvariantCulture, "ExitWindowsEx 0x{0:X8} 0x{1:X8}", uFlags, dwReason);
             File.AppendAllText(Path.Combine(windir, "host-calls.log"), line + Environment.NewLine);
             return true;
         }
