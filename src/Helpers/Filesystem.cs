@@ -217,7 +217,8 @@ namespace torneTec.SetupGen.Helpers
         }
 
         /// <summary>
-        /// Replaces linked folders (junctions) in the path by the folders they point to.
+        /// Replaces linked folders (junctions; symbolic links on this machine's file system) in the
+        /// path by the folders they point to.
         /// </summary>
         /// <returns>The path with its links resolved, or an empty string if it passes no link.</returns>
         public static string ReplaceJunctionTarget(string path)
