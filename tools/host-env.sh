@@ -12,6 +12,9 @@ set_dir WINDIR "$root/Windows"
 # the code searches %WINDIR%\assembly (the assembly cache) for the MATLAB install-service assembly
 mkdir -p "$WINDIR/assembly"
 set_dir SystemRoot "$root/Windows"
+# the Windows version is read from the file version of %windir%\System32\kernel32.dll (a stand-in)
+mkdir -p "$windir/System32"
+cp "$(dirname "${BASH_SOURCE[0]}")/../stubs/WindowsSystemFiles/bin/Debug/net48/kernel32.dll" "$windir/System32/"
 set_dir TEMP "$root/Temp"
 set_dir TMP "$root/Temp"
 set_dir MONO_REGISTRY_PATH "$root/registry"
