@@ -19,6 +19,14 @@ set_dir SystemRoot "$root/Windows"
 set_dir TEMP "$root/Temp"
 set_dir TMP "$root/Temp"
 set_dir MONO_REGISTRY_PATH "$root/registry"
+# Windows programs the code starts (cmd.exe, netsh.exe, ...): the stand-in stubs/WindowsPrograms, copied
+# under each name in its names.txt (relative to windir) and first on PATH; it records calls in $windir/host-calls.log.
+while read -r name; do
+  [ -z "$name" ] && continue
+  mkdir -p "$windir/$(dirname "$name")"
+  cp "$(dirname "$exe")/WindowsPrograms.exe" "$windir/$name"
+done < "$here/stubs/WindowsPrograms/names.txt"
+export PATH="$windir/System32:$PATH"
 export TMPDIR="$TEMP" MONO_IOMAP=all
 if [ -n "${DISPLAY:-}" ]; then
   exec mono "$exe" "$@"
