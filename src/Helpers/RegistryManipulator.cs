@@ -106,7 +106,7 @@ namespace torneTec.SetupGen.Helpers
                 {
                     SetValueFromProperty(key, "InstallationRoot", "DSTARGETDIR");
                     SetValueFromProperty(key, "BootstrapperPath", "InstalledBootstrapperPath");
-                    SetValueFromProperty(key, "DisplayName", "ProductName");
+                    SetValueFromProperty(key, "ProductName", "ProductName");
                     SetValueFromProperty(key, "Version", "ProductVersion");
                 }
 

@@ -13,7 +13,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
     /// <summary>
     /// An installation set instance: the registry entry
     /// HKLM\SOFTWARE\torneTec\InstallationInformation\InstallationInstances\&lt;name&gt; (values
-    /// InstallationRoot, DisplayName, Version, SetupBuildNumber, InstallationSetInfo) and the
+    /// InstallationRoot, ProductName, Version, SetupBuildNumber, InstallationSetInfo) and the
     /// installation set file &lt;root&gt;\InstallationSet\Info\InstallationSetInstance.xml:
     /// &lt;InstallationSetInstance UniqueName="" Version="" SetupBuildNumber=""&gt;&lt;Products&gt;
     /// &lt;Product UniqueName="" Installed="1" /&gt;...&lt;/Products&gt;&lt;/InstallationSetInstance&gt;.
@@ -104,8 +104,8 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
 
         /// <summary>
         /// Sets setup build number and version in the installation set file shipped with a single
-        /// setup and registers that installation set (named by the file's UniqueName, else
-        /// MAINPRODUCTCODE) with the current installation root.
+        /// setup and registers that installation set (named "&lt;UniqueName&gt; &lt;version&gt;" after the
+        /// file, else MAINPRODUCTCODE) with the current installation root.
         /// </summary>
         /// <param name="file">The installation set file.</param>
         /// <param name="setupBuildNumber">The setup build number.</param>
@@ -126,8 +126,12 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
                 {
                     name = PropertyStore.GlobalProperties.GetProperty("MAINPRODUCTCODE");
                 }
+                else
+                {
+                    name = name + " " + version;
+                }
 
-                WriteRegistryEntry(name, m_root, m_displayName, version, setupBuildNumber);
+                WriteRegistryEntry(name, m_root, instance.GetAttribute("UniqueName"), version, setupBuildNumber);
             }
             catch (InstallationSetInstanceException)
             {
@@ -268,7 +272,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
 
                     if (!string.IsNullOrEmpty(displayName))
                     {
-                        key.SetValue("DisplayName", displayName);
+                        key.SetValue("ProductName", displayName);
                     }
 
                     if (!string.IsNullOrEmpty(version))
