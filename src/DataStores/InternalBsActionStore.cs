@@ -1814,7 +1814,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 // check desciption
                 if (null == parsedCommandLine["description"] || null == parsedCommandLine["description"][0])
                 {
-                    result = "Folder name missing.";
+                    result = "Description missing.";
                     return false;
                 }
 
@@ -1851,7 +1851,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     mappingXmlPath = parsedCommandLine["MappingXmlPath"][0].ToString();
                 }
 
-                if (install.Equals("1"))
+                if ("1".Equals(install))
                 {
                     try
                     {
@@ -2768,8 +2768,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 parsedCommandLine["property"][0].ToString(),
                 parsedCommandLine["value"][0].ToString());
 
-            // result carries a note on success too; it is only logged if the action fails.
-            result = string.Format("SetProperty {0}=\"{1}\"\n", parsedCommandLine["property"][0].ToString(), parsedCommandLine["value"][0].ToString());
+            Log.Logger.Trace("SetProperty {0}=\"{1}\"", parsedCommandLine["property"][0].ToString(), parsedCommandLine["value"][0].ToString());
 
             return true;
         }
