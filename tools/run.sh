@@ -25,7 +25,7 @@ set_dir MONO_REGISTRY_PATH "$root/registry"
 # Windows programs the code starts (cmd.exe, netsh.exe, ...): the stand-in stubs/WindowsPrograms, copied
 # under each name in its names.txt (relative to windir) and first on PATH; it records calls in $windir/host-calls.log.
 while read -r name; do
-  [ -z "$name" ] && continue
+  case "$name" in ""|"#"*) continue ;; esac
   mkdir -p "$windir/$(dirname "$name")"
   cp "$(dirname "$exe")/WindowsPrograms.exe" "$windir/$name"
 done < "$here/stubs/WindowsPrograms/names.txt"

@@ -5397,7 +5397,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             string filename = parsedCommandLine["file"][0].ToString();
             if (!System.IO.File.Exists(filename))
             {
-                result = string.Format("File does not exist", filename);
+                result = string.Format("File does not exist: {0}", filename);
                 return false;
             }
 
