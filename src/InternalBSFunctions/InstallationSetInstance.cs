@@ -197,7 +197,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
                     }
                 }
 
-                Log.Logger.Error("\"{0}\" lists no product {1}.", file, uniqueName);
+                Log.Logger.Warn("\"{0}\" lists no product {1}.", file, uniqueName);
             }
             catch (Exception ex)
             {
