@@ -399,7 +399,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
             string programMenu = PropertyStore.GlobalProperties.GetProperty("ProgramMenuFolder");
             if (string.IsNullOrEmpty(programMenu))
             {
-                programMenu = Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms);
+                programMenu = ShortcutHelpers.GetAllUsersProgramFolder();
             }
 
             return Path.Combine(programMenu, path);
