@@ -18,4 +18,13 @@ cp "$(dirname "${BASH_SOURCE[0]}")/../stubs/WindowsSystemFiles/bin/Debug/net48/k
 set_dir TEMP "$root/Temp"
 set_dir TMP "$root/Temp"
 set_dir MONO_REGISTRY_PATH "$root/registry"
+# Windows programs the code starts (cmd.exe, netsh.exe, ...): the stand-in stubs/WindowsPrograms, copied under each
+# name in its names.txt (relative to windir), System32 first on PATH; it records its calls in $windir/host-calls.log.
+stand_in="$(dirname "${BASH_SOURCE[0]}")/../stubs/WindowsPrograms"
+while read -r name; do
+  case "$name" in ""|"#"*) continue ;; esac
+  mkdir -p "$windir/$(dirname "$name")"
+  cp "$stand_in/bin/Debug/net48/WindowsPrograms.exe" "$windir/$name"
+done < "$stand_in/names.txt"
+export PATH="$windir/System32:$PATH"
 export TMPDIR="$TEMP" MONO_IOMAP=all
