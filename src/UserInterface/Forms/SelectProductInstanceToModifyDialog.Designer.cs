@@ -1,0 +1,399 @@
+// Do not change this file manually. Use resources to change the properties of the screen.
+namespace torneTec.SetupGen.Bootstrapper.UserInterface.Forms
+{
+    /// <summary>
+    /// Define a form that lists the installed instances of the product and lets the user select
+    /// a free instance for a further installation. Next is enabled only while the user confirms
+    /// the further installation.
+    /// </summary>
+    public class SelectProductInstanceToModifyDialog : global::System.Windows.Forms.Form
+    {
+        /// <summary>
+        /// Define the component associated with the window.
+        /// </summary>
+        private global::System.ComponentModel.IContainer components;
+
+        /// <summary>
+        /// Define a top panel with the controls of the select instance screen.
+        /// </summary>
+        private global::System.Windows.Forms.Panel pnlTopPanel;
+
+        /// <summary>
+        /// Define the logo of a select instance screen.
+        /// </summary>
+        private global::System.Windows.Forms.PictureBox picTornetecLogo;
+
+        /// <summary>
+        /// Define a middle panel with the controls of a select instance screen.
+        /// </summary>
+        private global::System.Windows.Forms.Panel pnlMiddlePanel;
+
+        /// <summary>
+        /// Define a bottom panel with the controls of a select instance screen.
+        /// </summary>
+        private global::System.Windows.Forms.Panel pnlBottomPanel;
+
+        /// <summary>
+        /// Define the header title of a select instance screen.
+        /// </summary>
+        public global::System.Windows.Forms.Label lblHeaderTitle;
+
+        /// <summary>
+        /// Define the header title text of a select instance screen.
+        /// </summary>
+        public global::System.Windows.Forms.Label lblHeaderText;
+
+        /// <summary>
+        /// Define the cancel button of a select instance screen.
+        /// </summary>
+        private global::System.Windows.Forms.Button btnCancel;
+
+        /// <summary>
+        /// Define the back button of a select instance screen.
+        /// </summary>
+        private global::System.Windows.Forms.Button btnBack;
+
+        /// <summary>
+        /// Define the next button of a select instance screen.
+        /// </summary>
+        public global::System.Windows.Forms.Button btnNext;
+
+        /// <summary>
+        /// Define the line between the middle panel and the bottom panel.
+        /// </summary>
+        private global::System.Windows.Forms.GroupBox gbxDividerMiddleBottomPanel;
+
+        /// <summary>
+        /// Define the line between the top panel and the middle panel.
+        /// </summary>
+        private global::System.Windows.Forms.GroupBox gbxDividerTopMiddlePanel;
+
+        /// <summary>
+        /// Define the description of a select instance screen.
+        /// </summary>
+        public global::System.Windows.Forms.Label lblDescription;
+
+        /// <summary>
+        /// Define the list of the installed instances of a select instance screen.
+        /// </summary>
+        public global::System.Windows.Forms.ListView listViewInstances;
+
+        /// <summary>
+        /// Define the instance options of a select instance screen, one per instance slot.
+        /// </summary>
+        public global::DevExpress.XtraEditors.RadioGroup radGrpInstances;
+
+        /// <summary>
+        /// Define the confirmation of a further installation of a select instance screen.
+        /// </summary>
+        public global::System.Windows.Forms.CheckBox checkBoxNext;
+
+        /// <summary>
+        /// Initialize a new instance of the select instance screen window.
+        /// </summary>
+        public SelectProductInstanceToModifyDialog()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Define the event information of next button.
+        /// </summary>
+        /// <param name="sender">The sender of next button.</param>
+        /// <param name="e">Contains the event data.</param>
+        private void btnNext_Click(object sender, global::System.EventArgs e)
+        {
+            // Set the OK button as the DialogResult
+            this.DialogResult = global::System.Windows.Forms.DialogResult.OK;
+        }
+
+        /// <summary>
+        /// Define the event information of back button.
+        /// </summary>
+        /// <param name="sender">The sender of back button.</param>
+        /// <param name="e">Contains the event data.</param>
+        private void btnBack_Click(object sender, global::System.EventArgs e)
+        {
+            // Set the retry button as the DialogResult
+            this.DialogResult = global::System.Windows.Forms.DialogResult.Retry;
+        }
+
+        /// <summary>
+        /// Define the event information of Cancel button.
+        /// </summary>
+        /// <param name="sender">The sender of Cancel button.</param>
+        /// <param name="e">Contains the event data.</param>
+        private void btnCancel_Click(object sender, global::System.EventArgs e)
+        {
+            // Set the Cancel button as the DialogResult
+            this.DialogResult = global::System.Windows.Forms.DialogResult.Cancel;
+        }
+
+        /// <summary>
+        /// Define the event information of the confirmation: Next is enabled only while a further
+        /// installation is confirmed.
+        /// </summary>
+        /// <param name="sender">The sender of the confirmation.</param>
+        /// <param name="e">Contains the event data.</param>
+        private void checkBoxNext_CheckedChanged(object sender, global::System.EventArgs e)
+        {
+            this.btnNext.Enabled = this.checkBoxNext.Checked;
+        }
+
+        /// <summary>
+        /// Clean up the resources being used.
+        /// </summary>
+        /// <param name="disposing">The disposing.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Initialize the controls of the dialog.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            // Create a new instance for component resource manager.
+            global::System.ComponentModel.ComponentResourceManager resources = new global::System.ComponentModel.ComponentResourceManager(typeof(SelectProductInstanceToModifyDialog));
+            
+            // Create an instance pnlTopPanel
+            this.pnlTopPanel = new global::System.Windows.Forms.Panel();
+            
+            // Create an instance lblHeaderText
+            this.lblHeaderText = new global::System.Windows.Forms.Label();
+            
+            // Create an instance lblHeaderTitle
+            this.lblHeaderTitle = new global::System.Windows.Forms.Label();
+            
+            // Create an instance picTornetecLogo
+            this.picTornetecLogo = new global::System.Windows.Forms.PictureBox();
+            
+            // Create an instance pnlMiddlePanel
+            this.pnlMiddlePanel = new global::System.Windows.Forms.Panel();
+            
+            // Create an instance lblDescription
+            this.lblDescription = new global::System.Windows.Forms.Label();
+            
+            // Create an instance listViewInstances
+            this.listViewInstances = new global::System.Windows.Forms.ListView();
+            
+            // Create an instance radGrpInstances
+            this.radGrpInstances = new global::DevExpress.XtraEditors.RadioGroup();
+            
+            // Create an instance checkBoxNext
+            this.checkBoxNext = new global::System.Windows.Forms.CheckBox();
+            
+            // Create an instance gbxDividerTopMiddlePanel
+            this.gbxDividerTopMiddlePanel = new global::System.Windows.Forms.GroupBox();
+            
+            // Create an instance pnlBottomPanel
+            this.pnlBottomPanel = new global::System.Windows.Forms.Panel();
+            
+            // Create an instance gbxDividerMiddleBottomPanel
+            this.gbxDividerMiddleBottomPanel = new global::System.Windows.Forms.GroupBox();
+            
+            // Create an instance btnBack
+            this.btnBack = new global::System.Windows.Forms.Button();
+            
+            // Create an instance btnNext
+            this.btnNext = new global::System.Windows.Forms.Button();
+            
+            // Create an instance btnCancel
+            this.btnCancel = new global::System.Windows.Forms.Button();
+            
+            // Suspend layout of pnlTopPanel.
+            this.pnlTopPanel.SuspendLayout();
+            
+            // Begin init of picTornetecLogo.
+            ((global::System.ComponentModel.ISupportInitialize)(this.picTornetecLogo)).BeginInit();
+            
+            // Suspend layout of pnlMiddlePanel.
+            this.pnlMiddlePanel.SuspendLayout();
+            
+            // Suspend layout of pnlBottomPanel.
+            this.pnlBottomPanel.SuspendLayout();
+            
+            // Suspend layout of SelectProductInstanceToModifyDialog.
+            this.SuspendLayout();
+            
+            // 
+            // pnlTopPanel
+            // 
+            resources.ApplyResources(this.pnlTopPanel, "pnlTopPanel");
+            this.pnlTopPanel.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Grouping;
+            this.pnlTopPanel.BackColor = global::System.Drawing.Color.White;
+            this.pnlTopPanel.Controls.Add(this.lblHeaderText);
+            this.pnlTopPanel.Controls.Add(this.lblHeaderTitle);
+            this.pnlTopPanel.Controls.Add(this.picTornetecLogo);
+            this.pnlTopPanel.Name = "pnlTopPanel";
+            
+            // 
+            // lblHeaderText
+            // 
+            resources.ApplyResources(this.lblHeaderText, "lblHeaderText");
+            this.lblHeaderText.AccessibleRole = global::System.Windows.Forms.AccessibleRole.StaticText;
+            this.lblHeaderText.AutoEllipsis = true;
+            this.lblHeaderText.Name = "lblHeaderText";
+            
+            // 
+            // lblHeaderTitle
+            // 
+            resources.ApplyResources(this.lblHeaderTitle, "lblHeaderTitle");
+            this.lblHeaderTitle.AccessibleRole = global::System.Windows.Forms.AccessibleRole.StaticText;
+            this.lblHeaderTitle.Name = "lblHeaderTitle";
+            
+            // 
+            // picTornetecLogo
+            // 
+            resources.ApplyResources(this.picTornetecLogo, "picTornetecLogo");
+            this.picTornetecLogo.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Graphic;
+            this.picTornetecLogo.Image = global::torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources.Resources.imgdSPACELogo;
+            this.picTornetecLogo.TabStop = false;
+            this.picTornetecLogo.Name = "picTornetecLogo";
+            
+            // 
+            // pnlMiddlePanel
+            // 
+            resources.ApplyResources(this.pnlMiddlePanel, "pnlMiddlePanel");
+            this.pnlMiddlePanel.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Grouping;
+            this.pnlMiddlePanel.BackColor = global::System.Drawing.Color.Transparent;
+            this.pnlMiddlePanel.Controls.Add(this.lblDescription);
+            this.pnlMiddlePanel.Controls.Add(this.listViewInstances);
+            this.pnlMiddlePanel.Controls.Add(this.radGrpInstances);
+            this.pnlMiddlePanel.Controls.Add(this.checkBoxNext);
+            this.pnlMiddlePanel.Controls.Add(this.gbxDividerTopMiddlePanel);
+            this.pnlMiddlePanel.Name = "pnlMiddlePanel";
+            
+            // 
+            // lblDescription
+            // 
+            resources.ApplyResources(this.lblDescription, "lblDescription");
+            this.lblDescription.AccessibleRole = global::System.Windows.Forms.AccessibleRole.StaticText;
+            this.lblDescription.Name = "lblDescription";
+            
+            // 
+            // listViewInstances
+            // 
+            resources.ApplyResources(this.listViewInstances, "listViewInstances");
+            this.listViewInstances.AccessibleRole = global::System.Windows.Forms.AccessibleRole.List;
+            this.listViewInstances.MultiSelect = false;
+            this.listViewInstances.UseCompatibleStateImageBehavior = false;
+            this.listViewInstances.Name = "listViewInstances";
+            
+            // 
+            // radGrpInstances
+            // 
+            resources.ApplyResources(this.radGrpInstances, "radGrpInstances");
+            this.radGrpInstances.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Grouping;
+            this.radGrpInstances.Name = "radGrpInstances";
+            
+            // 
+            // checkBoxNext
+            // 
+            resources.ApplyResources(this.checkBoxNext, "checkBoxNext");
+            this.checkBoxNext.AccessibleRole = global::System.Windows.Forms.AccessibleRole.CheckButton;
+            this.checkBoxNext.UseVisualStyleBackColor = true;
+            this.checkBoxNext.CheckedChanged += new global::System.EventHandler(this.checkBoxNext_CheckedChanged);
+            this.checkBoxNext.Name = "checkBoxNext";
+            
+            // 
+            // gbxDividerTopMiddlePanel
+            // 
+            resources.ApplyResources(this.gbxDividerTopMiddlePanel, "gbxDividerTopMiddlePanel");
+            this.gbxDividerTopMiddlePanel.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Separator;
+            this.gbxDividerTopMiddlePanel.BackColor = global::System.Drawing.Color.Transparent;
+            this.gbxDividerTopMiddlePanel.TabStop = false;
+            this.gbxDividerTopMiddlePanel.Name = "gbxDividerTopMiddlePanel";
+            
+            // 
+            // pnlBottomPanel
+            // 
+            resources.ApplyResources(this.pnlBottomPanel, "pnlBottomPanel");
+            this.pnlBottomPanel.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Grouping;
+            this.pnlBottomPanel.BackColor = global::System.Drawing.Color.Transparent;
+            this.pnlBottomPanel.Controls.Add(this.gbxDividerMiddleBottomPanel);
+            this.pnlBottomPanel.Controls.Add(this.btnBack);
+            this.pnlBottomPanel.Controls.Add(this.btnNext);
+            this.pnlBottomPanel.Controls.Add(this.btnCancel);
+            this.pnlBottomPanel.Name = "pnlBottomPanel";
+            
+            // 
+            // gbxDividerMiddleBottomPanel
+            // 
+            resources.ApplyResources(this.gbxDividerMiddleBottomPanel, "gbxDividerMiddleBottomPanel");
+            this.gbxDividerMiddleBottomPanel.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Separator;
+            this.gbxDividerMiddleBottomPanel.TabStop = false;
+            this.gbxDividerMiddleBottomPanel.Name = "gbxDividerMiddleBottomPanel";
+            
+            // 
+            // btnBack
+            // 
+            resources.ApplyResources(this.btnBack, "btnBack");
+            this.btnBack.AccessibleRole = global::System.Windows.Forms.AccessibleRole.PushButton;
+            this.btnBack.UseVisualStyleBackColor = true;
+            this.btnBack.Click += new global::System.EventHandler(this.btnBack_Click);
+            this.btnBack.Name = "btnBack";
+            
+            // 
+            // btnNext
+            // 
+            resources.ApplyResources(this.btnNext, "btnNext");
+            this.btnNext.AccessibleRole = global::System.Windows.Forms.AccessibleRole.PushButton;
+            this.btnNext.Enabled = false;
+            this.btnNext.UseVisualStyleBackColor = true;
+            this.btnNext.Click += new global::System.EventHandler(this.btnNext_Click);
+            this.btnNext.Name = "btnNext";
+            
+            // 
+            // btnCancel
+            // 
+            resources.ApplyResources(this.btnCancel, "btnCancel");
+            this.btnCancel.AccessibleRole = global::System.Windows.Forms.AccessibleRole.PushButton;
+            this.btnCancel.DialogResult = global::System.Windows.Forms.DialogResult.Cancel;
+            this.btnCancel.UseVisualStyleBackColor = true;
+            this.btnCancel.Click += new global::System.EventHandler(this.btnCancel_Click);
+            this.btnCancel.Name = "btnCancel";
+            
+            // 
+            // SelectProductInstanceToModifyDialog
+            // 
+            this.AcceptButton = this.btnNext;
+            resources.ApplyResources(this, "$this");
+            this.AccessibleRole = global::System.Windows.Forms.AccessibleRole.Dialog;
+            this.AutoScaleMode = global::System.Windows.Forms.AutoScaleMode.Font;
+            this.CancelButton = this.btnCancel;
+            this.ControlBox = false;
+            this.Controls.Add(this.pnlBottomPanel);
+            this.Controls.Add(this.pnlMiddlePanel);
+            this.Controls.Add(this.pnlTopPanel);
+            this.FormBorderStyle = global::System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "SelectProductInstanceToModifyDialog";
+            this.ShowIcon = false;
+            this.ShowInTaskbar = false;
+            this.SizeGripStyle = global::System.Windows.Forms.SizeGripStyle.Hide;
+            
+            // Resume layout of pnlTopPanel.
+            this.pnlTopPanel.ResumeLayout(false);
+            
+            // End init of picTornetecLogo.
+            ((global::System.ComponentModel.ISupportInitialize)(this.picTornetecLogo)).EndInit();
+            
+            // Resume layout of pnlMiddlePanel.
+            this.pnlMiddlePanel.ResumeLayout(false);
+            
+            // Resume layout of pnlBottomPanel.
+            this.pnlBottomPanel.ResumeLayout(false);
+            
+            // Resume layout of SelectProductInstanceToModifyDialog.
+            this.ResumeLayout(false);
+        }
+    }
+}
