@@ -158,6 +158,22 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.Forms
         }
 
         /// <summary>
+        /// Define the event information of loading the window: the option selected before the
+        /// window is shown (radModify.Select() etc.) becomes the checked one, also where the
+        /// selected control does not get the focus when the window is shown.
+        /// </summary>
+        /// <param name="sender">The sender of the window.</param>
+        /// <param name="e">Contains the event data.</param>
+        private void ModifyRepairOrUninstallDialog_Load(object sender, global::System.EventArgs e)
+        {
+            global::System.Windows.Forms.RadioButton selectedOption = this.ActiveControl as global::System.Windows.Forms.RadioButton;
+            if (null != selectedOption)
+            {
+                selectedOption.Checked = true;
+            }
+        }
+
+        /// <summary>
         /// Clean up the resources being used.
         /// </summary>
         /// <param name="disposing">The disposing.</param>
@@ -474,6 +490,7 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.Forms
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.SizeGripStyle = global::System.Windows.Forms.SizeGripStyle.Hide;
+            this.Load += new global::System.EventHandler(this.ModifyRepairOrUninstallDialog_Load);
             
             // Resume layout of pnlTopPanel.
             this.pnlTopPanel.ResumeLayout(false);
