@@ -120,14 +120,10 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// </summary>
         internal static void DeleteFolder(string folder)
         {
-            if (Directory.Exists(folder))
+            DirectoryInfo directory = new DirectoryInfo(folder);
+            if (directory.Exists)
             {
-                foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
-                {
-                    File.SetAttributes(file, FileAttributes.Normal);
-                }
-                Directory.Delete(folder, true);
-                Log.Logger.Trace("Deleted folder \"{0}\".", folder);
+                Filesystem.DeleteDirectoryRecursive(directory);
             }
         }
 
