@@ -236,7 +236,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// <summary>
         /// Runs the work; a failure becomes a ControlDeskNGFunctionsException.
         /// </summary>
-        private static void Do(string what, Action work)
+        private static void Do(string what, System.Action work)
         {
             try
             {

@@ -174,7 +174,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// <summary>
         /// Runs the work; a failure becomes a SystemDeskFunctionsException.
         /// </summary>
-        private static void Do(string what, Action work)
+        private static void Do(string what, System.Action work)
         {
             try
             {
