@@ -1710,7 +1710,7 @@ namespace torneTec.SetupGen.Bootstrapper
             WindowsPrincipal principal = new WindowsPrincipal(identity);
             SecurityIdentifier adminSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
             SecurityIdentifier administratorSid = new SecurityIdentifier(WellKnownSidType.BuiltinSystemOperatorsSid, null);
-            if (principal.IsInRole(adminSid) == false && principal.IsInRole(administratorSid) == false)
+            if (principal.IsInRole(WindowsBuiltInRole.Administrator) == false && principal.IsInRole(WindowsBuiltInRole.SystemOperator) == false)
             {
                 UserInterface.MessageBoxes.Bootstrapper_CheckPreconditions_NotAdminError();
                 return false;

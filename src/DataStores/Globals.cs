@@ -1269,8 +1269,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 Globals.Properties.AddProperty("RELEASEVERSION", releaseVersion.InnerText);
             }
 
-            string helpdeskTarget = Environment.GetFolderPath(
-                Environment.SpecialFolder.CommonProgramFiles);
+            string helpdeskTarget = Environment.GetEnvironmentVariable("CommonProgramFiles");
             string helpdeskVersion = "7.0";
             // An empty ReleaseVersion attribute still sets RELEASEVERSION to empty above, but the
             // HelpDesk paths fall back to "7.0". With version "7.0" the target ends in
@@ -1385,8 +1384,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
             // add some well known system folders 
             // programs folder
-            string wellKnownFolder = Filesystem.EndWithPathSeperator(Environment.GetFolderPath(
-                Environment.SpecialFolder.ProgramFiles));
+            string wellKnownFolder = Filesystem.EndWithPathSeperator(Environment.GetEnvironmentVariable("ProgramFiles"));
             Globals.Properties.AddDefaultProperty("ProgramFilesFolder", wellKnownFolder);
 
             // get the 64bit OS program folder 
@@ -1405,8 +1403,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             Globals.Properties.AddDefaultProperty("ProgramMenuFolder", wellKnownFolder);
 
             // common files folder
-            wellKnownFolder = Filesystem.EndWithPathSeperator(Environment.GetFolderPath(
-                Environment.SpecialFolder.CommonProgramFiles));
+            wellKnownFolder = Filesystem.EndWithPathSeperator(Environment.GetEnvironmentVariable("CommonProgramFiles"));
             Globals.Properties.AddDefaultProperty("CommonFilesFolder", wellKnownFolder);
 
             // 64bit common files folder
@@ -1414,13 +1411,11 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             Globals.Properties.AddDefaultProperty("CommonFiles64Folder", wellKnownFolder);
 
             // appdata common folder
-            wellKnownFolder = Filesystem.EndWithPathSeperator(Environment.GetFolderPath(
-                Environment.SpecialFolder.CommonApplicationData));
+            wellKnownFolder = Filesystem.EndWithPathSeperator(Environment.GetEnvironmentVariable("ProgramData"));
             Globals.Properties.AddDefaultProperty("CommonAppDataFolder", wellKnownFolder);
 
             // system folder
-            wellKnownFolder = Filesystem.EndWithPathSeperator(Environment.GetFolderPath(
-                Environment.SpecialFolder.System));
+            wellKnownFolder = Filesystem.EndWithPathSeperator(Path.Combine(Environment.GetEnvironmentVariable("windir"), "System32"));
             Globals.Properties.AddDefaultProperty("SystemFolder", wellKnownFolder);
 
             // temp folder
