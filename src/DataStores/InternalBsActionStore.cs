@@ -683,6 +683,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 // Any failed action, including an unknown name, sets this error level to -10000;
                 // it is never reset here, so one failure marks the whole run.
                 ErrorState.InternalBSActionStoreErrorLevel_5 = -10000;
+                // The caller sees the failure only through a non-empty result.
+                if (string.IsNullOrEmpty(result))
+                {
+                    result = string.Format("Internal bootstrapper action {0} failed.", actionname);
+                }
+
                 Log.Logger.Error("Internal bootstrapper action executable {0} fails. Error message: {1}", actionname, result);
             }
         }

@@ -54,7 +54,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// <param name="folder">the folder, created if needed</param>
         /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
-        public static InstallationSet Write(string folder, string secondPackageResult = null)
+        /// <param name="actions">further CT_BS_Action rows of the main package, each with the 11 columns of the table</param>
+        public static InstallationSet Write(string folder, string secondPackageResult = null, params object[][] actions)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
@@ -71,8 +72,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                     "`TrueActionArguments` TEXT", "`FalseActionArguments` TEXT", "`UiErrorMessage` TEXT", "`IsVital` INTEGER",
                     "`PreMsiInstall` INTEGER", "`Index` INTEGER", "`IsInternal` INTEGER");
                 // Name, Query, IsUI, Executable, True/False arguments, UiErrorMessage, IsVital, PreMsiInstall (1 = post-MSI), Index, IsInternal
-                Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "SAMPLEPRE;1", "", "", 0, 0, 1, 1);
-                Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "SAMPLEPOST;1", "", "", 0, 1, 10, 1);
+                Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "property=SAMPLEPRE;value=1", "", "", 0, 0, 1, 1);
+                Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "property=SAMPLEPOST;value=1", "", "", 0, 1, 10, 1);
+                foreach (object[] action in actions)
+                {
+                    Insert(db, "CT_BS_Action", action);
+                }
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
                 Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml()));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
