@@ -98,5 +98,61 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.DoesNotContain(target, (string)Value(EnvironmentKey, "Path") ?? "");
             Assert.False(Directory.Exists(Target));
         }
+
+        [Fact]
+        public void ControlDeskAndPythonExtensionsFunctionsConfigureAndRemoveTheProducts()
+        {
+            Globals.Properties.AddProperty("CommonFilesFolder", Path.Combine(m_root, "Common"));
+            Globals.Properties.AddProperty("DSPYTHON27ROOT", Path.Combine(m_root, "Python27"));
+            Globals.Properties.AddProperty("MsiSearchPath", Path.Combine(m_root, "Set") + Path.DirectorySeparatorChar);
+            string target = Target + Path.DirectorySeparatorChar;
+            string configXml = Path.Combine(m_root, "In2softConfig.xml");
+            File.WriteAllText(configXml, "<Config><Root>[DSTARGETDIR]</Root></Config>");
+            string pduapiIni = Path.Combine(m_root, "PDUAPI_IN2SOFT.ini");
+            File.WriteAllLines(pduapiIni, new[] { "[PDUAPI]", "; Root=[DSTARGETDIR]", "Root=[DSTARGETDIR]Bin" });
+            string menu = Menu("ControlDesk", "2026-A");
+            string cdngSitePackages = Path.Combine(m_root, "Common", "torneTec", "Python25", "Lib", "site-packages");
+            string extensionsSitePackages = Path.Combine(m_root, "Python27", "Lib", "site-packages");
+            string hostCalls = Path.Combine(Environment.GetEnvironmentVariable("windir"), "host-calls.log");
+            File.Delete(hostCalls);
+
+            Run("ConfigureControlDeskNG", "install");
+            Run("CDNGConfigureIn2softConfigXml", "file=" + configXml);
+            Run("CDNGConfigureIn2softPduapiIni", "file=" + pduapiIni);
+            Run("CDNGCreatePlatformManagerShortcut", "ver=2026-A");
+            Run("CreateCDNGHelpDeskShortcut", "ver=2026-A;release=2026-A");
+            Run("ControlDeskNGInstallDSCANApi", "ver=3.0;filename=DSCAN API.msi");
+            Run("CDNGConfigurePythonSearchPath", "");
+            Run("ConfigurePythonExtensions", "install");
+            Run("ConfigurePythonExtensionsSearchPath", "");
+            Run("PythonExtensionsCreateMaintenanceShortcut", "ver=2.1");
+
+            Assert.Equal(target, Value(@"SOFTWARE\torneTec\ControlDesk", "InstallDir"));
+            Assert.Equal("<Config><Root>" + target + "</Root></Config>", File.ReadAllText(configXml));
+            Assert.Equal(new[] { "[PDUAPI]", "; Root=[DSTARGETDIR]", "Root=" + target + "Bin" }, File.ReadAllLines(pduapiIni));
+            Assert.True(File.Exists(Path.Combine(menu, "Platform Manager.lnk")));
+            Assert.True(File.Exists(Path.Combine(menu, "ControlDesk HelpDesk.lnk")));
+            Assert.Contains("msiexec.exe /i \"" + Path.Combine(m_root, "Set", "DSCAN API.msi") + "\" /qn", File.ReadAllText(hostCalls));
+            Assert.NotNull(Value(@"SOFTWARE\torneTec\DSCAN API\3.0", "Package"));
+            Assert.Equal(target + "Python\r\n", File.ReadAllText(Path.Combine(cdngSitePackages, "torneTecControlDesk.pth")));
+            Assert.Equal(target, Value(@"SOFTWARE\torneTec\Python Extensions", "InstallDir"));
+            Assert.Equal(Target + "\r\n", File.ReadAllText(Path.Combine(extensionsSitePackages, "torneTecPythonExtensions.pth")));
+            Assert.True(File.Exists(Path.Combine(Menu("Python Extensions", "2.1"), "Setup Python Extensions 2.1.lnk")));
+
+            Run("PythonExtensionsRemoveMaintenanceShortcut", "ver=2.1");
+            Run("CleanUpPythonExtensionsSearchPath", "");
+            Run("ConfigurePythonExtensions", "remove");
+            Run("CDNGCleanUpPythonSearchPath", "");
+            Run("RemoveCDNGHelpDeskShortcut", "ver=2026-A");
+            Run("ConfigureControlDeskNG", "remove");
+
+            Assert.False(Directory.Exists(Menu("Python Extensions", "2.1")));
+            Assert.False(File.Exists(Path.Combine(extensionsSitePackages, "torneTecPythonExtensions.pth")));
+            Assert.Null(Value(@"SOFTWARE\torneTec\Python Extensions", "InstallDir"));
+            Assert.False(File.Exists(Path.Combine(cdngSitePackages, "torneTecControlDesk.pth")));
+            Assert.False(File.Exists(Path.Combine(menu, "ControlDesk HelpDesk.lnk")));
+            Assert.Null(Value(@"SOFTWARE\torneTec\ControlDesk", "InstallDir"));
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\torneTec\DSCAN API", false);
+        }
     }
 }
