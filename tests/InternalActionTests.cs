@@ -52,6 +52,19 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.True(string.IsNullOrEmpty(result), function + " " + arguments + ": " + result);
         }
 
+        private static string Fail(string function, string arguments)
+        {
+            string result;
+            InternalBsActionStore.ExecuteFunction(function, arguments, out result);
+            Assert.False(string.IsNullOrEmpty(result), function + " " + arguments + " succeeded.");
+            return result;
+        }
+
+        private static string HostCalls
+        {
+            get { return Path.Combine(Environment.GetEnvironmentVariable("windir"), "host-calls.log"); }
+        }
+
         private static object Value(string key, string name)
         {
             using (RegistryKey opened = Registry.LocalMachine.OpenSubKey(key))
@@ -113,8 +126,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             string menu = Menu("ControlDesk", "2026-A");
             string cdngSitePackages = Path.Combine(m_root, "Common", "torneTec", "Python25", "Lib", "site-packages");
             string extensionsSitePackages = Path.Combine(m_root, "Python27", "Lib", "site-packages");
-            string hostCalls = Path.Combine(Environment.GetEnvironmentVariable("windir"), "host-calls.log");
-            File.Delete(hostCalls);
+            File.Delete(HostCalls);
 
             Run("ConfigureControlDeskNG", "install");
             Run("CDNGConfigureIn2softConfigXml", "file=" + configXml);
@@ -132,7 +144,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.Equal(new[] { "[PDUAPI]", "; Root=[DSTARGETDIR]", "Root=" + target + "Bin" }, File.ReadAllLines(pduapiIni));
             Assert.True(File.Exists(Path.Combine(menu, "Platform Manager.lnk")));
             Assert.True(File.Exists(Path.Combine(menu, "ControlDesk HelpDesk.lnk")));
-            Assert.Contains("msiexec.exe /i \"" + Path.Combine(m_root, "Set", "DSCAN API.msi") + "\" /qn", File.ReadAllText(hostCalls));
+            Assert.Contains("msiexec.exe /i \"" + Path.Combine(m_root, "Set", "DSCAN API.msi") + "\" /qn", File.ReadAllText(HostCalls));
             Assert.NotNull(Value(@"SOFTWARE\torneTec\DSCAN API\3.0", "Package"));
             Assert.Equal(target + "Python\r\n", File.ReadAllText(Path.Combine(cdngSitePackages, "torneTecControlDesk.pth")));
             Assert.Equal(target, Value(@"SOFTWARE\torneTec\Python Extensions", "InstallDir"));
@@ -153,6 +165,78 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.False(File.Exists(Path.Combine(menu, "ControlDesk HelpDesk.lnk")));
             Assert.Null(Value(@"SOFTWARE\torneTec\ControlDesk", "InstallDir"));
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\torneTec\DSCAN API", false);
+        }
+
+        [Fact]
+        public void SystemDeskModelCompareAndTargetLinkFunctionsConfigureAndRemoveTheProducts()
+        {
+            string products = @"SOFTWARE\torneTec\";
+            string instances = @"SOFTWARE\torneTec\InstallationInformation\InstallationInstances\";
+            string uninstall = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0C7E2B55-1A9D-4E3C-8F26-7B4D1E9A6C39}";
+            Globals.Properties.AddProperty("CommonAppDataFolder", Path.Combine(m_root, "ProgramData"));
+            Globals.Properties.AddProperty("MsiSearchPath", Path.Combine(m_root, "Set") + Path.DirectorySeparatorChar);
+            Globals.Properties.AddProperty("MAINPRODUCTCODE", "{5D2C8A41-7E3B-4F69-B1A2-9C4E7D3F2B12}");
+            Directory.CreateDirectory(Path.Combine(m_root, "Set", "SQLServer"));
+            File.Copy(Path.Combine(Environment.GetEnvironmentVariable("windir"), "System32", "cmd.exe"), Path.Combine(m_root, "Set", "SQLServer", "setup.exe"));
+            File.Delete(HostCalls);
+            string skv = Path.Combine(m_root, "ProgramData", "torneTec", "SystemDesk", "5.3", "SystemDesk.skv");
+            try
+            {
+                Run("InstallSQLServer", "");
+                Run("SDCreateSKVFile", "5.3");
+                Run("ConfigureSystemDeskStandard", "install ver=5.3");
+                Run("CheckSDInstalled", "");
+                Run("ConfigurePredefinedInstallationSetInfo", "un=SystemDesk sbn=77 ver=5.3");
+                Run("ConfigurePredefinedInstallationSetInfoDSOffSim", "sbn=77 ver=5.3 install");
+                Run("ConfigureOfflineSimulator", "install ver=5.3");
+                Run("CheckOldMOC", "");
+                Run("ConfigureModelCompare", "install;version=3.2;bitsize=64");
+                Run("ConfigureTargetLink", "install;version=6.1;bitsize=64;blockset=1");
+                Run("ConfigurePredefinedInstallationSetInfo", "un=TargetLink;sbn=78;ver=6.1");
+                Run("ConfigureDataDictionaryManager", "install");
+
+                Assert.Contains("setup.exe /Q /IACCEPTSQLSERVERLICENSETERMS /ACTION=Install /FEATURES=SQLENGINE /INSTANCENAME=SYSTEMDESK", File.ReadAllText(HostCalls));
+                Assert.Contains("Version=5.3", File.ReadAllText(skv));
+                Assert.Equal("Standard", Value(products + @"SystemDesk\5.3", "Edition"));
+                Assert.Equal("1", Globals.Properties.GetProperty("_BsSDIsInstalled"));
+                Assert.Equal("77", Value(instances + "SystemDesk 5.3", "SetupBuildNumber"));
+                Assert.Equal("77", Value(instances + "DSOffSim 5.3", "SetupBuildNumber"));
+                Assert.NotNull(Value(products + @"Offline Simulator\5.3", "InstallDir"));
+                Assert.Equal("64", Value(products + @"ModelCompare\3.2", "BitSize"));
+                Assert.Equal("6.1", Value(products + @"TargetLink\Blockset 6.1(2)", "Version"));
+                Assert.Equal("78", Value(instances + "TargetLink 6.1", "SetupBuildNumber"));
+                Assert.NotNull(Value(products + "Data Dictionary Manager", "InstallDir"));
+
+                using (RegistryKey other = Registry.LocalMachine.CreateSubKey(uninstall))
+                {
+                    other.SetValue("DisplayName", "torneTec ModelCompare 2.9");
+                }
+                Assert.Contains("torneTec ModelCompare 2.9", Fail("CheckOldMOC", ""));
+
+                Run("ConfigureDataDictionaryManager", "remove");
+                Run("ConfigureTargetLink", "remove;version=6.1;bitsize=64;blockset=1");
+                Run("ConfigureModelCompare", "remove;version=3.2;bitsize=64");
+                Run("ConfigureOfflineSimulator", "remove ver=5.3");
+                Run("ConfigurePredefinedInstallationSetInfoDSOffSim", "sbn=77 ver=5.3 remove");
+                Run("ConfigureSystemDeskStandard", "remove ver=5.3");
+                Run("CheckSDInstalled", "");
+                Run("SDRemoveSKVFile", "5.3");
+
+                Assert.Null(Value(products + "Data Dictionary Manager", "InstallDir"));
+                Assert.Null(Value(products + @"TargetLink\Blockset 6.1(2)", "Version"));
+                Assert.Null(Value(products + @"ModelCompare\3.2", "BitSize"));
+                Assert.Null(Value(products + @"Offline Simulator\5.3", "InstallDir"));
+                Assert.Null(Value(instances + "DSOffSim 5.3", "SetupBuildNumber"));
+                Assert.Null(Value(products + @"SystemDesk\5.3", "Edition"));
+                Assert.Equal("0", Globals.Properties.GetProperty("_BsSDIsInstalled"));
+                Assert.False(Directory.Exists(Path.GetDirectoryName(skv)));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall, false);
+                Registry.LocalMachine.DeleteSubKeyTree(instances + "SystemDesk 5.3", false);
+                Registry.LocalMachine.DeleteSubKeyTree(instances + "TargetLink 6.1", false);
+            }
         }
     }
 }
