@@ -238,5 +238,65 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 Registry.LocalMachine.DeleteSubKeyTree(instances + "TargetLink 6.1", false);
             }
         }
+
+        [Fact]
+        public void AutomationDeskFunctionsConfigureAndRemoveTheProduct()
+        {
+            string product = @"SOFTWARE\torneTec\AutomationDesk";
+            string python = @"SOFTWARE\Python\PythonCore\2.7\InstallPath";
+            string doors = @"SOFTWARE\Telelogic\DOORS\9.6\Config";
+            string pythonFolder = Path.Combine(m_root, "Python27");
+            Directory.CreateDirectory(pythonFolder);
+            File.Copy(Path.Combine(Environment.GetEnvironmentVariable("windir"), "System32", "cmd.exe"), Path.Combine(pythonFolder, "python.exe"));
+            string script = Path.Combine(m_root, "configure.py");
+            File.WriteAllText(script, "pass\n");
+            string obsolete = Path.Combine(m_root, "obsolete.txt");
+            File.WriteAllText(obsolete, "");
+            File.SetAttributes(obsolete, FileAttributes.ReadOnly);
+            Directory.CreateDirectory(Path.Combine(Target, "InstallationSet"));
+            string menu = Menu("AutomationDesk", "6.4");
+            File.Delete(HostCalls);
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(python))
+                {
+                    key.SetValue("", pythonFolder);
+                }
+
+                Run("AutomationDesk", "ConfigureInstall");
+                Run("AutomationDesk", "CreateMaintenanceShortcut;ver=6.4");
+                Run("AUDCreateShortcuts", "ver=6.4");
+                Run("AutomationDesk", "CallPythonFiles;pyFile=" + script);
+                Run("AUDDeleteFile", obsolete);
+                Run("AUDConnectAndSync", "DeleteInstallationSetDir");
+                Assert.Equal("No DOORS installation found.", Fail("AUDConnectAndSync", "CheckDoors"));
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(doors))
+                {
+                    key.SetValue("INSTALLDIR", Path.Combine(m_root, "DOORS"));
+                }
+                Run("AUDConnectAndSync", "CheckDoors");
+
+                Assert.Equal(Target + Path.DirectorySeparatorChar, Value(product, "InstallDir"));
+                Assert.True(File.Exists(Path.Combine(menu, "Setup AutomationDesk 6.4.lnk")));
+                Assert.True(File.Exists(Path.Combine(menu, "AutomationDesk 6.4.lnk")));
+                Assert.Contains("python.exe " + script, File.ReadAllText(HostCalls));
+                Assert.False(File.Exists(script));
+                Assert.False(File.Exists(obsolete));
+                Assert.False(Directory.Exists(Path.Combine(Target, "InstallationSet")));
+                Assert.Equal(Path.Combine(m_root, "DOORS"), Globals.Properties.GetProperty("DSTARGETDIR"));
+
+                Run("AutomationDesk", "RemoveMaintenanceShortcut;ver=6.4");
+                Run("AUDRemoveShortcuts", "ver=6.4");
+                Run("AutomationDesk", "ConfigureRemove");
+
+                Assert.False(Directory.Exists(menu));
+                Assert.Null(Value(product, "InstallDir"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Python", false);
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Telelogic", false);
+            }
+        }
     }
 }
