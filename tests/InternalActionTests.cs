@@ -298,5 +298,55 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Telelogic", false);
             }
         }
+
+        [Fact]
+        public void ConfigurationDeskAndFlashToolFunctionsRegisterTheProducts()
+        {
+            string product = @"SOFTWARE\torneTec\ConfigurationDesk\7.1";
+            string progId = "torneTec.ECUFlashProgrammingTool.Project";
+            try
+            {
+                Run("ConfigureConfigurationDesk", "7.1");
+                Run("ECUFlashProgrammingToolCreateFileAssociations", "targetdir=" + Target);
+
+                Assert.Equal(Target + Path.DirectorySeparatorChar, Value(product, "InstallDir"));
+                using (RegistryKey extension = Registry.ClassesRoot.OpenSubKey(".efp"))
+                using (RegistryKey command = Registry.ClassesRoot.OpenSubKey(progId + @"\shell\open\command"))
+                {
+                    Assert.Equal(progId, extension.GetValue(""));
+                    Assert.Equal("\"" + Target + "\\ECUFlashProgrammingTool.exe\" \"%1\"", command.GetValue(""));
+                }
+
+                Globals.Properties.AddProperty("_BsUninstall", "1");
+                Run("ConfigureConfigurationDesk", "7.1");
+
+                Assert.Null(Value(product, "InstallDir"));
+            }
+            finally
+            {
+                Registry.ClassesRoot.DeleteSubKeyTree(".efp", false);
+                Registry.ClassesRoot.DeleteSubKeyTree(progId, false);
+            }
+        }
+
+        [Theory]
+        [InlineData("RCPHIL", "MasterSetupReg;release=2026-A", "No parameter programFolder issued.")]
+        [InlineData("XILAPI", "ConfigureImplementationManifest", "No parameter file issued.")]
+        [InlineData("RTTConfigureRtt", "x64", "No parameter ver issued.")]
+        [InlineData("ControlDeskNGInstallDSCANApi", "ver=3.0", "No parameter filename issued.")]
+        [InlineData("ConfigureControlDeskNG", "install;remove", "Only one of -install, -modify, -repair or -remove must be specified as parameter.")]
+        [InlineData("ConfigurePredefinedInstallationSetInfo", "un=SystemDesk ver=5.3", "Missing parameter setup build number.")]
+        [InlineData("ConfigureOfflineSimulator", "install", "No Offline Simulator version specified.")]
+        [InlineData("ConfigureModelCompare", "version=3.2;bitsize=64", "Neither install nor remove have been specified as valid command.")]
+        [InlineData("ConfigureTargetLink", "install;version=6.1;bitsize=64", "No parameter blockset issued.")]
+        [InlineData("SDCreateSKVFile", "", "No arguments given. Action will not be executed.")]
+        [InlineData("AutomationDesk", "CallPythonFiles", "No parameter pyFile issued.")]
+        [InlineData("AUDConnectAndSync", "", "Don't call action with FalseActionArgument.")]
+        [InlineData("ECUFlashProgrammingToolCreateFileAssociations", "", "No parameter targetdir issued.")]
+        public void MissingArgumentGivesTheBranchError(string function, string arguments, string error)
+        {
+            Assert.Equal(error, Fail(function, arguments));
+            Assert.Equal(-10000, ErrorState.InternalBSActionStoreErrorLevel_5);
+        }
     }
 }
