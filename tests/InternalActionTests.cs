@@ -81,7 +81,16 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             string manifest = Path.Combine(m_root, "Manifest.xml");
             File.WriteAllText(manifest, "<Implementation Path=\"[DSTARGETDIR]XIL\"><Keep>[UNKNOWN]</Keep></Implementation>");
 
+            string programFolder = Path.Combine(m_root, "Menu", "torneTec HIL");
+            Directory.CreateDirectory(Path.Combine(programFolder, "MotionDesk 4.2"));
+            foreach (string folder in new[] { "ASM", "MotionDesk", "Bypass", Path.Combine("ConfigurationDesk", "Configuration"), Path.Combine("ConfigurationDesk", "Implementation") })
+            {
+                Directory.CreateDirectory(Path.Combine(Target, folder));
+            }
+            Globals.Properties.AddProperty("CUSTOMOBJECTS", Path.Combine(m_root, "CustomObjects"));
+
             Run("RCPHIL", "CreateConfigWorkDir");
+            Run("RCPHIL", "CreateCustomObjectsDir");
             Run("RCPHIL", "SetEnvironment");
             Run("RCPHIL", "MasterSetupReg;programFolder=torneTec HIL;release=2026-A");
             Run("XILAPI", "ConfigureImplementationManifest;file=" + manifest);
@@ -97,19 +106,36 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.Equal("<Implementation Path=\"" + target + "XIL\"><Keep>[UNKNOWN]</Keep></Implementation>", File.ReadAllText(manifest));
             Assert.True(File.Exists(Path.Combine(Menu("HIL API", "2026-A"), "Setup HIL API 2026-A.lnk")));
             Assert.Equal(target, Value(rtt, "InstallDir"));
+            Assert.True(Directory.Exists(Path.Combine(m_root, "CustomObjects")));
 
             Run("RemoveHILAPIMaintenanceShortcut", "ver=2026-A");
             Run("RTTCleanupRtt", "ver=5.1;x64");
+            Run("RCPHIL", "DeleteMotionDeskShortcuts;release=2026-A;version=4.2");
+            Assert.False(Directory.Exists(Path.Combine(programFolder, "MotionDesk 4.2")));
+            Run("RCPHIL", "CleanupShortcuts;release=2026-A");
+            Run("RCPHIL", "DeactivateTornetecSet");
+            Assert.Null(Value(masterSetup, "ActiveSet"));
             Run("RCPHIL", "RemoveMasterSetupReg;release=2026-A");
             Run("RCPHIL", "RemoveWellKnownPaths");
-            Run("RCPHIL", "CleanUpUninstall");
+            foreach (string cleanUp in new[] { "CleanUpASM", "CleanUpMotionDesk", "CleanUpBypass", "CleanUpCFGCFG", "CleanUpCFGImpl", "CleanUpUninstall" })
+            {
+                Run("RCPHIL", cleanUp);
+            }
 
             Assert.False(Directory.Exists(Menu("HIL API", "2026-A")));
             Assert.Null(Value(rtt, "InstallDir"));
-            Assert.Null(Value(masterSetup, "ActiveSet"));
             Assert.Null(Value(EnvironmentKey, "TORNETEC_ROOT"));
             Assert.DoesNotContain(target, (string)Value(EnvironmentKey, "Path") ?? "");
+            Assert.False(Directory.Exists(programFolder));
+            Assert.Null(Value(masterSetup + @"\Target", "torneTecPath"));
             Assert.False(Directory.Exists(Target));
+
+            // a set of the second instance gets the folder name of its instance
+            Globals.Properties.AddProperty("MAINPRODUCTCODE", "{5D2C8A41-7E3B-4F69-B1A2-9C4E7D3F2B12}");
+            Globals.Properties.AddProperty("DSTARGETDIR", Path.Combine(m_root, "Sample (2)"));
+            Globals.Properties.AddProperty("UIINSTANCE", " (2)");
+            Run("RCPHIL", "ReplacePath");
+            Assert.Equal(Path.Combine(m_root, "Sample Set2"), Globals.Properties.GetProperty("DSTARGETDIR"));
         }
 
         [Fact]
