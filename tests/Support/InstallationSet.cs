@@ -54,7 +54,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// <param name="folder">the folder, created if needed</param>
         /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
-        public static InstallationSet Write(string folder, string secondPackageResult = null)
+        /// <param name="packageCLicence">the licence ("name,version") that package C needs, or null</param>
+        public static InstallationSet Write(string folder, string secondPackageResult = null, string packageCLicence = null)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
@@ -74,7 +75,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "SAMPLEPRE;1", "", "", 0, 0, 1, 1);
                 Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "SAMPLEPOST;1", "", "", 0, 1, 10, 1);
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
-                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml()));
+                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(packageCLicence)));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
             }
 
@@ -95,14 +96,15 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
         /// <summary>
         /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
-        /// child C, and package B.
+        /// child C (needing the given licence, if any), and package B.
         /// </summary>
-        private static string PackageTreeXml()
+        private static string PackageTreeXml(string packageCLicence)
         {
             return "<PackageTree Name=\"" + DisplayName + "\">" +
                 "<Package GUID=\"" + PackageA + "\" Name=\"PackageA\" UIName=\"Package A\" UIDescription=\"The main part\">" +
                 "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" /></Package>" +
-                "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\" />" +
+                "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\">" +
+                (packageCLicence == null ? "" : "<LicenseInformation>" + packageCLicence + "</LicenseInformation>") + "</Package>" +
                 "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\" />" +
                 "<TopLevelPackage GUID=\"" + PackageA + "\" /><TopLevelPackage GUID=\"" + PackageB + "\" />" +
                 "</PackageTree>";
