@@ -120,6 +120,19 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         }
 
         /// <summary>
+        /// The licence server page opens the stored key folder again: the refused key file stops it.
+        /// </summary>
+        [Fact]
+        public void LicenceServerPageRefusesStoredKeyFolder()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "Keys.dsp"), "key file");
+            Globals.Properties.AddProperty("_BsTemp_LicenseDir", m_Folder);
+
+            string result;
+            Assert.Throws<DataStores.Exceptions.KeyStoreInitializationException>(() => Show("GetLicenseServerDialog", out result));
+        }
+
+        /// <summary>
         /// Without LICENSEFILE (and, on the Skip page, without LICENSEFILE_SKIPPED) the silent
         /// run cancels; on the Skip page a refused key file cancels too.
         /// </summary>
