@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
-using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.DataStores;
 using torneTec.SetupGen.Bootstrapper.ErrorStates;
 using torneTec.SetupGen.Bootstrapper.Tests.Support;
@@ -18,16 +17,10 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
     public class LicenceTests : IDisposable
     {
         private readonly string m_Folder;
-        private readonly bool m_NoGui;
 
         public LicenceTests()
         {
-            if (!CmdLineOptions.IsInitialized)
-            {
-                CmdLineOptions.ParseCommandLine(new[] { "--install", "--nogui", "--load", "Setup.ini" }, false);
-            }
-            m_NoGui = CmdLineOptions.ClOptions.NoGui;
-            CmdLineOptions.ClOptions.NoGui = true;
+            CommandLine.Parse("--install", "--nogui", "--load", "Setup.ini");
             ErrorState.PreMsiErrorLevel_3 = 0;
             ErrorState.GuiMsiErrorLevel_6 = 0;
 
@@ -52,14 +45,13 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             UIActionStore.CanCopySelectionStateFromFeature = false;
             ErrorState.PreMsiErrorLevel_3 = 0;
             ErrorState.GuiMsiErrorLevel_6 = 0;
-            CmdLineOptions.ClOptions.NoGui = m_NoGui;
             Directory.Delete(m_Folder, true);
         }
 
         /// <summary>
-        /// A key folder, a Keys.dsp file and a zip holding keys.dsp all lead to the key file,
-        /// which is refused; a zip without keys.dsp, another file or a missing path never get
-        /// there. The page cancels and the licensed feature stays off.
+        /// A key folder, a Keys.dsp file and a zip holding keys.dsp (unpacked first) name a key
+        /// folder whose key file is refused; a zip without keys.dsp, another file or a missing
+        /// path name none. The page cancels and the licensed feature stays off.
         /// </summary>
         [Theory]
         [InlineData("folder")]
