@@ -31,6 +31,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         private static void Init(InstallationSet set)
         {
             string searchPath = set.Folder + Path.DirectorySeparatorChar;
+            Globals.ClearGlobals();
             Globals.Properties.AddProperty("MsiSearchPath", searchPath);
             Globals.InitFromMsiFiles(searchPath);
         }
@@ -41,7 +42,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             InProcess.Start();
             string root = InProcess.NewFolder();
             string target = Path.Combine(root, "Target");
-            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null,
+            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null,
                 Internal("MakeData", "", "General", "CreateFolder;folder=" + Path.Combine(target, "Data"), true, 20),
                 Internal("SkipData", "[_BsUninstall]==1", "General", "CreateFolder;folder=" + Path.Combine(target, "Skipped"), true, 21),
                 Internal("SetVersion", "", "SetDefaultProperty", "property=SAMPLEVERSION;value=[CP_SampleProperty]", true, 22),
@@ -81,7 +82,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         {
             InProcess.Start();
             string root = InProcess.NewFolder();
-            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null,
+            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null,
                 Internal("Failing", "", "General", generalArguments, vital, 20),
                 Internal("SetAfter", "", "SetDefaultProperty", "property=SAMPLEAFTER;value=1", true, 21));
             Init(set);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 
 namespace torneTec.SetupGen.Bootstrapper.Tests.Support
@@ -8,16 +7,13 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// <summary>
     /// The state the program sets up before it runs actions, for tests that call its classes
     /// in-process: the command line of an unattended install and the (hidden) background window,
-    /// both once per test run, as the program does once per run.
+    /// which the program shows once per run.
     /// </summary>
     internal static class InProcess
     {
         public static void Start()
         {
-            if (!CmdLineOptions.IsInitialized)
-            {
-                CmdLineOptions.ParseCommandLine(new[] { "--install", "--nogui", "--all" }, false);
-            }
+            CommandLine.Parse("--install", "--nogui", "--all");
             if (BackgroundWindow.backgroundForm == null)
             {
                 BackgroundWindow.ShowBackgroundWindow();

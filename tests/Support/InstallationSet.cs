@@ -54,8 +54,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// <param name="folder">the folder, created if needed</param>
         /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
+        /// <param name="packageCLicence">the licence ("name,version") that package C needs, or null</param>
         /// <param name="actions">further CT_BS_Action rows of the main package, each with the 11 columns of the table</param>
-        public static InstallationSet Write(string folder, string secondPackageResult = null, params object[][] actions)
+        public static InstallationSet Write(string folder, string secondPackageResult = null, string packageCLicence = null, params object[][] actions)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
@@ -79,7 +80,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                     Insert(db, "CT_BS_Action", action);
                 }
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
-                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml()));
+                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(packageCLicence)));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
             }
 
@@ -100,14 +101,15 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
         /// <summary>
         /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
-        /// child C, and package B.
+        /// child C (needing the given licence, if any), and package B.
         /// </summary>
-        private static string PackageTreeXml()
+        private static string PackageTreeXml(string packageCLicence)
         {
             return "<PackageTree Name=\"" + DisplayName + "\">" +
                 "<Package GUID=\"" + PackageA + "\" Name=\"PackageA\" UIName=\"Package A\" UIDescription=\"The main part\">" +
                 "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" /></Package>" +
-                "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\" />" +
+                "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\">" +
+                (packageCLicence == null ? "" : "<LicenseInformation>" + packageCLicence + "</LicenseInformation>") + "</Package>" +
                 "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\" />" +
                 "<TopLevelPackage GUID=\"" + PackageA + "\" /><TopLevelPackage GUID=\"" + PackageB + "\" />" +
                 "</PackageTree>";
