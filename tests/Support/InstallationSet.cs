@@ -13,7 +13,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// Main.msi (install sequence 1) carries the features of packages A and C, the actions, the
     /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
     /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
-    /// carry the instance transforms "_Set 1" to "_Set 3".
+    /// carry the instance transforms "_Set 1" to "_Set 3". SetupInfo.xml names the MATLABs the set
+    /// supports: 64-bit only, 9.0 at least, MATLAB 9.5.0 (R2018b) directly.
     /// </remarks>
     internal sealed class InstallationSet
     {
@@ -27,6 +28,10 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         public static readonly Guid PackageA = new Guid("3B8D2F4E-9A1C-4E67-8B25-D4C7E1F9A2B3");
         public static readonly Guid PackageB = new Guid("7C1E5A9D-2B4F-4D83-9E61-A3B8C5D2F7E4");
         public static readonly Guid PackageC = new Guid("E4A7C2B9-5D3E-4F16-A8C9-1B6D4E7F3A25");
+
+        /// <summary>The package whose state the MATLAB integration follows (a top-level package of Main.msi).</summary>
+        public static readonly Guid MatlabIntegrationPackage = new Guid("9F2C6B1D-3E8A-4C57-B4D1-6A2E8F5C3B71");
+        public const string MatlabIntegrationFeature = "GBL_MATLAB_Integration";
 
         private InstallationSet(string folder)
         {
@@ -54,7 +59,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// <param name="folder">the folder, created if needed</param>
         /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
-        public static InstallationSet Write(string folder, string secondPackageResult = null)
+        /// <param name="matlabIntegration">true to add the package GBL_MATLAB_Integration</param>
+        public static InstallationSet Write(string folder, string secondPackageResult = null, bool matlabIntegration = false)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
@@ -63,7 +69,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             {
                 WriteProperties(db, MainProductCode, MainUpgradeCode, null);
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
-                WriteFeatures(db, PackageA, 1000, PackageC, 500);
+                WriteFeatures(db, matlabIntegration ? new object[] { PackageA, 1000, PackageC, 500, MatlabIntegrationPackage, 100 }
+                    : new object[] { PackageA, 1000, PackageC, 500 });
                 WriteInfo(db, 1);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
@@ -74,7 +81,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "SAMPLEPRE;1", "", "", 0, 0, 1, 1);
                 Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "SAMPLEPOST;1", "", "", 0, 1, 10, 1);
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
-                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml()));
+                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(matlabIntegration)));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
             }
 
@@ -89,23 +96,30 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             File.WriteAllText(Path.Combine(folder, "SetupInfo.xml"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
                 "<SetupInfo ReleaseVersion=\"2026-A\" DefaultTargetDir=\"[%ProgramFiles]\\torneTec\\Sample\" MainProductCode=\"" + MainProductCode + "\"" +
-                " DisplayName=\"" + DisplayName + "\" Subtitle=\"Sample set\" MsiPlatform=\"x64\" PreRelease=\"false\" />\n");
+                " DisplayName=\"" + DisplayName + "\" Subtitle=\"Sample set\" MsiPlatform=\"x64\" PreRelease=\"false\">\n" +
+                "  <SupportedMatlab MatlabBitSize=\"64\" LeastSupportedMatlabVersion64=\"9.0\" />\n" +
+                "  <Version MatlabVersion=\"9.5.0\" Native64Bit=\"true\" />\n" +
+                "</SetupInfo>\n");
             return set;
         }
 
         /// <summary>
         /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
-        /// child C, and package B.
+        /// child C, and package B (and the MATLAB integration package).
         /// </summary>
-        private static string PackageTreeXml()
+        private static string PackageTreeXml(bool matlabIntegration)
         {
+            string matlabPackage = matlabIntegration
+                ? "<Package GUID=\"" + MatlabIntegrationPackage + "\" Name=\"" + MatlabIntegrationFeature + "\" UIName=\"MATLAB integration\" UIDescription=\"Integrates with MATLAB\" />" +
+                  "<TopLevelPackage GUID=\"" + MatlabIntegrationPackage + "\" />"
+                : "";
             return "<PackageTree Name=\"" + DisplayName + "\">" +
                 "<Package GUID=\"" + PackageA + "\" Name=\"PackageA\" UIName=\"Package A\" UIDescription=\"The main part\">" +
                 "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" /></Package>" +
                 "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\" />" +
                 "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\" />" +
                 "<TopLevelPackage GUID=\"" + PackageA + "\" /><TopLevelPackage GUID=\"" + PackageB + "\" />" +
-                "</PackageTree>";
+                matlabPackage + "</PackageTree>";
         }
 
         private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult)

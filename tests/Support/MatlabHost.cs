@@ -36,5 +36,15 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             }
             return folder;
         }
+
+        /// <summary>
+        /// Removes the registration of a MATLAB made by Create.
+        /// </summary>
+        /// <param name="version">Version as given to Create.</param>
+        public static void Unregister(string version)
+        {
+            string[] parts = version.Split('.');
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\MathWorks\MATLAB\" + parts[0] + "." + parts[1], false);
+        }
     }
 }
