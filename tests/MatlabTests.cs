@@ -33,16 +33,11 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         private readonly string m_Root = Path.Combine(Path.GetTempPath(), "MatlabTests-" + Guid.NewGuid().ToString("N"));
         private readonly string m_TargetDir;
         private readonly List<string> m_Registered = new List<string>();
-        private readonly bool m_NoGui;
 
         public MatlabTests()
         {
-            if (!CmdLineOptions.IsInitialized)
-            {
-                CmdLineOptions.ParseCommandLine(new[] { "--install" }, false);
-            }
-            m_NoGui = CmdLineOptions.ClOptions.NoGui;
             InstallationSet set = InstallationSet.Write(Path.Combine(m_Root, "set"), null, true);
+            CommandLine.Parse("--install", "--msisearchpath", set.Folder);
             m_TargetDir = Path.Combine(m_Root, "target");
 
             Globals.ClearGlobals();
@@ -73,7 +68,6 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 BackgroundWindow.backgroundForm.Dispose();
                 BackgroundWindow.backgroundForm = null;
             }
-            CmdLineOptions.ClOptions.NoGui = m_NoGui;
             ErrorState.InternalBSActionStoreErrorLevel_5 = 0;
             Globals.ClearGlobals();
             Directory.Delete(m_Root, true);
