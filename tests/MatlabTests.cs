@@ -68,6 +68,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 BackgroundWindow.backgroundForm.Dispose();
                 BackgroundWindow.backgroundForm = null;
             }
+            ErrorState.PreMsiErrorLevel_3 = 0;
             ErrorState.InternalBSActionStoreErrorLevel_5 = 0;
             Globals.ClearGlobals();
             Directory.Delete(m_Root, true);
@@ -111,28 +112,10 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             string unlisted = AddMatlab(Unlisted, "R2017b", true);
             AddMatlab(Bit32, "R2016a", false);
             AddMatlab(TooOld, "R2015b", true);
-            CmdLineOptions.ClOptions.NoGui = false;
-            BackgroundWindow.ShowBackgroundWindow();
             UIActionStore store = new UIActionStore();
-            string[] rows = null;
-            using (Timer timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    TornetecAskMatlabVersionsDialog dialog = Application.OpenForms.OfType<TornetecAskMatlabVersionsDialog>().FirstOrDefault();
-                    if (dialog != null && dialog.Visible)
-                    {
-                        timer.Stop();
-                        rows = Find<MatlabIntegrationControl>(dialog, null).MatlabIntegrationData
-                            .Select(row => row.MlRelease + " " + row.Select + " " + row.MatlabRoot).ToArray();
-                        Find<Button>(dialog, "btnNext").PerformClick();
-                    }
-                };
-                timer.Start();
-                string result;
-                Assert.Equal(UIAction.UIActionResult.Next, store.Actions["AskMatlabSupportDialog"].ShowWithArgs(out result, null));
-                Assert.Equal(UIAction.UIActionResult.Next, store.Actions["AskPreferredMatlabSupportDialog"].ShowWithArgs(out result, null));
-            }
+            string[] rows = ShowSelectionDialog(store);
+            string result;
+            Assert.Equal(UIAction.UIActionResult.Next, store.Actions["AskPreferredMatlabSupportDialog"].ShowWithArgs(out result, null));
 
             // the 32-bit MATLAB (64-bit set) and the one older than 9.0 are not listed; the one
             // SetupInfo.xml names is checked
@@ -181,6 +164,39 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         }
 
         [Fact]
+        public void ConfigureMatlabHooksAnUnlistedMatlabTheUserChose()
+        {
+            AddMatlab(Supported, "R2018b", true);
+            string unlisted = AddMatlab(Unlisted, "R2017b", true);
+            Globals.Properties.AddProperty("_BsMatlabSets", ";" + unlisted + ";");
+            CmdLineOptions.ClOptions.NoGui = true;
+            BackgroundWindow.ShowBackgroundWindow();
+            string result;
+            new UIActionStore().Actions["AskMatlabSupportDialog"].ShowWithArgs(out result, null);
+            Globals.Features.GetFeature(InstallationSet.MatlabIntegrationFeature).NewSelectionState = true;
+
+            InternalBsActionStore.ExecuteFunction("ConfigureMatlab", string.Empty, out result);
+
+            Assert.True(File.Exists(Hook(unlisted)));
+        }
+
+        [Theory]
+        [InlineData(true, 0)]
+        [InlineData(false, -100)]
+        public void SilentMatlabPathMustBeAnExistingFolder(bool exists, int errorLevel)
+        {
+            string root = exists ? AddMatlab(Supported, "R2018b", true) : Path.Combine(m_Root, "MATLAB", "none");
+            Globals.Properties.AddProperty("MATLABPATH", root);
+            CmdLineOptions.ClOptions.NoGui = true;
+            BackgroundWindow.ShowBackgroundWindow();
+            string result;
+
+            Assert.Equal(UIAction.UIActionResult.Next, new UIActionStore().Actions["GetMATLABPathDialog"].ShowWithArgs(out result, null));
+            Assert.Equal(errorLevel, ErrorState.PreMsiErrorLevel_3);
+            Assert.Equal(root, Globals.Properties.GetProperty("MATLABPATH"));
+        }
+
+        [Fact]
         public void CorruptIntegrationFileIsStartedAfresh()
         {
             string supported = AddMatlab(Supported, "R2018b", true);
@@ -192,6 +208,54 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
 
             Assert.Equal(0, ErrorState.InternalBSActionStoreErrorLevel_5);
             Assert.Equal(new[] { supported }, Globals.MATLABStore.matlabIntegrationInfo.GetMatlabInstallations(Globals.MATLABStore.PlatformFilterMatlab));
+        }
+
+        [Fact]
+        public void SelectionDialogOfAModifyRunShowsTheSavedIntegration()
+        {
+            string supported = AddMatlab(Supported, "R2018b", true);
+            string unlisted = AddMatlab(Unlisted, "R2017b", true);
+            MatlabIntegrationInfoShim saved = new MatlabIntegrationInfoShim();
+            saved.Initialize();
+            saved.AddMatlabInstallation(unlisted);
+            saved.SetIntegrated(m_TargetDir, unlisted);
+            saved.SaveChanges();
+            Globals.Properties.AddProperty("_BsInstall", "0");
+            Globals.Properties.AddProperty("_BsModify", "1");
+
+            string[] rows = ShowSelectionDialog(new UIActionStore());
+
+            Assert.Equal(new[] { "R2018b (64-bit) False " + supported, "R2017b (64-bit) True " + unlisted }, rows);
+            Assert.Equal(";" + unlisted + ";", Globals.Properties.GetProperty("_BsMatlabSets"));
+        }
+
+        /// <summary>
+        /// Runs the UI action AskMatlabSupportDialog with its dialog shown and leaves it by Next.
+        /// </summary>
+        /// <returns>the rows the dialog lists: release, checked, MATLAB root</returns>
+        private static string[] ShowSelectionDialog(UIActionStore store)
+        {
+            CmdLineOptions.ClOptions.NoGui = false;
+            BackgroundWindow.ShowBackgroundWindow();
+            string[] rows = null;
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    TornetecAskMatlabVersionsDialog dialog = Application.OpenForms.OfType<TornetecAskMatlabVersionsDialog>().FirstOrDefault();
+                    if (dialog != null && dialog.Visible)
+                    {
+                        timer.Stop();
+                        rows = Find<MatlabIntegrationControl>(dialog, null).MatlabIntegrationData
+                            .Select(row => row.MlRelease + " " + row.Select + " " + row.MatlabRoot).ToArray();
+                        Find<Button>(dialog, "btnNext").PerformClick();
+                    }
+                };
+                timer.Start();
+                string result;
+                Assert.Equal(UIAction.UIActionResult.Next, store.Actions["AskMatlabSupportDialog"].ShowWithArgs(out result, null));
+            }
+            return rows;
         }
 
         /// <summary>
