@@ -20,6 +20,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
     /// MATLAB integration: the start-up search for the install-service assembly, the MATLAB
     /// selection dialog and the ConfigureMatlab action, in-process against stand-in MATLABs and an
     /// installation set whose SetupInfo.xml supports 64-bit MATLABs from 9.0 on and 9.5.0 directly.
+    /// MatlabStore reads SetupInfo.xml once per process (static constructor): every installation
+    /// set of the tests names the same MATLABs, so whichever test touches it first, it reads these.
     /// </summary>
     public class MatlabTests : IDisposable
     {
@@ -36,7 +38,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
 
         public MatlabTests()
         {
-            InstallationSet set = InstallationSet.Write(Path.Combine(m_Root, "set"), null, true);
+            InstallationSet set = InstallationSet.Write(Path.Combine(m_Root, "set"), matlabIntegration: true);
             CommandLine.Parse("--install", "--msisearchpath", set.Folder);
             m_TargetDir = Path.Combine(m_Root, "target");
 
@@ -229,33 +231,65 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.Equal(";" + unlisted + ";", Globals.Properties.GetProperty("_BsMatlabSets"));
         }
 
+        [Fact]
+        public void PreferredMatlabIsAskedAmongSeveralChosenOnes()
+        {
+            string supported = AddMatlab(Supported, "R2018b", true);
+            string unlisted = AddMatlab(Unlisted, "R2017b", true);
+            Globals.Properties.AddProperty("_BsMatlabSets", ";" + unlisted + ";" + supported + ";");
+            string[] items = null;
+
+            ShowDialog<TornetecAskPreferredMatlabVersionsDialog>(new UIActionStore(), "AskPreferredMatlabSupportDialog", dialog =>
+            {
+                ComboBox choice = Find<ComboBox>(dialog, "cbSelectMatlab");
+                items = choice.Items.Cast<string>().ToArray();
+                choice.SelectedIndex = 1;
+            });
+
+            Assert.Equal(new[] { "MATLAB R2018b (64-bit) (9.5.0)", "MATLAB R2017b (64-bit) (9.3)" }, items);
+            Assert.Equal(unlisted, Globals.Properties.GetProperty("PREFERREDMATLAB"));
+            Assert.Equal("9.3", Globals.Properties.GetProperty("PREFERREDMATLABVERSION"));
+        }
+
         /// <summary>
         /// Runs the UI action AskMatlabSupportDialog with its dialog shown and leaves it by Next.
         /// </summary>
         /// <returns>the rows the dialog lists: release, checked, MATLAB root</returns>
         private static string[] ShowSelectionDialog(UIActionStore store)
         {
+            string[] rows = null;
+            ShowDialog<TornetecAskMatlabVersionsDialog>(store, "AskMatlabSupportDialog", dialog =>
+            {
+                rows = Find<MatlabIntegrationControl>(dialog, null).MatlabIntegrationData
+                    .Select(row => row.MlRelease + " " + row.Select + " " + row.MatlabRoot).ToArray();
+            });
+            return rows;
+        }
+
+        /// <summary>
+        /// Runs a UI action with its dialog shown; once the dialog is up, hands it to
+        /// <paramref name="onShown"/> and then presses Next.
+        /// </summary>
+        private static void ShowDialog<TDialog>(UIActionStore store, string action, Action<TDialog> onShown) where TDialog : Form
+        {
             CmdLineOptions.ClOptions.NoGui = false;
             BackgroundWindow.ShowBackgroundWindow();
-            string[] rows = null;
             using (Timer timer = new Timer { Interval = 100 })
             {
                 timer.Tick += (sender, e) =>
                 {
-                    TornetecAskMatlabVersionsDialog dialog = Application.OpenForms.OfType<TornetecAskMatlabVersionsDialog>().FirstOrDefault();
+                    TDialog dialog = Application.OpenForms.OfType<TDialog>().FirstOrDefault();
                     if (dialog != null && dialog.Visible)
                     {
                         timer.Stop();
-                        rows = Find<MatlabIntegrationControl>(dialog, null).MatlabIntegrationData
-                            .Select(row => row.MlRelease + " " + row.Select + " " + row.MatlabRoot).ToArray();
+                        onShown(dialog);
                         Find<Button>(dialog, "btnNext").PerformClick();
                     }
                 };
                 timer.Start();
                 string result;
-                Assert.Equal(UIAction.UIActionResult.Next, store.Actions["AskMatlabSupportDialog"].ShowWithArgs(out result, null));
+                Assert.Equal(UIAction.UIActionResult.Next, store.Actions[action].ShowWithArgs(out result, null));
             }
-            return rows;
         }
 
         /// <summary>

@@ -59,8 +59,10 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// <param name="folder">the folder, created if needed</param>
         /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
+        /// <param name="packageCLicence">the licence ("name,version") that package C needs, or null</param>
         /// <param name="matlabIntegration">true to add the package GBL_MATLAB_Integration</param>
-        public static InstallationSet Write(string folder, string secondPackageResult = null, bool matlabIntegration = false)
+        public static InstallationSet Write(string folder, string secondPackageResult = null, string packageCLicence = null,
+            bool matlabIntegration = false)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
@@ -81,7 +83,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "SAMPLEPRE;1", "", "", 0, 0, 1, 1);
                 Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "SAMPLEPOST;1", "", "", 0, 1, 10, 1);
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
-                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(matlabIntegration)));
+                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(packageCLicence, matlabIntegration)));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
             }
 
@@ -105,9 +107,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
         /// <summary>
         /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
-        /// child C, and package B (and the MATLAB integration package).
+        /// child C (needing the given licence, if any), and package B (and the MATLAB integration package).
         /// </summary>
-        private static string PackageTreeXml(bool matlabIntegration)
+        private static string PackageTreeXml(string packageCLicence, bool matlabIntegration)
         {
             string matlabPackage = matlabIntegration
                 ? "<Package GUID=\"" + MatlabIntegrationPackage + "\" Name=\"" + MatlabIntegrationFeature + "\" UIName=\"MATLAB integration\" UIDescription=\"Integrates with MATLAB\" />" +
@@ -116,7 +118,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             return "<PackageTree Name=\"" + DisplayName + "\">" +
                 "<Package GUID=\"" + PackageA + "\" Name=\"PackageA\" UIName=\"Package A\" UIDescription=\"The main part\">" +
                 "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" /></Package>" +
-                "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\" />" +
+                "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\">" +
+                (packageCLicence == null ? "" : "<LicenseInformation>" + packageCLicence + "</LicenseInformation>") + "</Package>" +
                 "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\" />" +
                 "<TopLevelPackage GUID=\"" + PackageA + "\" /><TopLevelPackage GUID=\"" + PackageB + "\" />" +
                 matlabPackage + "</PackageTree>";
