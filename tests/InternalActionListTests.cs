@@ -42,7 +42,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             InProcess.Start();
             string root = InProcess.NewFolder();
             string target = Path.Combine(root, "Target");
-            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null,
+            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null, false,
                 Internal("MakeData", "", "General", "CreateFolder;folder=" + Path.Combine(target, "Data"), true, 20),
                 Internal("SkipData", "[_BsUninstall]==1", "General", "CreateFolder;folder=" + Path.Combine(target, "Skipped"), true, 21),
                 Internal("SetVersion", "", "SetDefaultProperty", "property=SAMPLEVERSION;value=[CP_SampleProperty]", true, 22),
@@ -82,7 +82,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         {
             InProcess.Start();
             string root = InProcess.NewFolder();
-            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null,
+            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null, false,
                 Internal("Failing", "", "General", generalArguments, vital, 20),
                 Internal("SetAfter", "", "SetDefaultProperty", "property=SAMPLEAFTER;value=1", true, 21));
             Init(set);

@@ -13,7 +13,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// Main.msi (install sequence 1) carries the features of packages A and C, the actions, the
     /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
     /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
-    /// carry the instance transforms "_Set 1" to "_Set 3".
+    /// carry the instance transforms "_Set 1" to "_Set 3". SetupInfo.xml names the MATLABs the set
+    /// supports: 64-bit only, 9.0 at least, MATLAB 9.5.0 (R2018b) directly.
     /// </remarks>
     internal sealed class InstallationSet
     {
@@ -27,6 +28,10 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         public static readonly Guid PackageA = new Guid("3B8D2F4E-9A1C-4E67-8B25-D4C7E1F9A2B3");
         public static readonly Guid PackageB = new Guid("7C1E5A9D-2B4F-4D83-9E61-A3B8C5D2F7E4");
         public static readonly Guid PackageC = new Guid("E4A7C2B9-5D3E-4F16-A8C9-1B6D4E7F3A25");
+
+        /// <summary>The package whose state the MATLAB integration follows (a top-level package of Main.msi).</summary>
+        public static readonly Guid MatlabIntegrationPackage = new Guid("9F2C6B1D-3E8A-4C57-B4D1-6A2E8F5C3B71");
+        public const string MatlabIntegrationFeature = "GBL_MATLAB_Integration";
 
         private InstallationSet(string folder)
         {
@@ -55,8 +60,10 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
         /// <param name="packageCLicence">the licence ("name,version") that package C needs, or null</param>
+        /// <param name="matlabIntegration">true to add the package GBL_MATLAB_Integration</param>
         /// <param name="actions">further CT_BS_Action rows of the main package, each with the 11 columns of the table</param>
-        public static InstallationSet Write(string folder, string secondPackageResult = null, string packageCLicence = null, params object[][] actions)
+        public static InstallationSet Write(string folder, string secondPackageResult = null, string packageCLicence = null,
+            bool matlabIntegration = false, params object[][] actions)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
@@ -65,7 +72,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             {
                 WriteProperties(db, MainProductCode, MainUpgradeCode, null);
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
-                WriteFeatures(db, PackageA, 1000, PackageC, 500);
+                WriteFeatures(db, matlabIntegration ? new object[] { PackageA, 1000, PackageC, 500, MatlabIntegrationPackage, 100 }
+                    : new object[] { PackageA, 1000, PackageC, 500 });
                 WriteInfo(db, 1);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
@@ -80,7 +88,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                     Insert(db, "CT_BS_Action", action);
                 }
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
-                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(packageCLicence)));
+                Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(packageCLicence, matlabIntegration)));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
             }
 
@@ -95,16 +103,23 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             File.WriteAllText(Path.Combine(folder, "SetupInfo.xml"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
                 "<SetupInfo ReleaseVersion=\"2026-A\" DefaultTargetDir=\"[%ProgramFiles]\\torneTec\\Sample\" MainProductCode=\"" + MainProductCode + "\"" +
-                " DisplayName=\"" + DisplayName + "\" Subtitle=\"Sample set\" MsiPlatform=\"x64\" PreRelease=\"false\" />\n");
+                " DisplayName=\"" + DisplayName + "\" Subtitle=\"Sample set\" MsiPlatform=\"x64\" PreRelease=\"false\">\n" +
+                "  <SupportedMatlab MatlabBitSize=\"64\" LeastSupportedMatlabVersion64=\"9.0\" />\n" +
+                "  <Version MatlabVersion=\"9.5.0\" Native64Bit=\"true\" />\n" +
+                "</SetupInfo>\n");
             return set;
         }
 
         /// <summary>
         /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
-        /// child C (needing the given licence, if any), and package B.
+        /// child C (needing the given licence, if any), and package B (and the MATLAB integration package).
         /// </summary>
-        private static string PackageTreeXml(string packageCLicence)
+        private static string PackageTreeXml(string packageCLicence, bool matlabIntegration)
         {
+            string matlabPackage = matlabIntegration
+                ? "<Package GUID=\"" + MatlabIntegrationPackage + "\" Name=\"" + MatlabIntegrationFeature + "\" UIName=\"MATLAB integration\" UIDescription=\"Integrates with MATLAB\" />" +
+                  "<TopLevelPackage GUID=\"" + MatlabIntegrationPackage + "\" />"
+                : "";
             return "<PackageTree Name=\"" + DisplayName + "\">" +
                 "<Package GUID=\"" + PackageA + "\" Name=\"PackageA\" UIName=\"Package A\" UIDescription=\"The main part\">" +
                 "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" /></Package>" +
@@ -112,7 +127,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 (packageCLicence == null ? "" : "<LicenseInformation>" + packageCLicence + "</LicenseInformation>") + "</Package>" +
                 "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\" />" +
                 "<TopLevelPackage GUID=\"" + PackageA + "\" /><TopLevelPackage GUID=\"" + PackageB + "\" />" +
-                "</PackageTree>";
+                matlabPackage + "</PackageTree>";
         }
 
         private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult)
