@@ -32,6 +32,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         {
             string searchPath = set.Folder + Path.DirectorySeparatorChar;
             Globals.ClearGlobals();
+            ErrorState.InternalBSActionStoreErrorLevel_5 = 0;
             Globals.Properties.AddProperty("MsiSearchPath", searchPath);
             Globals.InitFromMsiFiles(searchPath);
         }
@@ -45,7 +46,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null, false,
                 Internal("MakeData", "", "General", "CreateFolder;folder=" + Path.Combine(target, "Data"), true, 20),
                 Internal("SkipData", "[_BsUninstall]==1", "General", "CreateFolder;folder=" + Path.Combine(target, "Skipped"), true, 21),
-                Internal("SetVersion", "", "SetDefaultProperty", "property=SAMPLEVERSION;value=[CP_SampleProperty]", true, 22),
+                Internal("CopySample", "", "SetDefaultProperty", "property=SAMPLECOPY;value=[CP_SampleProperty]", true, 22),
                 Internal("Register", "", "CreateInstallationSetInstance", "un=Sample Test;root=" + target + ";sbn=42", true, 23));
             Init(set);
             try
@@ -55,7 +56,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 Assert.True(Directory.Exists(Path.Combine(target, "Data")));
                 Assert.False(Directory.Exists(Path.Combine(target, "Skipped")));
                 Assert.Equal("1", Globals.Properties.GetProperty("SAMPLEPOST"));
-                Assert.Equal("sample", Globals.Properties.GetProperty("SAMPLEVERSION"));
+                Assert.Equal("sample", Globals.Properties.GetProperty("SAMPLECOPY"));
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(InstancesKey + @"\Sample Test"))
                 {
                     Assert.Equal(target, key.GetValue("InstallationRoot"));
@@ -69,6 +70,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             finally
             {
                 Registry.LocalMachine.DeleteSubKeyTree(InstancesKey + @"\Sample Test", false);
+                ErrorState.InternalBSActionStoreErrorLevel_5 = 0;
                 Globals.ClearGlobals();
                 Directory.Delete(root, true);
             }
