@@ -65,6 +65,15 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             get { return Path.Combine(Environment.GetEnvironmentVariable("windir"), "host-calls.log"); }
         }
 
+        /// <summary>
+        /// The shortcut exists and its link information names the target.
+        /// </summary>
+        private static void AssertShortcut(string linkFile, string target)
+        {
+            string link = BitConverter.ToString(File.ReadAllBytes(linkFile));
+            Assert.Contains(BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes(target + "\0")), link);
+        }
+
         private static object Value(string key, string name)
         {
             using (RegistryKey opened = Registry.LocalMachine.OpenSubKey(key))
@@ -104,7 +113,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.Equal(target, Value(masterSetup + @"\Target", "torneTecPath"));
             Assert.Equal("Target", Value(masterSetup, "ActiveSet"));
             Assert.Equal("<Implementation Path=\"" + target + "XIL\"><Keep>[UNKNOWN]</Keep></Implementation>", File.ReadAllText(manifest));
-            Assert.True(File.Exists(Path.Combine(Menu("HIL API", "2026-A"), "Setup HIL API 2026-A.lnk")));
+            AssertShortcut(Path.Combine(Menu("HIL API", "2026-A"), "Setup HIL API 2026-A.lnk"), Path.Combine(m_root, "Setup") + "\\Bootstrapper.exe");
             Assert.Equal(target, Value(rtt, "InstallDir"));
             Assert.True(Directory.Exists(Path.Combine(m_root, "CustomObjects")));
 
@@ -168,14 +177,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.Equal(target, Value(@"SOFTWARE\torneTec\ControlDesk", "InstallDir"));
             Assert.Equal("<Config><Root>" + target + "</Root></Config>", File.ReadAllText(configXml));
             Assert.Equal(new[] { "[PDUAPI]", "; Root=[DSTARGETDIR]", "Root=" + target + "Bin" }, File.ReadAllLines(pduapiIni));
-            Assert.True(File.Exists(Path.Combine(menu, "Platform Manager.lnk")));
-            Assert.True(File.Exists(Path.Combine(menu, "ControlDesk HelpDesk.lnk")));
+            AssertShortcut(Path.Combine(menu, "Platform Manager.lnk"), target + "Bin\\PlatformManager.exe");
+            AssertShortcut(Path.Combine(menu, "ControlDesk HelpDesk.lnk"), Path.Combine(m_root, "Common") + "\\torneTec\\HelpDesk 2026-A\\torneTecHelpDesk.exe");
             Assert.Contains("msiexec.exe /i \"" + Path.Combine(m_root, "Set", "DSCAN API.msi") + "\" /qn", File.ReadAllText(HostCalls));
             Assert.NotNull(Value(@"SOFTWARE\torneTec\DSCAN API\3.0", "Package"));
             Assert.Equal(target + "Python\r\n", File.ReadAllText(Path.Combine(cdngSitePackages, "torneTecControlDesk.pth")));
             Assert.Equal(target, Value(@"SOFTWARE\torneTec\Python Extensions", "InstallDir"));
             Assert.Equal(Target + "\r\n", File.ReadAllText(Path.Combine(extensionsSitePackages, "torneTecPythonExtensions.pth")));
-            Assert.True(File.Exists(Path.Combine(Menu("Python Extensions", "2.1"), "Setup Python Extensions 2.1.lnk")));
+            AssertShortcut(Path.Combine(Menu("Python Extensions", "2.1"), "Setup Python Extensions 2.1.lnk"), Path.Combine(m_root, "Setup") + "\\Bootstrapper.exe");
 
             Run("PythonExtensionsRemoveMaintenanceShortcut", "ver=2.1");
             Run("CleanUpPythonExtensionsSearchPath", "");
@@ -303,8 +312,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 Run("AUDConnectAndSync", "CheckDoors");
 
                 Assert.Equal(Target + Path.DirectorySeparatorChar, Value(product, "InstallDir"));
-                Assert.True(File.Exists(Path.Combine(menu, "Setup AutomationDesk 6.4.lnk")));
-                Assert.True(File.Exists(Path.Combine(menu, "AutomationDesk 6.4.lnk")));
+                AssertShortcut(Path.Combine(menu, "Setup AutomationDesk 6.4.lnk"), Path.Combine(m_root, "Setup") + "\\Bootstrapper.exe");
+                AssertShortcut(Path.Combine(menu, "AutomationDesk 6.4.lnk"), Target + Path.DirectorySeparatorChar + "Bin\\AutomationDesk.exe");
                 Assert.Contains("python.exe " + script, File.ReadAllText(HostCalls));
                 Assert.False(File.Exists(script));
                 Assert.False(File.Exists(obsolete));
