@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 
@@ -45,34 +46,63 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             }
             if (driver.m_Steps.Count != 0)
             {
-                throw new InvalidOperationException(driver.m_Steps.Count + " step(s) left: fewer dialogs opened than expected");
+                throw new InvalidOperationException(driver.m_Steps.Count + " step(s) left: fewer dialogs opened than expected: "
+                    + string.Join(", ", driver.m_Seen.ConvertAll(Describe)));
             }
             return driver.m_Seen;
         }
 
-        /// <summary>A step that clicks the button of the given name on the dialog.</summary>
+        /// <summary>
+        /// A step that clicks the button, radio button or check box of the given name on the
+        /// dialog; as a mouse click does, it takes the focus first.
+        /// </summary>
         public static Action<Form> Click(string buttonName)
-        {
-            return dialog => Button(dialog, buttonName).PerformClick();
-        }
-
-        /// <summary>A step that answers a message box.</summary>
-        public static Action<Form> Answer(DialogResult answer)
         {
             return dialog =>
             {
-                if (dialog.GetType().Name != "MessageBoxForm")
+                ButtonBase button = (ButtonBase)dialog.Controls.Find(buttonName, true)[0];
+                button.Select();
+                if (button is CheckBox)
                 {
-                    throw new InvalidOperationException("expected a message box, got " + dialog.GetType().Name);
+                    ((CheckBox)button).Checked = !((CheckBox)button).Checked;
+                }
+                else if (button is RadioButton)
+                {
+                    ((RadioButton)button).PerformClick();
+                }
+                else
+                {
+                    ((Button)button).PerformClick();
+                }
+            };
+        }
+
+        /// <summary>A step that answers a message box, when given, one with the given text.</summary>
+        public static Action<Form> Answer(DialogResult answer, string text = null)
+        {
+            return dialog =>
+            {
+                if (dialog.GetType().Name != "MessageBoxForm" || (text != null && Describe(dialog) != Describe(dialog.Text, text)))
+                {
+                    throw new InvalidOperationException("expected a message box" + (text == null ? string.Empty : " \"" + text + "\"") + ", got " + Describe(dialog));
                 }
                 dialog.DialogResult = answer;
             };
         }
 
-        /// <summary>The button of the given name on the dialog.</summary>
-        public static Button Button(Form dialog, string buttonName)
+        /// <summary>The controls of the given type on the control, at any depth, in order.</summary>
+        public static List<T> All<T>(Control control) where T : Control
         {
-            return (Button)dialog.Controls.Find(buttonName, true)[0];
+            List<T> found = new List<T>();
+            foreach (Control child in control.Controls)
+            {
+                if (child is T)
+                {
+                    found.Add((T)child);
+                }
+                found.AddRange(All<T>(child));
+            }
+            return found;
         }
 
         private void OnTick(object sender, EventArgs e)
@@ -104,7 +134,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             m_Seen.Add(top);
             if (m_Failure != null || m_Steps.Count == 0)
             {
-                Fail(top, new InvalidOperationException("unexpected dialog " + top.GetType().Name + " \"" + top.Text + "\""));
+                Fail(top, new InvalidOperationException("unexpected dialog " + Describe(top)));
                 return;
             }
             try
@@ -115,6 +145,20 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             {
                 Fail(top, exception);
             }
+        }
+
+        /// <summary>
+        /// The dialog's type and title, and a message box's text (Mono keeps it in a field).
+        /// </summary>
+        private static string Describe(Form dialog)
+        {
+            FieldInfo text = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            return text == null ? dialog.GetType().Name + " \"" + dialog.Text + "\"" : Describe(dialog.Text, (string)text.GetValue(dialog));
+        }
+
+        private static string Describe(string title, string text)
+        {
+            return "MessageBoxForm \"" + title + "\": " + text;
         }
 
         private void Fail(Form dialog, Exception exception)

@@ -54,17 +54,18 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// <param name="folder">the folder, created if needed</param>
         /// <param name="secondPackageResult">a Windows Installer return code (e.g. "1603") that
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
-        public static InstallationSet Write(string folder, string secondPackageResult = null)
+        /// <param name="productVersion">the version of both packages</param>
+        public static InstallationSet Write(string folder, string secondPackageResult = null, string productVersion = ProductVersion)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
 
             using (SqliteConnection db = Create(set.MainPackage))
             {
-                WriteProperties(db, MainProductCode, MainUpgradeCode, null);
+                WriteProperties(db, MainProductCode, MainUpgradeCode, null, productVersion);
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
                 WriteFeatures(db, PackageA, 1000, PackageC, 500);
-                WriteInfo(db, 1);
+                WriteInfo(db, 1, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
                 CreateTable(db, "CT_BS_Action", "`Name` TEXT PRIMARY KEY", "`Query` TEXT", "`IsUI` INTEGER", "`Executable` TEXT",
@@ -80,9 +81,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
             using (SqliteConnection db = Create(set.SecondPackage))
             {
-                WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult);
+                WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult, productVersion);
                 WriteFeatures(db, PackageB, 2000);
-                WriteInfo(db, 2);
+                WriteInfo(db, 2, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             }
 
@@ -108,14 +109,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 "</PackageTree>";
         }
 
-        private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult)
+        private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult, string productVersion)
         {
             CreateTable(db, "Property", "`Property` TEXT PRIMARY KEY", "`Value` TEXT NOT NULL");
             Insert(db, "Property", "ProductCode", productCode);
             Insert(db, "Property", "UpgradeCode", upgradeCode);
             Insert(db, "Property", "MAINPRODUCTCODE", MainProductCode);
             Insert(db, "Property", "ProductName", DisplayName);
-            Insert(db, "Property", "ProductVersion", ProductVersion);
+            Insert(db, "Property", "ProductVersion", productVersion);
             Insert(db, "Property", "Manufacturer", "torneTec");
             if (forcedResult != null)
             {
@@ -147,12 +148,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             }
         }
 
-        private static void WriteInfo(SqliteConnection db, int installSequence)
+        private static void WriteInfo(SqliteConnection db, int installSequence, string productVersion)
         {
             CreateTable(db, "CT_BS_Info", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             Insert(db, "CT_BS_Info", "MsiInstallSequence", installSequence.ToString());
             Insert(db, "CT_BS_Info", "DisplayName", DisplayName);
-            Insert(db, "CT_BS_Info", "DisplayVersion", ProductVersion);
+            Insert(db, "CT_BS_Info", "DisplayVersion", productVersion);
             Insert(db, "CT_BS_Info", "Publisher", "torneTec");
             Insert(db, "CT_BS_Info", "Subtitle", "Sample set");
         }

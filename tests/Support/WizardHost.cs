@@ -1,27 +1,34 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.DataStores;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
+using torneTec.SetupGen.Helpers.Arp;
+using torneTec.SetupGen.Helpers.MsInstallerInterface;
 
 namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 {
     /// <summary>
     /// The state the wizard pages need in-process, as the program sets it up before its actions
-    /// run: the command line parsed (empty), Globals with its default properties and the shown
+    /// run: an empty command line parsed, Globals with its default properties and the shown
     /// background window that owns the pages. Dispose puts it back: Globals cleared again (fresh
-    /// default properties), no MATLAB store, no background window, GUI mode, an empty last result.
+    /// default properties), no MATLAB store, no installed instances, no background window, an
+    /// empty last result, and the installation set folder deleted.
     /// </summary>
     internal sealed class WizardHost : IDisposable
     {
-        private static readonly Type Globals = typeof(UIActionStore).Assembly.GetType("torneTec.SetupGen.Bootstrapper.DataStores.Globals");
+        private const BindingFlags Internal = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+        private static readonly Assembly Program = typeof(UIActionStore).Assembly;
+        private static readonly Type Globals = Program.GetType("torneTec.SetupGen.Bootstrapper.DataStores.Globals");
+        private string m_SetFolder;
+        private string m_InstalledFolder;
 
         public WizardHost()
         {
-            if (!CmdLineOptions.IsInitialized)
-            {
-                CmdLineOptions.ParseCommandLine(new string[0], false);
-            }
+            CommandLine.Parse();
             CallGlobals("ClearGlobals");
             BackgroundWindow.ShowBackgroundWindow();
         }
@@ -33,13 +40,78 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
-        /// Creates Globals' MATLAB store as the program does at start (the pages that take a folder
-        /// tell it the installation folder); the MATLAB service assembly is the one beside the tests.
+        /// A silent run (--nogui) or one with dialogs.
+        /// </summary>
+        public void SetSilent(bool silent)
+        {
+            CmdLineOptions.ClOptions.NoGui = silent;
+        }
+
+        /// <summary>
+        /// A text of the program's resources (Forms.Resources.Resources).
+        /// </summary>
+        public static string Text(string name)
+        {
+            return new System.Resources.ResourceManager("torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources.Resources", Program).GetString(name);
+        }
+
+        /// <summary>
+        /// Writes the sample installation set into a new folder and reads Globals from it, as the
+        /// program does for an installation from that folder (MsiSearchPath).
+        /// </summary>
+        public InstallationSet LoadInstallationSet()
+        {
+            m_SetFolder = Path.Combine(Path.GetTempPath(), "wizard-" + Guid.NewGuid().ToString("N"));
+            InstallationSet set = InstallationSet.Write(m_SetFolder);
+            // as the command line gives it: with a separator at the end
+            Properties.AddProperty("MsiSearchPath", m_SetFolder + Path.DirectorySeparatorChar);
+            Properties.AddProperty("SearchPath", m_SetFolder + Path.DirectorySeparatorChar);
+            CallGlobals("InitFromMsiFiles", m_SetFolder);
+            return set;
+        }
+
+        /// <summary>
+        /// Installs the main package of the sample set, written with the given version, through
+        /// Windows Installer; Dispose removes it again.
+        /// </summary>
+        public void InstallProduct(string version)
+        {
+            m_InstalledFolder = Path.Combine(Path.GetTempPath(), "installed-" + Guid.NewGuid().ToString("N"));
+            InstallationSet installed = InstallationSet.Write(m_InstalledFolder, null, version);
+            Check(MsInstallerComInterop.MsiInstallProduct(installed.MainPackage, string.Empty));
+        }
+
+        /// <summary>
+        /// Creates Globals' MATLAB store as the program does at start (pages that take the
+        /// installation folder tell it to the store); the MATLAB service assembly is the one
+        /// beside the tests.
         /// </summary>
         public void CreateMatlabStore()
         {
-            Properties.AddProperty("_BsMLServiceAssemblyPath", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CmnDsMLInstallServiceBootstrapper.dll"));
+            Properties.AddProperty("_BsMLServiceAssemblyPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CmnDsMLInstallServiceBootstrapper.dll"));
             CallGlobals("CreateMatlabStore");
+        }
+
+        /// <summary>
+        /// The installed instances of the product, as the program finds them at start.
+        /// </summary>
+        public void SetInstalledInstances(List<ArpMainEntry> instances)
+        {
+            Program.GetType("torneTec.SetupGen.Bootstrapper.DataStores.InstanceStore").GetProperty("InstalledInstances", Internal).SetValue(null, instances);
+        }
+
+        /// <summary>
+        /// Runs a registered action of a new UIActionStore as ActionStore does (its arguments,
+        /// when there are any, as the one string of an object array), with one step per dialog.
+        /// </summary>
+        public Shown Show(string action, string arguments, params Action<Form>[] steps)
+        {
+            Shown shown = new Shown();
+            UIAction uiAction = new UIActionStore().Actions[action];
+            shown.Dialogs = DialogDriver.Run(
+                () => shown.Result = uiAction.ShowWithArgs(out shown.ResultString, arguments == null ? null : new object[] { arguments }),
+                steps);
+            return shown;
         }
 
         public void Dispose()
@@ -48,13 +120,47 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             BackgroundWindow.backgroundForm = null;
             CmdLineOptions.ClOptions.NoGui = false;
             UIActionStore.LastDlgResult = new UIActionStore.AsyncShowDialogResult();
-            Globals.GetProperty("MATLABStore", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            UIActionStore.ReadDefaultTargetDir = true;
+            SetInstalledInstances(new List<ArpMainEntry>());
+            Globals.GetProperty("MATLABStore", Internal).SetValue(null, null);
             CallGlobals("ClearGlobals");
+            if (m_InstalledFolder != null)
+            {
+                Check(MsInstallerComInterop.MsiConfigureProductEx(InstallationSet.MainProductCode, MsInstallerComInterop.InstallLevel.INSTALLLEVEL_DEFAULT, MsInstallerComInterop.MsiInstallState.INSTALLSTATE_ABSENT, string.Empty));
+                Directory.Delete(m_InstalledFolder, true);
+            }
+            if (m_SetFolder != null)
+            {
+                Directory.Delete(m_SetFolder, true);
+            }
         }
 
-        private static void CallGlobals(string method)
+        private static void Check(uint result)
         {
-            Globals.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            if (result != 0)
+            {
+                throw new InvalidOperationException("Windows Installer returned " + result);
+            }
+        }
+
+        private static void CallGlobals(string method, params object[] arguments)
+        {
+            try
+            {
+                Globals.GetMethod(method, Internal).Invoke(null, arguments);
+            }
+            catch (TargetInvocationException exception)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception.InnerException).Throw();
+            }
+        }
+
+        /// <summary>What an action gave back and the dialogs it showed.</summary>
+        internal sealed class Shown
+        {
+            public UIAction.UIActionResult Result;
+            public string ResultString;
+            public List<Form> Dialogs;
         }
     }
 }
