@@ -104,6 +104,60 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             }
         }
 
+        [Fact]
+        public void FeaturePageReturnsTheSelectedTreeStateAndRefusesAnEmptySelection()
+        {
+            using (WizardHost host = new WizardHost())
+            {
+                host.LoadInstallationSet();
+                host.Properties.AddProperty("_BsInstall", "1");
+                WizardHost.Shown shown = host.Show("FeatureTreeSelectionDialog", null,
+                    dialog =>
+                    {
+                        // a new installation starts with all top-level features selected
+                        PressSpaceOn(dialog, "Package A");
+                        PressSpaceOn(dialog, "Package B");
+                        DialogDriver.Click("btnNext")(dialog);
+                    },
+                    DialogDriver.Answer(DialogResult.OK, WizardHost.Text("MSg_NoFeatureSelected")),
+                    dialog =>
+                    {
+                        PressSpaceOn(dialog, "Package B");
+                        DialogDriver.Click("btnNext")(dialog);
+                    });
+
+                Assert.Equal(UIAction.UIActionResult.Next, shown.Result);
+                Assert.Equal(new[] { InstallationSet.PackageB }, host.Features.SelectedPackageGuids.ToArray());
+                Assert.Equal(host.Features.TreeStateToString(), shown.ResultString);
+            }
+        }
+
+        /// <summary>
+        /// Selects the feature's node in the page's tree and presses the space bar there, which
+        /// selects or deselects the feature.
+        /// </summary>
+        private static void PressSpaceOn(Form page, string feature)
+        {
+            TreeView tree = DialogDriver.All<TreeView>(page)[0];
+            tree.Focus();
+            tree.SelectedNode = FindNode(tree.Nodes, feature);
+            typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(tree, new object[] { new KeyEventArgs(Keys.Space) });
+        }
+
+        private static TreeNode FindNode(TreeNodeCollection nodes, string text)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                TreeNode found = node.Text == text ? node : FindNode(node.Nodes, text);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
         [Theory]
         [InlineData("radModify", "_BsModify")]
         [InlineData("radRepair", "_BsRepair")]

@@ -2315,7 +2315,7 @@ goto :eof
 
 
             // get system drive
-            DirectoryInfo sysdir = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            DirectoryInfo sysdir = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("windir"), "System32"));
             DirectoryInfo sysdrive = sysdir.Root;
             string sysdriveStr = Filesystem.EndWithPathSeperator(sysdrive.ToString());
             Log.Logger.Info("System drive is: \"{0}\"", sysdriveStr);

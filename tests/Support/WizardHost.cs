@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.DataStores;
+using torneTec.SetupGen.Bootstrapper.DataStores.Interfaces;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Helpers.Arp;
 using torneTec.SetupGen.Helpers.MsInstallerInterface;
@@ -37,6 +38,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         public PropertyStore Properties
         {
             get { return PropertyStore.GlobalProperties; }
+        }
+
+        /// <summary>The features of the loaded installation set (Globals.Features).</summary>
+        public IFeatureStore Features
+        {
+            get { return (IFeatureStore)Globals.GetProperty("Features", Internal).GetValue(null); }
         }
 
         /// <summary>
