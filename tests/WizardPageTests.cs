@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.DataStores;
 using torneTec.SetupGen.Bootstrapper.Tests.Support;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms;
+using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
 using torneTec.SetupGen.Helpers.Arp;
 using Xunit;
 
@@ -83,7 +85,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 host.Properties.AddProperty("DSTARGETDIR", @"C:\torneTec\Sample");
                 WizardHost.Shown shown = host.Show("GetInstallPathDialog", null,
                     dialog => { ((TornetecGetPathTemplateDialog)dialog).txtPath.Text = @"C:\torneTec\Sam|ple"; DialogDriver.Click("btnNext")(dialog); },
-                    DialogDriver.Answer(DialogResult.OK, WizardHost.Text("Msg_InvalidCharactersInPath")),
+                    DialogDriver.Answer(DialogResult.OK, Resources.Msg_InvalidCharactersInPath),
                     DialogDriver.Click("btnBack"));
 
                 Assert.IsType<TornetecGetPathTemplateDialog>(shown.Dialogs[2]);
@@ -119,7 +121,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                         PressSpaceOn(dialog, "Package B");
                         DialogDriver.Click("btnNext")(dialog);
                     },
-                    DialogDriver.Answer(DialogResult.OK, WizardHost.Text("MSg_NoFeatureSelected")),
+                    DialogDriver.Answer(DialogResult.OK, Resources.MSg_NoFeatureSelected),
                     dialog =>
                     {
                         PressSpaceOn(dialog, "Package B");
@@ -127,8 +129,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                     });
 
                 Assert.Equal(UIAction.UIActionResult.Next, shown.Result);
-                Assert.Equal(new[] { InstallationSet.PackageB }, host.Features.SelectedPackageGuids.ToArray());
-                Assert.Equal(host.Features.TreeStateToString(), shown.ResultString);
+                Assert.Equal(new[] { InstallationSet.PackageB }, Globals.Features.SelectedPackageGuids.ToArray());
+                Assert.Equal(Globals.Features.TreeStateToString(), shown.ResultString);
             }
         }
 
@@ -195,11 +197,11 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             using (WizardHost host = new WizardHost())
             {
                 host.LoadInstallationSet();
-                string firstInstance = InstallationSet.MainProductCode.Substring(0, InstallationSet.MainProductCode.Length - 2) + "1}";
-                host.SetInstalledInstances(new List<ArpMainEntry>
+                string firstInstance = InstallationSet.MainProductCode.Replace("0}", "1}");
+                InstanceStore.InstalledInstances = new List<ArpMainEntry>
                 {
                     new ArpMainEntry(firstInstance, new Dictionary<string, string> { { "InstallLocation", @"C:\torneTec\Sample" } }, new List<string>())
-                });
+                };
                 WizardHost.Shown shown = host.Show("SelectProductInstanceToInstallDialog", null, dialog =>
                 {
                     SelectProductInstanceToModifyDialog page = (SelectProductInstanceToModifyDialog)dialog;
@@ -231,12 +233,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 string code = InstallationSet.MainProductCode;
                 if (installed)
                 {
-                    host.SetInstalledInstances(new List<ArpMainEntry>
+                    InstanceStore.InstalledInstances = new List<ArpMainEntry>
                     {
                         new ArpMainEntry(code.Replace("0}", "1}"), new Dictionary<string, string> { { "InstallLocation", @"C:\torneTec\Sample" } }, new List<string>())
-                    });
+                    };
                 }
-                host.SetSilent(silent);
+                CmdLineOptions.ClOptions.NoGui = silent;
 
                 WizardHost.Shown shown = host.Show("SelectProductInstanceToInstallDialog", null);
 
@@ -259,7 +261,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                     Directory.CreateDirectory(folder);
                 }
                 host.Properties.AddProperty("SearchPath", folder);
-                host.SetSilent(silent);
+                CmdLineOptions.ClOptions.NoGui = silent;
                 try
                 {
                     WizardHost.Shown shown = host.Show("BlockSearchPathNotFound", null, exists || silent ? new Action<Form>[0] : new[] { DialogDriver.Answer(DialogResult.OK) });
@@ -290,7 +292,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 host.LoadInstallationSet();
                 host.InstallProduct(installed);
                 // no answer: a silent run
-                host.SetSilent(answer == null);
+                CmdLineOptions.ClOptions.NoGui = answer == null;
 
                 WizardHost.Shown shown = host.Show(action, "name=torneTec Sample", answer == null ? new Action<Form>[0] : new[] { DialogDriver.Answer(answer.Value) });
 
@@ -306,7 +308,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         {
             using (WizardHost host = new WizardHost())
             {
-                host.SetSilent(silent);
+                CmdLineOptions.ClOptions.NoGui = silent;
                 WizardHost.Shown shown = host.Show("DialogEFPTFileAssociations", null, silent ? new Action<Form>[0] : new Action<Form>[]
                 {
                     dialog =>

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.DataStores;
-using torneTec.SetupGen.Bootstrapper.DataStores.Interfaces;
 using torneTec.SetupGen.Bootstrapper.UserInterface;
 using torneTec.SetupGen.Helpers.Arp;
 using torneTec.SetupGen.Helpers.MsInstallerInterface;
@@ -21,16 +19,13 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// </summary>
     internal sealed class WizardHost : IDisposable
     {
-        private const BindingFlags Internal = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-        private static readonly Assembly Program = typeof(UIActionStore).Assembly;
-        private static readonly Type Globals = Program.GetType("torneTec.SetupGen.Bootstrapper.DataStores.Globals");
         private string m_SetFolder;
         private string m_InstalledFolder;
 
         public WizardHost()
         {
             CommandLine.Parse();
-            CallGlobals("ClearGlobals");
+            Globals.ClearGlobals();
             BackgroundWindow.ShowBackgroundWindow();
         }
 
@@ -38,28 +33,6 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         public PropertyStore Properties
         {
             get { return PropertyStore.GlobalProperties; }
-        }
-
-        /// <summary>The features of the loaded installation set (Globals.Features).</summary>
-        public IFeatureStore Features
-        {
-            get { return (IFeatureStore)Globals.GetProperty("Features", Internal).GetValue(null); }
-        }
-
-        /// <summary>
-        /// A silent run (--nogui) or one with dialogs.
-        /// </summary>
-        public void SetSilent(bool silent)
-        {
-            CmdLineOptions.ClOptions.NoGui = silent;
-        }
-
-        /// <summary>
-        /// A text of the program's resources (Forms.Resources.Resources).
-        /// </summary>
-        public static string Text(string name)
-        {
-            return new System.Resources.ResourceManager("torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources.Resources", Program).GetString(name);
         }
 
         /// <summary>
@@ -73,7 +46,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             // as the command line gives it: with a separator at the end
             Properties.AddProperty("MsiSearchPath", m_SetFolder + Path.DirectorySeparatorChar);
             Properties.AddProperty("SearchPath", m_SetFolder + Path.DirectorySeparatorChar);
-            CallGlobals("InitFromMsiFiles", m_SetFolder);
+            Globals.InitFromMsiFiles(m_SetFolder);
             return set;
         }
 
@@ -84,7 +57,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         public void InstallProduct(string version)
         {
             m_InstalledFolder = Path.Combine(Path.GetTempPath(), "installed-" + Guid.NewGuid().ToString("N"));
-            InstallationSet installed = InstallationSet.Write(m_InstalledFolder, null, version);
+            InstallationSet installed = InstallationSet.Write(m_InstalledFolder, productVersion: version);
             Check(MsInstallerComInterop.MsiInstallProduct(installed.MainPackage, string.Empty));
         }
 
@@ -96,15 +69,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         public void CreateMatlabStore()
         {
             Properties.AddProperty("_BsMLServiceAssemblyPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CmnDsMLInstallServiceBootstrapper.dll"));
-            CallGlobals("CreateMatlabStore");
-        }
-
-        /// <summary>
-        /// The installed instances of the product, as the program finds them at start.
-        /// </summary>
-        public void SetInstalledInstances(List<ArpMainEntry> instances)
-        {
-            Program.GetType("torneTec.SetupGen.Bootstrapper.DataStores.InstanceStore").GetProperty("InstalledInstances", Internal).SetValue(null, instances);
+            Globals.CreateMatlabStore();
         }
 
         /// <summary>
@@ -128,9 +93,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             CmdLineOptions.ClOptions.NoGui = false;
             UIActionStore.LastDlgResult = new UIActionStore.AsyncShowDialogResult();
             UIActionStore.ReadDefaultTargetDir = true;
-            SetInstalledInstances(new List<ArpMainEntry>());
-            Globals.GetProperty("MATLABStore", Internal).SetValue(null, null);
-            CallGlobals("ClearGlobals");
+            InstanceStore.InstalledInstances = new List<ArpMainEntry>();
+            Globals.MATLABStore = null;
+            Globals.ClearGlobals();
             if (m_InstalledFolder != null)
             {
                 Check(MsInstallerComInterop.MsiConfigureProductEx(InstallationSet.MainProductCode, MsInstallerComInterop.InstallLevel.INSTALLLEVEL_DEFAULT, MsInstallerComInterop.MsiInstallState.INSTALLSTATE_ABSENT, string.Empty));
@@ -147,18 +112,6 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             if (result != 0)
             {
                 throw new InvalidOperationException("Windows Installer returned " + result);
-            }
-        }
-
-        private static void CallGlobals(string method, params object[] arguments)
-        {
-            try
-            {
-                Globals.GetMethod(method, Internal).Invoke(null, arguments);
-            }
-            catch (TargetInvocationException exception)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception.InnerException).Throw();
             }
         }
 
