@@ -43,7 +43,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             InProcess.Start();
             string root = InProcess.NewFolder();
             string target = Path.Combine(root, "Target");
-            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null, false,
+            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"));
+            set.AddActions(
                 Internal("MakeData", "", "General", "CreateFolder;folder=" + Path.Combine(target, "Data"), true, 20),
                 Internal("SkipData", "[_BsUninstall]==1", "General", "CreateFolder;folder=" + Path.Combine(target, "Skipped"), true, 21),
                 Internal("CopySample", "", "SetDefaultProperty", "property=SAMPLECOPY;value=[CP_SampleProperty]", true, 22),
@@ -84,7 +85,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         {
             InProcess.Start();
             string root = InProcess.NewFolder();
-            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"), null, null, false,
+            InstallationSet set = InstallationSet.Write(Path.Combine(root, "Set"));
+            set.AddActions(
                 Internal("Failing", "", "General", generalArguments, vital, 20),
                 Internal("SetAfter", "", "SetDefaultProperty", "property=SAMPLEAFTER;value=1", true, 21));
             Init(set);

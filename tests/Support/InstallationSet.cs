@@ -61,20 +61,20 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
         /// <param name="packageCLicence">the licence ("name,version") that package C needs, or null</param>
         /// <param name="matlabIntegration">true to add the package GBL_MATLAB_Integration</param>
-        /// <param name="actions">further CT_BS_Action rows of the main package, each with the 11 columns of the table</param>
+        /// <param name="productVersion">the version of both packages</param>
         public static InstallationSet Write(string folder, string secondPackageResult = null, string packageCLicence = null,
-            bool matlabIntegration = false, params object[][] actions)
+            bool matlabIntegration = false, string productVersion = ProductVersion)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
 
             using (SqliteConnection db = Create(set.MainPackage))
             {
-                WriteProperties(db, MainProductCode, MainUpgradeCode, null);
+                WriteProperties(db, MainProductCode, MainUpgradeCode, null, productVersion);
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
                 WriteFeatures(db, matlabIntegration ? new object[] { PackageA, 1000, PackageC, 500, MatlabIntegrationPackage, 100 }
                     : new object[] { PackageA, 1000, PackageC, 500 });
-                WriteInfo(db, 1);
+                WriteInfo(db, 1, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
                 CreateTable(db, "CT_BS_Action", "`Name` TEXT PRIMARY KEY", "`Query` TEXT", "`IsUI` INTEGER", "`Executable` TEXT",
@@ -83,10 +83,6 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 // Name, Query, IsUI, Executable, True/False arguments, UiErrorMessage, IsVital, PreMsiInstall (1 = post-MSI), Index, IsInternal
                 Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "property=SAMPLEPRE;value=1", "", "", 0, 0, 1, 1);
                 Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "property=SAMPLEPOST;value=1", "", "", 0, 1, 10, 1);
-                foreach (object[] action in actions)
-                {
-                    Insert(db, "CT_BS_Action", action);
-                }
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
                 Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(packageCLicence, matlabIntegration)));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
@@ -94,9 +90,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
             using (SqliteConnection db = Create(set.SecondPackage))
             {
-                WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult);
+                WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult, productVersion);
                 WriteFeatures(db, PackageB, 2000);
-                WriteInfo(db, 2);
+                WriteInfo(db, 2, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             }
 
@@ -108,6 +104,22 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 "  <Version MatlabVersion=\"9.5.0\" Native64Bit=\"true\" />\n" +
                 "</SetupInfo>\n");
             return set;
+        }
+
+        /// <summary>
+        /// Adds rows to the CT_BS_Action table of the main package.
+        /// </summary>
+        /// <param name="actions">the rows, each with the 11 columns of the table</param>
+        public void AddActions(params object[][] actions)
+        {
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + MainPackage))
+            {
+                db.Open();
+                foreach (object[] action in actions)
+                {
+                    Insert(db, "CT_BS_Action", action);
+                }
+            }
         }
 
         /// <summary>
@@ -130,14 +142,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 matlabPackage + "</PackageTree>";
         }
 
-        private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult)
+        private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult, string productVersion)
         {
             CreateTable(db, "Property", "`Property` TEXT PRIMARY KEY", "`Value` TEXT NOT NULL");
             Insert(db, "Property", "ProductCode", productCode);
             Insert(db, "Property", "UpgradeCode", upgradeCode);
             Insert(db, "Property", "MAINPRODUCTCODE", MainProductCode);
             Insert(db, "Property", "ProductName", DisplayName);
-            Insert(db, "Property", "ProductVersion", ProductVersion);
+            Insert(db, "Property", "ProductVersion", productVersion);
             Insert(db, "Property", "Manufacturer", "torneTec");
             if (forcedResult != null)
             {
@@ -169,12 +181,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             }
         }
 
-        private static void WriteInfo(SqliteConnection db, int installSequence)
+        private static void WriteInfo(SqliteConnection db, int installSequence, string productVersion)
         {
             CreateTable(db, "CT_BS_Info", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             Insert(db, "CT_BS_Info", "MsiInstallSequence", installSequence.ToString());
             Insert(db, "CT_BS_Info", "DisplayName", DisplayName);
-            Insert(db, "CT_BS_Info", "DisplayVersion", ProductVersion);
+            Insert(db, "CT_BS_Info", "DisplayVersion", productVersion);
             Insert(db, "CT_BS_Info", "Publisher", "torneTec");
             Insert(db, "CT_BS_Info", "Subtitle", "Sample set");
         }
