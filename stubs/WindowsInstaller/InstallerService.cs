@@ -13,8 +13,9 @@ namespace WindowsInstaller
     /// <summary>
     /// Installs, configures and uninstalls products from packages, alone or inside a named
     /// transaction that is committed or rolled back as a whole, and answers for the registered
-    /// products. It returns Windows Installer's codes. It lays down no files: the packages carry
-    /// none; it only caches the package and registers the product.
+    /// products. It returns Windows Installer's codes. It lays down the files of the installed
+    /// features from the uncompressed source image beside the package and removes them again
+    /// (<see cref="PackageFiles"/>), caches the package and registers the product.
     /// </summary>
     /// <remarks>
     /// A package may set the property <c>FORCERESULT</c> (in its Property table or on the command
@@ -60,6 +61,16 @@ namespace WindowsInstaller
         private static int s_LogAttributes;
 
         /// <summary>
+        /// The folder properties the service sets itself, from the environment variables of the folders.
+        /// </summary>
+        private static readonly string[,] s_SystemFolders =
+        {
+            { "ProgramFilesFolder", "ProgramFiles" }, { "ProgramFiles64Folder", "ProgramW6432" },
+            { "CommonFilesFolder", "CommonProgramFiles" }, { "CommonFiles64Folder", "CommonProgramW6432" },
+            { "CommonAppDataFolder", "ProgramData" }, { "WindowsFolder", "windir" }, { "TempFolder", "TEMP" }
+        };
+
+        /// <summary>
         /// An open transaction: what to undo on rollback and what to finish on commit.
         /// </summary>
         private class Transaction
@@ -72,11 +83,14 @@ namespace WindowsInstaller
         }
 
         /// <summary>
-        /// A package opened for an operation: its properties (after transforms) and features.
+        /// A package opened for an operation: its properties (after transforms), features and files.
         /// </summary>
         private class Package
         {
             internal string Path;
+            /// <summary>The folder of the source image: the package's, or the product's last used source.</summary>
+            internal string SourceFolder;
+            internal PackageFiles Files;
             internal readonly Dictionary<string, string> Properties = new Dictionary<string, string>(StringComparer.Ordinal);
             internal readonly List<string> AllFeatures = new List<string>();
             internal readonly List<string> DefaultFeatures = new List<string>();
@@ -280,6 +294,7 @@ namespace WindowsInstaller
                 {
                     return ERROR_INSTALL_SOURCE_ABSENT;
                 }
+                package.SourceFolder = ProductRegistry.ReadLastUsedSource(szProduct) ?? package.SourceFolder;
                 return RunOperation(package, commandLine, szProduct, eInstallState == INSTALLSTATE_ABSENT);
             }
         }
@@ -476,6 +491,14 @@ namespace WindowsInstaller
                 properties[property.Key] = property.Value;
             }
             properties["ProductCode"] = new Guid(productCode).ToString("B").ToUpperInvariant();
+            for (int i = 0; i < s_SystemFolders.GetLength(0); i++)
+            {
+                string folder = Environment.GetEnvironmentVariable(s_SystemFolders[i, 1]);
+                if (!string.IsNullOrEmpty(folder) && !properties.ContainsKey(s_SystemFolders[i, 0]))
+                {
+                    properties[s_SystemFolders[i, 0]] = folder.TrimEnd('\\', '/') + "\\";
+                }
+            }
 
             uint forced = ERROR_SUCCESS;
             string forcedText;
@@ -541,6 +564,31 @@ namespace WindowsInstaller
             Action restore = ProductRegistry.Snapshot(productCode);
             Transaction transaction = s_Transaction;
             List<Action> commit = transaction != null ? transaction.Commit : new List<Action>();
+
+            // files: those of the features gained (or reinstalled) are laid down, those of the features lost removed
+            string reinstall;
+            List<string> reinstallFeatures = new List<string>();
+            if (!uninstall && commandLine.TryGetValue("REINSTALL", out reinstall))
+            {
+                reinstallFeatures.AddRange(FeatureList(reinstall, package));
+            }
+            List<Action> undo = new List<Action>();
+            List<Action> done = new List<Action>();
+            if (!package.Files.Apply(existing != null ? existing.Features : new List<string>(), features, reinstallFeatures,
+                properties, package.SourceFolder, undo, done, log))
+            {
+                for (int i = undo.Count - 1; i >= 0; i--)
+                {
+                    undo[i]();
+                }
+                return ERROR_INSTALL_FAILURE;
+            }
+            commit.AddRange(done);
+            if (transaction != null)
+            {
+                transaction.Rollback.AddRange(undo);
+            }
+
             if (existing != null && features.Count == 0)
             {
                 // the last feature goes: the product is removed, its cached package at the end
@@ -629,8 +677,7 @@ namespace WindowsInstaller
         /// </summary>
         private static string CachePackage(string packagePath)
         {
-            string windows = Environment.GetEnvironmentVariable("windir");
-            string cacheFolder = Path.Combine(string.IsNullOrEmpty(windows) ? Path.GetTempPath() : windows, "Installer");
+            string cacheFolder = Path.Combine(WindowsFolder(), "Installer");
             Directory.CreateDirectory(cacheFolder);
             Random random = new Random();
             string cached;
@@ -644,8 +691,18 @@ namespace WindowsInstaller
         }
 
         /// <summary>
-        /// Reads the Property and Feature tables and applies the embedded transforms named in
-        /// <c>TRANSFORMS</c> (":name"; rows of the table <c>_TransformProperty</c>: Transform, Property, Value).
+        /// The Windows folder (<c>%windir%</c>), or the temp folder where it is not set.
+        /// </summary>
+        internal static string WindowsFolder()
+        {
+            string windows = Environment.GetEnvironmentVariable("windir");
+            return string.IsNullOrEmpty(windows) ? Path.GetTempPath() : windows;
+        }
+
+        /// <summary>
+        /// Reads the Property and Feature tables and the tables of the files, and applies the embedded
+        /// transforms named in <c>TRANSFORMS</c> (":name"; rows of the table <c>_TransformProperty</c>:
+        /// Transform, Property, Value).
         /// </summary>
         private static uint OpenPackage(string path, Dictionary<string, string> commandLine, out Package package)
         {
@@ -661,7 +718,7 @@ namespace WindowsInstaller
             }
             using (database)
             {
-                Package opened = new Package { Path = path };
+                Package opened = new Package { Path = path, SourceFolder = Path.GetDirectoryName(Path.GetFullPath(PackageFiles.HostPath(path))) };
                 try
                 {
                     foreach (Record record in Rows(database, "SELECT `Property`, `Value` FROM `Property`", null))
@@ -683,6 +740,7 @@ namespace WindowsInstaller
                             opened.DefaultFeatures.Add(record.get_StringData(1));
                         }
                     }
+                    opened.Files = PackageFiles.Read(database);
                 }
                 catch (Exception)
                 {
@@ -715,7 +773,7 @@ namespace WindowsInstaller
             }
         }
 
-        private static List<Record> Rows(Database database, string sql, string parameter)
+        internal static List<Record> Rows(Database database, string sql, string parameter)
         {
             List<Record> rows = new List<Record>();
             View view = database.OpenView(sql);

@@ -120,6 +120,19 @@ namespace WindowsInstaller
             }
         }
 
+        /// <summary>
+        /// The folder of the product's last used source ("n;1;folder" in its source list), or null.
+        /// </summary>
+        internal static string ReadLastUsedSource(string productCode)
+        {
+            using (RegistryKey sourceList = Registry.LocalMachine.OpenSubKey(ClassesProductsPath + PackedCode(productCode) + @"\SourceList"))
+            {
+                string value = sourceList == null ? null : sourceList.GetValue("LastUsedSource") as string;
+                string[] parts = value == null ? new string[0] : value.Split(new char[] { ';' }, 3);
+                return parts.Length == 3 && parts[2].Length > 0 ? PackageFiles.HostPath(parts[2]) : null;
+            }
+        }
+
         internal static void Write(ProductRegistration registration)
         {
             string packed = PackedCode(registration.ProductCode);

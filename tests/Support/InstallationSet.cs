@@ -2,18 +2,22 @@ using System;
 using System.IO;
 using System.Text;
 using Mono.Data.Sqlite;
+using torneTec.SetupGen.Bootstrapper.ErrorStates;
 
 namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 {
     /// <summary>
     /// Writes a small installation set into a folder: two packages (SQLite databases with the
-    /// tables the setup reads) and SetupInfo.xml.
+    /// tables the setup reads), their uncompressed source image and SetupInfo.xml.
     /// </summary>
     /// <remarks>
     /// Main.msi (install sequence 1) carries the features of packages A and C, the actions, the
     /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
     /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
-    /// carry the instance transforms "_Set 1" to "_Set 3".
+    /// carry the instance transforms "_Set 1" to "_Set 3". Each feature installs one small file
+    /// (source Files\, target DSTARGETDIR); feature A also installs BootStrapper.exe, copied from the
+    /// built program, into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
+    /// Common\Bootstrapper\).
     /// </remarks>
     internal sealed class InstallationSet
     {
@@ -63,7 +67,17 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             {
                 WriteProperties(db, MainProductCode, MainUpgradeCode, null);
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
-                WriteFeatures(db, PackageA, 1000, PackageC, 500);
+                WriteFeatures(db, folder, PackageA, 1000, PackageC, 500);
+                // the installed bootstrapper, part of feature A
+                Insert(db, "Property", "BOOTSTRAPPERDIR", @"[CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper\");
+                Insert(db, "Directory", "CommonFilesFolder", "TARGETDIR", ".:Common");
+                Insert(db, "Directory", "BOOTSTRAPPERDIR", "CommonFilesFolder", "Bootstrapper");
+                Insert(db, "Component", "CBootstrapper", "BOOTSTRAPPERDIR");
+                Insert(db, "FeatureComponents", FeatureId(PackageA), "CBootstrapper");
+                string bootstrapper = Path.Combine(folder, "Common", "Bootstrapper", "BootStrapper.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(bootstrapper));
+                File.Copy(typeof(ErrorState).Assembly.Location, bootstrapper, true);
+                Insert(db, "File", "FileBootstrapper", "CBootstrapper", "BOOTST~1.EXE|BootStrapper.exe", new FileInfo(bootstrapper).Length);
                 WriteInfo(db, 1);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
@@ -81,7 +95,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             using (SqliteConnection db = Create(set.SecondPackage))
             {
                 WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult);
-                WriteFeatures(db, PackageB, 2000);
+                WriteFeatures(db, folder, PackageB, 2000);
                 WriteInfo(db, 2);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             }
@@ -130,20 +144,30 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
-        /// One feature per (package GUID, size) pair; the size comes from one file of one component.
+        /// One feature per (package GUID, size) pair; the size is that of one file of one component,
+        /// written into the source image (Files\&lt;first 8 digits of the GUID&gt;.txt).
         /// </summary>
-        private static void WriteFeatures(SqliteConnection db, params object[] guidsAndSizes)
+        private static void WriteFeatures(SqliteConnection db, string folder, params object[] guidsAndSizes)
         {
             CreateTable(db, "Feature", "`Feature` TEXT PRIMARY KEY", "`Feature_Parent` TEXT", "`Title` TEXT", "`Description` TEXT",
                 "`Display` INTEGER", "`Level` INTEGER NOT NULL", "`Directory_` TEXT", "`Attributes` INTEGER NOT NULL");
+            CreateTable(db, "Directory", "`Directory` TEXT PRIMARY KEY", "`Directory_Parent` TEXT", "`DefaultDir` TEXT NOT NULL");
+            CreateTable(db, "Component", "`Component` TEXT PRIMARY KEY", "`Directory_` TEXT NOT NULL");
             CreateTable(db, "FeatureComponents", "`Feature_` TEXT", "`Component_` TEXT");
             CreateTable(db, "File", "`File` TEXT PRIMARY KEY", "`Component_` TEXT", "`FileName` TEXT", "`FileSize` INTEGER");
+            Insert(db, "Directory", "TARGETDIR", null, "SourceDir");
+            // the files go into the target folder the setup gives (DSTARGETDIR), their sources are in Files\
+            Insert(db, "Directory", "DSTARGETDIR", "TARGETDIR", ".:Files");
+            Directory.CreateDirectory(Path.Combine(folder, "Files"));
             for (int i = 0; i < guidsAndSizes.Length; i += 2)
             {
                 string id = FeatureId((Guid)guidsAndSizes[i]);
+                string fileName = ((Guid)guidsAndSizes[i]).ToString("N").Substring(0, 8) + ".txt";
                 Insert(db, "Feature", id, null, id, null, 2 * i + 1, 1, "TARGETDIR", 0);
+                Insert(db, "Component", "C" + id, "DSTARGETDIR");
                 Insert(db, "FeatureComponents", id, "C" + id);
-                Insert(db, "File", "File" + id, "C" + id, "file" + i + ".txt", guidsAndSizes[i + 1]);
+                Insert(db, "File", "File" + id, "C" + id, fileName, guidsAndSizes[i + 1]);
+                File.WriteAllText(Path.Combine(folder, "Files", fileName), new string('x', (int)guidsAndSizes[i + 1]));
             }
         }
 
