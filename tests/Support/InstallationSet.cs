@@ -15,8 +15,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
     /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
     /// carry the instance transforms "_Set 1" to "_Set 3". Each feature installs one small file
-    /// (source Files\, target DSTARGETDIR); feature A also installs BootStrapper.exe, copied from the
-    /// built program, into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
+    /// (source Files\, target DSTARGETDIR); feature A also installs the built BootStrapper.exe, as
+    /// Bootstrapper.exe, into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
     /// Common\Bootstrapper\).
     /// </remarks>
     internal sealed class InstallationSet
@@ -53,6 +53,25 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
+        /// Changes a package of the set: runs an SQL statement whose '?' markers take the values.
+        /// </summary>
+        public void Change(string package, string sql, params object[] values)
+        {
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + package))
+            {
+                db.Open();
+                using (SqliteCommand command = new SqliteCommand(sql, db))
+                {
+                    foreach (object value in values)
+                    {
+                        command.Parameters.Add(new SqliteParameter { Value = value });
+                    }
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
         /// Writes the set into <paramref name="folder"/>.
         /// </summary>
         /// <param name="folder">the folder, created if needed</param>
@@ -75,10 +94,11 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 Insert(db, "Directory", "BOOTSTRAPPERDIR", "CommonFilesFolder", "Bootstrapper");
                 Insert(db, "Component", "CBootstrapper", "BOOTSTRAPPERDIR");
                 Insert(db, "FeatureComponents", FeatureId(PackageA), "CBootstrapper");
-                string bootstrapper = Path.Combine(folder, "Common", "Bootstrapper", "BootStrapper.exe");
+                // named as the maintenance command lines name it (Globals.InstalledBootstrapperPathName)
+                string bootstrapper = Path.Combine(folder, "Common", "Bootstrapper", "Bootstrapper.exe");
                 Directory.CreateDirectory(Path.GetDirectoryName(bootstrapper));
                 File.Copy(typeof(ErrorState).Assembly.Location, bootstrapper, true);
-                Insert(db, "File", "FileBootstrapper", "CBootstrapper", "BOOTST~1.EXE|BootStrapper.exe", new FileInfo(bootstrapper).Length);
+                Insert(db, "File", "FileBootstrapper", "CBootstrapper", "BOOTST~1.EXE|Bootstrapper.exe", new FileInfo(bootstrapper).Length);
                 WriteInfo(db, 1);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
@@ -147,7 +167,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
         /// <summary>
         /// One feature per (package GUID, size) pair; the size is that of one file of one component,
-        /// written into the source image (Files\&lt;first 8 digits of the GUID&gt;.txt).
+        /// written into the source image (Files\<see cref="FileName"/>).
         /// </summary>
         private static void WriteFeatures(SqliteConnection db, string folder, params object[] guidsAndSizes)
         {
@@ -164,7 +184,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             for (int i = 0; i < guidsAndSizes.Length; i += 2)
             {
                 string id = FeatureId((Guid)guidsAndSizes[i]);
-                string fileName = ((Guid)guidsAndSizes[i]).ToString("N").Substring(0, 8) + ".txt";
+                string fileName = FileName((Guid)guidsAndSizes[i]);
                 Insert(db, "Feature", id, null, id, null, 2 * i + 1, 1, "TARGETDIR", 0);
                 Insert(db, "Component", "C" + id, "DSTARGETDIR");
                 Insert(db, "FeatureComponents", id, "C" + id);
@@ -181,6 +201,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             Insert(db, "CT_BS_Info", "DisplayVersion", ProductVersion);
             Insert(db, "CT_BS_Info", "Publisher", "torneTec");
             Insert(db, "CT_BS_Info", "Subtitle", "Sample set");
+        }
+
+        /// <summary>
+        /// The name of the file that the feature of a package installs.
+        /// </summary>
+        public static string FileName(Guid package)
+        {
+            return package.ToString("N").Substring(0, 8) + ".txt";
         }
 
         /// <summary>
