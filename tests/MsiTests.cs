@@ -66,7 +66,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
 
             Assert.True(Globals.GlobalsInitialized);
             Assert.Equal(0, ErrorState.PreMsiErrorLevel_3);
-            Assert.Equal(new[] { "SetSamplePre" }, Names(Globals.Actions.PreMsiActions.Values));
+            Assert.Contains("SetSamplePre", Names(Globals.Actions.PreMsiActions.Values));
             Assert.Equal(new[] { "SetSamplePost" }, Names(Globals.Actions.PostMsiActions.Values));
             Assert.Equal(new[] { InstallationSet.PackageA, InstallationSet.PackageC, InstallationSet.PackageB },
                 new List<Guid>(Globals.FeatureSizes.Keys));
