@@ -84,15 +84,16 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// every operation on the second package gives (its FORCERESULT property), or null</param>
         /// <param name="packageCLicence">the licence ("name,version") that package C needs, or null</param>
         /// <param name="matlabIntegration">true to add the package GBL_MATLAB_Integration</param>
+        /// <param name="productVersion">the version of both packages</param>
         public static InstallationSet Write(string folder, string secondPackageResult = null, string packageCLicence = null,
-            bool matlabIntegration = false)
+            bool matlabIntegration = false, string productVersion = ProductVersion)
         {
             Directory.CreateDirectory(folder);
             InstallationSet set = new InstallationSet(folder);
 
             using (SqliteConnection db = Create(set.MainPackage))
             {
-                WriteProperties(db, MainProductCode, MainUpgradeCode, null);
+                WriteProperties(db, MainProductCode, MainUpgradeCode, null, productVersion);
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
                 WriteFeatures(db, folder, matlabIntegration ? new object[] { PackageA, 1000, PackageC, 500, MatlabIntegrationPackage, 100 }
                     : new object[] { PackageA, 1000, PackageC, 500 });
@@ -107,7 +108,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 Directory.CreateDirectory(Path.GetDirectoryName(bootstrapper));
                 File.Copy(typeof(ErrorState).Assembly.Location, bootstrapper, true);
                 Insert(db, "File", "FileBootstrapper", "CBootstrapper", "BOOTST~1.EXE|Bootstrapper.exe", new FileInfo(bootstrapper).Length);
-                WriteInfo(db, 1);
+                WriteInfo(db, 1, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
                 CreateTable(db, "CT_BS_Action", "`Name` TEXT PRIMARY KEY", "`Query` TEXT", "`IsUI` INTEGER", "`Executable` TEXT",
@@ -123,9 +124,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
             using (SqliteConnection db = Create(set.SecondPackage))
             {
-                WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult);
+                WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult, productVersion);
                 WriteFeatures(db, folder, PackageB, 2000);
-                WriteInfo(db, 2);
+                WriteInfo(db, 2, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             }
 
@@ -159,14 +160,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 matlabPackage + "</PackageTree>";
         }
 
-        private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult)
+        private static void WriteProperties(SqliteConnection db, string productCode, string upgradeCode, string forcedResult, string productVersion)
         {
             CreateTable(db, "Property", "`Property` TEXT PRIMARY KEY", "`Value` TEXT NOT NULL");
             Insert(db, "Property", "ProductCode", productCode);
             Insert(db, "Property", "UpgradeCode", upgradeCode);
             Insert(db, "Property", "MAINPRODUCTCODE", MainProductCode);
             Insert(db, "Property", "ProductName", DisplayName);
-            Insert(db, "Property", "ProductVersion", ProductVersion);
+            Insert(db, "Property", "ProductVersion", productVersion);
             Insert(db, "Property", "Manufacturer", "torneTec");
             if (forcedResult != null)
             {
@@ -208,12 +209,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             }
         }
 
-        private static void WriteInfo(SqliteConnection db, int installSequence)
+        private static void WriteInfo(SqliteConnection db, int installSequence, string productVersion)
         {
             CreateTable(db, "CT_BS_Info", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             Insert(db, "CT_BS_Info", "MsiInstallSequence", installSequence.ToString());
             Insert(db, "CT_BS_Info", "DisplayName", DisplayName);
-            Insert(db, "CT_BS_Info", "DisplayVersion", ProductVersion);
+            Insert(db, "CT_BS_Info", "DisplayVersion", productVersion);
             Insert(db, "CT_BS_Info", "Publisher", "torneTec");
             Insert(db, "CT_BS_Info", "Subtitle", "Sample set");
         }
