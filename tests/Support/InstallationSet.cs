@@ -2,19 +2,23 @@ using System;
 using System.IO;
 using System.Text;
 using Mono.Data.Sqlite;
+using torneTec.SetupGen.Bootstrapper.ErrorStates;
 
 namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 {
     /// <summary>
     /// Writes a small installation set into a folder: two packages (SQLite databases with the
-    /// tables the setup reads) and SetupInfo.xml.
+    /// tables the setup reads), their uncompressed source image and SetupInfo.xml.
     /// </summary>
     /// <remarks>
     /// Main.msi (install sequence 1) carries the features of packages A and C, the actions, the
     /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
     /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
-    /// carry the instance transforms "_Set 1" to "_Set 3". SetupInfo.xml names the MATLABs the set
-    /// supports: 64-bit only, 9.0 at least, MATLAB 9.5.0 (R2018b) directly.
+    /// carry the instance transforms "_Set 1" to "_Set 3". Each feature installs one small file
+    /// (source Files\, target DSTARGETDIR); feature A also installs the built BootStrapper.exe, as
+    /// Bootstrapper.exe, into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
+    /// Common\Bootstrapper\). SetupInfo.xml names the MATLABs the set supports: 64-bit only, 9.0 at
+    /// least, MATLAB 9.5.0 (R2018b) directly.
     /// </remarks>
     internal sealed class InstallationSet
     {
@@ -54,6 +58,25 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
+        /// Changes a package of the set: runs an SQL statement whose '?' markers take the values.
+        /// </summary>
+        public void Change(string package, string sql, params object[] values)
+        {
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + package))
+            {
+                db.Open();
+                using (SqliteCommand command = new SqliteCommand(sql, db))
+                {
+                    foreach (object value in values)
+                    {
+                        command.Parameters.Add(new SqliteParameter { Value = value });
+                    }
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
         /// Writes the set into <paramref name="folder"/>.
         /// </summary>
         /// <param name="folder">the folder, created if needed</param>
@@ -72,8 +95,19 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             {
                 WriteProperties(db, MainProductCode, MainUpgradeCode, null, productVersion);
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
-                WriteFeatures(db, matlabIntegration ? new object[] { PackageA, 1000, PackageC, 500, MatlabIntegrationPackage, 100 }
+                WriteFeatures(db, folder, matlabIntegration ? new object[] { PackageA, 1000, PackageC, 500, MatlabIntegrationPackage, 100 }
                     : new object[] { PackageA, 1000, PackageC, 500 });
+                // the installed bootstrapper, part of feature A
+                Insert(db, "Property", "BOOTSTRAPPERDIR", @"[CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper\");
+                Insert(db, "Directory", "CommonFilesFolder", "TARGETDIR", ".:Common");
+                Insert(db, "Directory", "BOOTSTRAPPERDIR", "CommonFilesFolder", "Bootstrapper");
+                Insert(db, "Component", "CBootstrapper", "BOOTSTRAPPERDIR");
+                Insert(db, "FeatureComponents", FeatureId(PackageA), "CBootstrapper");
+                // named as the maintenance command lines name it (Globals.InstalledBootstrapperPathName)
+                string bootstrapper = Path.Combine(folder, "Common", "Bootstrapper", "Bootstrapper.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(bootstrapper));
+                File.Copy(typeof(ErrorState).Assembly.Location, bootstrapper, true);
+                Insert(db, "File", "FileBootstrapper", "CBootstrapper", "BOOTST~1.EXE|Bootstrapper.exe", new FileInfo(bootstrapper).Length);
                 WriteInfo(db, 1, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
@@ -91,7 +125,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             using (SqliteConnection db = Create(set.SecondPackage))
             {
                 WriteProperties(db, SecondProductCode, SecondUpgradeCode, secondPackageResult, productVersion);
-                WriteFeatures(db, PackageB, 2000);
+                WriteFeatures(db, folder, PackageB, 2000);
                 WriteInfo(db, 2, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
             }
@@ -164,20 +198,30 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
-        /// One feature per (package GUID, size) pair; the size comes from one file of one component.
+        /// One feature per (package GUID, size) pair; the size is that of one file of one component,
+        /// written into the source image (Files\<see cref="FileName"/>).
         /// </summary>
-        private static void WriteFeatures(SqliteConnection db, params object[] guidsAndSizes)
+        private static void WriteFeatures(SqliteConnection db, string folder, params object[] guidsAndSizes)
         {
             CreateTable(db, "Feature", "`Feature` TEXT PRIMARY KEY", "`Feature_Parent` TEXT", "`Title` TEXT", "`Description` TEXT",
                 "`Display` INTEGER", "`Level` INTEGER NOT NULL", "`Directory_` TEXT", "`Attributes` INTEGER NOT NULL");
+            CreateTable(db, "Directory", "`Directory` TEXT PRIMARY KEY", "`Directory_Parent` TEXT", "`DefaultDir` TEXT NOT NULL");
+            CreateTable(db, "Component", "`Component` TEXT PRIMARY KEY", "`Directory_` TEXT NOT NULL");
             CreateTable(db, "FeatureComponents", "`Feature_` TEXT", "`Component_` TEXT");
             CreateTable(db, "File", "`File` TEXT PRIMARY KEY", "`Component_` TEXT", "`FileName` TEXT", "`FileSize` INTEGER");
+            Insert(db, "Directory", "TARGETDIR", null, "SourceDir");
+            // the files go into the target folder the setup gives (DSTARGETDIR), their sources are in Files\
+            Insert(db, "Directory", "DSTARGETDIR", "TARGETDIR", ".:Files");
+            Directory.CreateDirectory(Path.Combine(folder, "Files"));
             for (int i = 0; i < guidsAndSizes.Length; i += 2)
             {
                 string id = FeatureId((Guid)guidsAndSizes[i]);
+                string fileName = FileName((Guid)guidsAndSizes[i]);
                 Insert(db, "Feature", id, null, id, null, 2 * i + 1, 1, "TARGETDIR", 0);
+                Insert(db, "Component", "C" + id, "DSTARGETDIR");
                 Insert(db, "FeatureComponents", id, "C" + id);
-                Insert(db, "File", "File" + id, "C" + id, "file" + i + ".txt", guidsAndSizes[i + 1]);
+                Insert(db, "File", "File" + id, "C" + id, fileName, guidsAndSizes[i + 1]);
+                File.WriteAllText(Path.Combine(folder, "Files", fileName), new string('x', (int)guidsAndSizes[i + 1]));
             }
         }
 
@@ -189,6 +233,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             Insert(db, "CT_BS_Info", "DisplayVersion", productVersion);
             Insert(db, "CT_BS_Info", "Publisher", "torneTec");
             Insert(db, "CT_BS_Info", "Subtitle", "Sample set");
+        }
+
+        /// <summary>
+        /// The name of the file that the feature of a package installs.
+        /// </summary>
+        public static string FileName(Guid package)
+        {
+            return package.ToString("N").Substring(0, 8) + ".txt";
         }
 
         /// <summary>
