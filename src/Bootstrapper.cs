@@ -1748,9 +1748,9 @@ namespace torneTec.SetupGen.Bootstrapper
                     msiSearchPath = CmdLineOptions.ClOptions.MsiSearchPath;
                     Log.Logger.Trace("Using MsiSearchPath from the command line: \"{0}\".", msiSearchPath);
                 }
-                else if (Globals.Properties.Contains("MsiSearchPath"))
+                else if (Globals.Properties.Contains("MsiSearchPath") || Globals.Properties.Contains("SearchPath"))
                 {
-                    msiSearchPath = Globals.Properties.GetProperty("MsiSearchPath");
+                    msiSearchPath = Globals.Properties.GetProperty(Globals.Properties.Contains("MsiSearchPath") ? "MsiSearchPath" : "SearchPath");
                     msiSearchPath = Filesystem.EndWithPathSeperator(msiSearchPath);
                     Log.Logger.Trace("Using search path from the global property \"{0}\": \"{1}\".", "MsiSearchPath", msiSearchPath);
                 }

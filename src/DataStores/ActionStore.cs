@@ -810,15 +810,15 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     {
                         Log.Logger.Trace("Restoring the state of the feature tree from the loaded value.");
 
-                        // These literals end in CRLF because LoadResultStringsFromIniFile builds
+                        // These literals end in the line end because LoadResultStringsFromIniFile builds
                         // the text with AppendLine before storing it.
-                        if (actionResult.Equals("all\r\n", StringComparison.OrdinalIgnoreCase))
+                        if (actionResult.Equals("all" + Environment.NewLine, StringComparison.OrdinalIgnoreCase))
                         {
                             Globals.Properties.AddProperty("_BsSavedTreeState", "0");
                             Globals.Properties.AddProperty("_BsTreeStateCustom", "0");
                             Globals.Properties.AddProperty("_BsTreeStateAll", "1");
                         }
-                        else if (actionResult.Equals("custom\r\n", StringComparison.OrdinalIgnoreCase))
+                        else if (actionResult.Equals("custom" + Environment.NewLine, StringComparison.OrdinalIgnoreCase))
                         {
                             Globals.Properties.AddProperty("_BsSavedTreeState", "0");
                             Globals.Properties.AddProperty("_BsTreeStateAll", "0");

@@ -865,8 +865,8 @@ goto :eof
             if ((flags & PathCheckFlags.CHECK_INVALIDPATH) == PathCheckFlags.CHECK_INVALIDPATH)
             {
                 // Either a word character followed by ':' or a leading backslash, which admits UNC
-                // paths like "\\server\share".
-                Match myMatch = System.Text.RegularExpressions.Regex.Match(path, @"^(?:[\w]\:|\\)", RegexOptions.IgnoreCase);
+                // paths like "\\server\share", or the root of a host whose paths start with '/'.
+                Match myMatch = System.Text.RegularExpressions.Regex.Match(path, @"^(?:[\w]\:|\\|/)", RegexOptions.IgnoreCase);
                 if (!myMatch.Success)
                 {
                     Log.Logger.Warn("Must begin with drive or server name!");
@@ -903,8 +903,8 @@ goto :eof
             }
 
             // --------------------------------------------------------------------------
-            //  f) check beginning of path - must starte with ONE LETTER
-            if ((flags & PathCheckFlags.CHECK_ONLYLOCALDRIVES) == PathCheckFlags.CHECK_ONLYLOCALDRIVES)
+            //  f) check beginning of path - must starte with ONE LETTER (a host whose paths start with '/' has no drive letters)
+            if ((flags & PathCheckFlags.CHECK_ONLYLOCALDRIVES) == PathCheckFlags.CHECK_ONLYLOCALDRIVES && !path.StartsWith("/"))
             {
                 // Drive-letter paths only: UNC paths like "\\server" fail here because their first
                 // character is not a letter.
@@ -957,7 +957,7 @@ goto :eof
                     }
                 }
 
-                if (path.Contains("/")
+                if ((path.Contains("/") && !path.StartsWith("/"))
                     || path.Contains("*")
                     || path.Contains("?")
                     || path.Contains("<")
@@ -2107,8 +2107,8 @@ goto :eof
                     // check for unsupported characters
                     if ((flags & PathCheckRulesFlags.CHECK_UNSUPPORTED_CHARS) == PathCheckRulesFlags.CHECK_UNSUPPORTED_CHARS)
                     {
-                        // regexp pattern, path must start with drive letter and folders
-                        System.Text.RegularExpressions.Regex myReg = new System.Text.RegularExpressions.Regex(@"^[a-zA-Z]:(\\([a-zA-Z0-9_~\-\(\)]|[a-zA-Z0-9_~\-\(\)][a-zA-Z0-9_ \.~\-\(\)]*[a-zA-Z0-9_~\-\(\)]))+$");
+                        // regexp pattern, path must start with drive letter (or the '/' root of a host without drives) and folders
+                        System.Text.RegularExpressions.Regex myReg = new System.Text.RegularExpressions.Regex(@"^(?:[a-zA-Z]:|(?=/))([\\/]([a-zA-Z0-9_~\-\(\)]|[a-zA-Z0-9_~\-\(\)][a-zA-Z0-9_ \.~\-\(\)]*[a-zA-Z0-9_~\-\(\)]))+$");
                         System.Text.RegularExpressions.Match myMatch = myReg.Match(instDir);
 
                         if (!myMatch.Success)
@@ -2315,7 +2315,7 @@ goto :eof
 
 
             // get system drive
-            DirectoryInfo sysdir = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            DirectoryInfo sysdir = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("windir"), "System32"));
             DirectoryInfo sysdrive = sysdir.Root;
             string sysdriveStr = Filesystem.EndWithPathSeperator(sysdrive.ToString());
             Log.Logger.Info("System drive is: \"{0}\"", sysdriveStr);

@@ -71,8 +71,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                     "`TrueActionArguments` TEXT", "`FalseActionArguments` TEXT", "`UiErrorMessage` TEXT", "`IsVital` INTEGER",
                     "`PreMsiInstall` INTEGER", "`Index` INTEGER", "`IsInternal` INTEGER");
                 // Name, Query, IsUI, Executable, True/False arguments, UiErrorMessage, IsVital, PreMsiInstall (1 = post-MSI), Index, IsInternal
-                Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "SAMPLEPRE;1", "", "", 0, 0, 1, 1);
-                Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "SAMPLEPOST;1", "", "", 0, 1, 10, 1);
+                Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "property=SAMPLEPRE;value=1", "", "", 0, 0, 1, 1);
+                // the wizard pages, in the order the GUI shows them
+                string[] pages = { "WelcomeDialog", "EulaDialog", "GetInstallPathDialog", "FeatureTreeSelectionDialog", "StartCopyDialog" };
+                for (int i = 0; i < pages.Length; i++)
+                {
+                    Insert(db, "CT_BS_Action", pages[i], "", 1, pages[i], "", "", "", 1, 0, 2 + i, 0);
+                }
+                Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "property=SAMPLEPOST;value=1", "", "", 0, 1, 10, 1);
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
                 Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml()));
                 Insert(db, "Binary", "ActionDB", Encoding.UTF8.GetBytes("<ActionDB Product=\"" + DisplayName + "\" />"));
@@ -90,6 +96,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
                 "<SetupInfo ReleaseVersion=\"2026-A\" DefaultTargetDir=\"[%ProgramFiles]\\torneTec\\Sample\" MainProductCode=\"" + MainProductCode + "\"" +
                 " DisplayName=\"" + DisplayName + "\" Subtitle=\"Sample set\" MsiPlatform=\"x64\" PreRelease=\"false\" />\n");
+            File.WriteAllText(Path.Combine(folder, "torneTec_EULA.txt"), "Sample licence agreement.\n");
+            // programs that must not run during the setup: none
+            File.WriteAllText(Path.Combine(folder, "programs.txt"), "[GUI]\n[GUIless]\n");
             return set;
         }
 
