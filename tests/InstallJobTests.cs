@@ -1,0 +1,146 @@
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using torneTec.SetupGen.Bootstrapper.Tests.Support;
+using Xunit;
+
+namespace torneTec.SetupGen.Bootstrapper.Tests
+{
+    /// <summary>
+    /// The install jobs of BootStrapper.exe, each run as a child process on the sample
+    /// installation set: silent install, response file, help, log copies and the guards.
+    /// </summary>
+    public class InstallJobTests
+    {
+        private readonly BootstrapperRun m_run = new BootstrapperRun();
+        private readonly InstallationSet m_set;
+        private readonly string m_answers;
+
+        public InstallJobTests()
+        {
+            m_set = InstallationSet.Write(Path.Combine(m_run.Root, "Set"));
+            m_answers = Path.Combine(m_run.Root, "answers.ini");
+            // the answers of a silent install: the product, all features
+            File.WriteAllText(m_answers, "[SystemInfo]\nMAINPRODUCTCODE=" + InstallationSet.MainProductCode + "\n" +
+                "[FeatureTreeSelectionDialog]\ng=true\nf=all\n");
+        }
+
+        private string[] SilentInstall(params string[] more)
+        {
+            string[] args = { "--install", "--nogui", "--load", m_answers, "--msisearchpath", m_set.Folder };
+            string[] all = new string[args.Length + more.Length];
+            args.CopyTo(all, 0);
+            more.CopyTo(all, args.Length);
+            return all;
+        }
+
+        /// <summary>
+        /// Checks what a complete install leaves: both products, the Add/Remove Programs entry,
+        /// the files beside the installed bootstrapper and the log folder.
+        /// </summary>
+        internal static void AssertInstalled(BootstrapperRun run, BootstrapperRun.Result result)
+        {
+            Assert.True(result.GlobalReturn == 0 && result.ExitCode == 0, result.ToString());
+            Assert.Contains(InstallationSet.MainProductCode, run.InstalledProducts());
+            Assert.Contains(InstallationSet.SecondProductCode, run.InstalledProducts());
+            Assert.Equal(InstallationSet.DisplayName, run.RegistryValue(
+                @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + InstallationSet.MainProductCode, "DisplayName"));
+            string bootstrapper = run.InstalledBootstrapperFolder(InstallationSet.MainProductCode);
+            foreach (string file in new[] { "Bootstrapper.data", "SetupInfo.xml", "programs.txt" })
+            {
+                Assert.True(File.Exists(Path.Combine(bootstrapper, file)), file);
+            }
+            Assert.True(File.Exists(Path.Combine(run.LogFolder(InstallationSet.MainProductCode), "torneTecInstaller.log")));
+        }
+
+        [Fact]
+        public void SilentInstallWithLoadedAnswersInstallsTheSet()
+        {
+            AssertInstalled(m_run, m_run.Run(SilentInstall()));
+        }
+
+        [Fact]
+        public void ResponseFileGivesTheOptions()
+        {
+            string responseFile = Path.Combine(m_run.Root, "options.txt");
+            File.WriteAllLines(responseFile, new[] { "--comment \"silent install of the sample\"" });
+            File.AppendAllLines(responseFile, SilentInstall());
+            AssertInstalled(m_run, m_run.Run("@" + responseFile));
+        }
+
+        [Fact]
+        public void LogfileAndVerboseCopyTheLogs()
+        {
+            string logs = Path.Combine(m_run.Root, "Logs");
+            Directory.CreateDirectory(logs);
+            BootstrapperRun.Result result = m_run.Run(SilentInstall("--logfile", logs, "--verbose"));
+            Assert.True(result.GlobalReturn == 0, result.ToString());
+            Assert.True(File.Exists(Path.Combine(logs, "torneTecInstaller.log")));
+            Assert.NotEmpty(Directory.GetFiles(logs, "MSI*.log"));
+            Assert.Contains("BsVerboseMsiLog", result.Log);
+        }
+
+        [Fact]
+        public void HelpWithoutGuiPrintsTheUsageAndEnds()
+        {
+            BootstrapperRun.Result result = m_run.Run("--help", "--nogui");
+            Assert.Equal(255, result.ExitCode);
+            Assert.Contains("--msisearchpath", result.Output);
+            Assert.Contains("@", result.Output);
+        }
+
+        /// <summary>
+        /// Mono's named mutexes are seen only inside one process: the copy that runs first is
+        /// this test process, the second is the program's start called in it.
+        /// </summary>
+        [Fact]
+        public void SecondRunningCopyEnds()
+        {
+            MethodInfo main = Assembly.Load("BootStrapper").GetType("torneTec.SetupGen.Bootstrapper.Bootstrapper")
+                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            using (Mutex first = new Mutex(true, "nameMutex"))
+            {
+                Assert.Equal(-1, main.Invoke(null, new object[] { new[] { "--install", "--nogui", "--load", m_answers, "--msisearchpath", m_set.Folder } }));
+                first.ReleaseMutex();
+            }
+        }
+
+        [Fact]
+        public void BadLoadFileEndsTheRun()
+        {
+            BootstrapperRun.Result result = m_run.Run("--install", "--nogui", "--load", Path.Combine(m_run.Root, "missing.ini"), "--msisearchpath", m_set.Folder);
+            Assert.Equal(255, result.ExitCode);
+            Assert.Empty(m_run.InstalledProducts());
+        }
+
+        [Fact]
+        public void RunningInstallationEndsTheRun()
+        {
+            // another process (this one) holds the Windows Installer
+            m_run.SetRegistryValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\InProgress", "ProcessId", Process.GetCurrentProcess().Id.ToString());
+            BootstrapperRun.Result result = m_run.Run(SilentInstall());
+            Assert.True(result.GlobalReturn == -2, result.ToString());
+            Assert.Empty(m_run.InstalledProducts());
+        }
+
+        [Fact]
+        public void ListedProgramRunningEndsSilentRun()
+        {
+            using (Process sleep = Process.Start("sleep", "120"))
+            {
+                try
+                {
+                    File.WriteAllText(Path.Combine(m_set.Folder, "programs.txt"), "[GUI]\nsleep.exe\n");
+                    BootstrapperRun.Result result = m_run.Run(SilentInstall());
+                    Assert.True(result.GlobalReturn == -10, result.ToString());
+                    Assert.Empty(m_run.InstalledProducts());
+                }
+                finally
+                {
+                    sleep.Kill();
+                }
+            }
+        }
+    }
+}
