@@ -54,6 +54,81 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.True(File.Exists(Path.Combine(run.LogFolder(InstallationSet.MainProductCode), "torneTecInstaller.log")));
         }
 
+        private const string Next = "^&Next >$";
+
+        /// <summary>
+        /// Goes through the wizard pages of the set with Next: welcome, EULA (accepted here when
+        /// asked), install path, feature selection, summary.
+        /// </summary>
+        private static void Wizard(bool acceptEula)
+        {
+            Screen.Click("^Welcome$", Next);
+            if (acceptEula)
+            {
+                Screen.Settled("^License Agreement$");
+                Screen.Click(Screen.WaitFor("^I &accept"));
+            }
+            Screen.Click("^License Agreement$", Next);
+            Screen.Click("^Installation Folder$", Next);
+            Screen.Click("^Select Features$", Next);
+        }
+
+        /// <summary>
+        /// The wizard, then the start of the installation on the summary page and the finish message.
+        /// </summary>
+        private static void WizardInstall(bool acceptEula)
+        {
+            Wizard(acceptEula);
+            Screen.Click("^Start Installation$", Next);
+            Screen.Click(Screen.Settled("^OK$"));
+        }
+
+        [Fact]
+        public void WizardInstallsTheSet()
+        {
+            AssertInstalled(m_run, m_run.Drive(BootstrapperRun.Program, () => WizardInstall(true), "--install", "--msisearchpath", m_set.Folder));
+        }
+
+        [Fact]
+        public void RunWithoutArgumentsFromTheSetInstallsIt()
+        {
+            string exe = BootstrapperRun.CopyProgramTo(m_set.Folder);
+            AssertInstalled(m_run, m_run.Drive(exe, () => WizardInstall(true)));
+        }
+
+        [Fact]
+        public void SaveWithConfigOnlyWritesTheAnswersAndInstallsNothing()
+        {
+            string saved = Path.Combine(m_run.Root, "saved.ini");
+            BootstrapperRun.Result result = m_run.Drive(BootstrapperRun.Program, () =>
+            {
+                Wizard(true);
+                Screen.Click("^Start Installation$", "^&Save$");
+            }, "--install", "--save", saved, "--configonly", "--msisearchpath", m_set.Folder);
+            Assert.True(result.GlobalReturn == 0, result.ToString());
+            Assert.Empty(m_run.InstalledProducts());
+            string answers = File.ReadAllText(saved);
+            Assert.Contains("[FeatureTreeSelectionDialog]", answers);
+            Assert.Contains("EULAACCEPTED", answers);
+            Assert.Contains("MAINPRODUCTCODE=" + InstallationSet.MainProductCode, answers);
+        }
+
+        /// <summary>
+        /// The loaded answers accept the EULA (Next works without a click on accept) and choose
+        /// another install folder.
+        /// </summary>
+        [Fact]
+        public void LoadedAnswersFillTheWizard()
+        {
+            string target = Path.Combine(m_run.Root, "Other");
+            File.WriteAllText(m_answers, "[EulaDialog]\ng=true\np=SetProperty EULAACCEPTED=\"1\"\n" +
+                "[GetInstallPathDialog]\ng=true\np=SetProperty DSTARGETDIR=\"" + target + "\"\n" +
+                "[SystemInfo]\nMAINPRODUCTCODE=" + InstallationSet.MainProductCode + "\n");
+            BootstrapperRun.Result result = m_run.Drive(BootstrapperRun.Program, () => WizardInstall(false), "--install", "--load", m_answers, "--msisearchpath", m_set.Folder);
+            AssertInstalled(m_run, result);
+            Assert.Equal(target, m_run.RegistryValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + InstallationSet.MainProductCode, "InstallLocation"));
+        }
+
         [Fact]
         public void SilentInstallWithLoadedAnswersInstallsTheSet()
         {

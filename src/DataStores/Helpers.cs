@@ -1249,7 +1249,7 @@ goto :eof
                     // get folder security information
                     try
                     {
-                        Directory.GetAccessControl(testPath.FullName);
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT) Directory.GetAccessControl(testPath.FullName); // Mono has no ACLs: the write probe checks
 
                         FileInfo tempFileInfo = new FileInfo(Filesystem.EndWithPathSeperator(testPath.ToString()) + @"torneTecBootStrapperTestDir.txt");
                         FileStream tempFile = tempFileInfo.Create();
@@ -1273,7 +1273,7 @@ goto :eof
                     {
                         try
                         {
-                            Directory.GetAccessControl(parentDir.FullName);
+                            if (Environment.OSVersion.Platform == PlatformID.Win32NT) Directory.GetAccessControl(parentDir.FullName); // Mono has no ACLs: the write probe checks
                             FileInfo tempFileInfo = new FileInfo(Filesystem.EndWithPathSeperator(parentDir.FullName) + @"torneTecBootStrapperTestDir.txt");
                             FileStream tempFile = tempFileInfo.Create();
                             tempFile.Dispose();

@@ -47,6 +47,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
             get { return Path.Combine(RepositoryFolder, "src", "bin", "Debug", "net48"); }
         }
 
+        /// <summary>The built BootStrapper.exe.</summary>
+        public static string Program
+        {
+            get { return Path.Combine(ProgramFolder, "BootStrapper.exe"); }
+        }
+
         private static string HostEnv
         {
             get { return Path.Combine(RepositoryFolder, "tools", "host-env.sh"); }
@@ -98,13 +104,25 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         /// </summary>
         public Result Run(params string[] args)
         {
-            return RunProgram(Path.Combine(ProgramFolder, "BootStrapper.exe"), args);
+            return RunProgram(Program, args);
         }
 
         /// <summary>
         /// Runs a BootStrapper.exe (e.g. a copy in an installation set) and waits for its end.
         /// </summary>
         public Result RunProgram(string exe, params string[] args)
+        {
+            return Drive(exe, null, args);
+        }
+
+        /// <summary>
+        /// Runs a BootStrapper.exe, works its pages while it runs (e.g. with <see cref="Screen"/>)
+        /// and waits for its end.
+        /// </summary>
+        /// <param name="exe">the program</param>
+        /// <param name="pages">what a user does on the pages, or null</param>
+        /// <param name="args">the arguments</param>
+        public Result Drive(string exe, Action pages, params string[] args)
         {
             using (Process process = Start(exe, args))
             {
@@ -113,6 +131,18 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 process.ErrorDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
+                try
+                {
+                    if (pages != null)
+                    {
+                        pages();
+                    }
+                }
+                catch
+                {
+                    process.Kill();
+                    throw;
+                }
                 if (!process.WaitForExit((int)Timeout.TotalMilliseconds))
                 {
                     process.Kill();
@@ -127,10 +157,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
-        /// Starts a BootStrapper.exe without waiting, its output redirected (for runs that a test
-        /// drives or that must run beside another).
+        /// Starts a BootStrapper.exe without waiting, its output redirected.
         /// </summary>
-        public Process Start(string exe, params string[] args)
+        private Process Start(string exe, params string[] args)
         {
             StringBuilder arguments = new StringBuilder("-c '. \"$0\"; exec mono \"$@\"' ");
             arguments.Append(Quote(HostEnv)).Append(' ').Append(Quote(exe));
@@ -157,20 +186,27 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
-        /// The text of the newest torneTecInstaller.log under the root (the copy in ProgramData
-        /// or, for runs that end early, the one in TEMP), or empty.
+        /// The text of the newest log of a run under the root that has the run's end (the copy in
+        /// ProgramData or, for runs that end early, the one in TEMP), else of the newest, or empty.
         /// </summary>
         private string NewestLog()
         {
-            string newest = null;
+            string newest = string.Empty;
+            DateTime newestTime = DateTime.MinValue;
+            bool newestEnds = false;
             foreach (string log in Directory.GetFiles(Root, "torneTecInstaller.log", SearchOption.AllDirectories))
             {
-                if (newest == null || File.GetLastWriteTimeUtc(log) > File.GetLastWriteTimeUtc(newest))
+                string text = File.ReadAllText(log);
+                bool ends = text.Contains("BOOTSTRAPPER_GLOBALRETURN");
+                DateTime time = File.GetLastWriteTimeUtc(log);
+                if ((ends && !newestEnds) || (ends == newestEnds && time > newestTime))
                 {
-                    newest = log;
+                    newest = text;
+                    newestTime = time;
+                    newestEnds = ends;
                 }
             }
-            return newest == null ? string.Empty : File.ReadAllText(newest);
+            return newest;
         }
 
         /// <summary>
