@@ -135,6 +135,19 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             AssertInstalled(m_run, m_run.Run(SilentInstall()));
         }
 
+        /// <summary>
+        /// The second package asks for a restart (3010): a silent run asks no one and restarts
+        /// (through the stand-in, which only records the call).
+        /// </summary>
+        [Fact]
+        public void SilentInstallNeedingRestartRestartsWithoutAsking()
+        {
+            InstallationSet.Write(m_set.Folder, "3010");
+            BootstrapperRun.Result result = m_run.Run(SilentInstall());
+            Assert.True(result.GlobalReturn == 0, result.ToString());
+            Assert.Contains("ExitWindowsEx", File.ReadAllText(Path.Combine(m_run.Folder("windir"), "host-calls.log")));
+        }
+
         [Fact]
         public void ResponseFileGivesTheOptions()
         {

@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
 
 namespace torneTec.SetupGen.Bootstrapper.UserInterface
@@ -88,9 +89,14 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// <summary>
         /// Asks whether the computer may be restarted now to complete the setup.
         /// </summary>
-        /// <returns>OK to restart now, Cancel to restart later.</returns>
+        /// <returns>OK to restart now, Cancel to restart later. A silent run (--nogui) asks no one
+        /// and restarts: keeping it from that is what --noreboot, allowed only with --nogui, is for.</returns>
         public static DialogResult Bootstrapper_AskForReboot()
         {
+            if (CmdLineOptions.ClOptions.NoGui)
+            {
+                return DialogResult.OK;
+            }
             return MessageBox.Show(BackgroundWindow.backgroundForm,
                 "The computer must be restarted to complete the setup. Click OK to restart now or Cancel to restart later.",
                 Resources.Title_TornetecSetup, MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
@@ -101,6 +107,11 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// </summary>
         public static void Bootstrapper_CheckPreconditions_NotAdminError()
         {
+            // a silent run (--nogui) shows nothing: the log and the exit code tell
+            if (CmdLineOptions.ClOptions.NoGui)
+            {
+                return;
+            }
             MessageBox.Show(BackgroundWindow.backgroundForm,
                 "torneTec Setup needs administrator rights. Run the setup as an administrator.",
                 Resources.Title_TornetecSetup, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -111,6 +122,11 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
         /// </summary>
         public static void Bootstrapper_CheckPreconditions_NotMsi45Error()
         {
+            // a silent run (--nogui) shows nothing: the log and the exit code tell
+            if (CmdLineOptions.ClOptions.NoGui)
+            {
+                return;
+            }
             MessageBox.Show(BackgroundWindow.backgroundForm,
                 "torneTec Setup needs Windows Installer 4.5 or later. Install it and run the setup again.",
                 Resources.Title_TornetecSetup, MessageBoxButtons.OK, MessageBoxIcon.Error);
