@@ -116,6 +116,22 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
+        /// Adds rows to the CT_BS_Action table of the main package.
+        /// </summary>
+        /// <param name="actions">the rows, each with the 11 columns of the table</param>
+        public void AddActions(params object[][] actions)
+        {
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + MainPackage))
+            {
+                db.Open();
+                foreach (object[] action in actions)
+                {
+                    Insert(db, "CT_BS_Action", action);
+                }
+            }
+        }
+
+        /// <summary>
         /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
         /// child C (needing the given licence, if any), and package B (and the MATLAB integration package).
         /// </summary>
