@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
-# Installs Mono, libgdiplus and Xvfb from Debian's packages where missing, builds with the .NET SDK,
+# Installs Mono, libgdiplus, Xvfb and xdotool from Debian's packages where missing, builds with the .NET SDK,
 # runs the xunit tests under Mono (and Xvfb where no display is set) and prints "N passed, N failed".
 set -euo pipefail
 cd "$(dirname "$0")/.."
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v xauth >/dev/null || ! ldconfig -p | grep -q libgdiplus || ! ldconfig -p | grep -q libsqlite3.so.0; then
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v xauth >/dev/null || ! command -v xdotool >/dev/null || ! ldconfig -p | grep -q libgdiplus || ! ldconfig -p | grep -q libsqlite3.so.0; then
   apt-get update -q
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete libgdiplus xvfb xauth libsqlite3-0
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete libgdiplus xvfb xauth xdotool libsqlite3-0
 fi
 dotnet build tests/Tests.csproj -c Debug -nologo -v q
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
