@@ -865,8 +865,8 @@ goto :eof
             if ((flags & PathCheckFlags.CHECK_INVALIDPATH) == PathCheckFlags.CHECK_INVALIDPATH)
             {
                 // Either a word character followed by ':' or a leading backslash, which admits UNC
-                // paths like "\\server\share".
-                Match myMatch = System.Text.RegularExpressions.Regex.Match(path, @"^(?:[\w]\:|\\)", RegexOptions.IgnoreCase);
+                // paths like "\\server\share", or the root of a host whose paths start with '/'.
+                Match myMatch = System.Text.RegularExpressions.Regex.Match(path, @"^(?:[\w]\:|\\|/)", RegexOptions.IgnoreCase);
                 if (!myMatch.Success)
                 {
                     Log.Logger.Warn("Must begin with drive or server name!");
@@ -903,8 +903,8 @@ goto :eof
             }
 
             // --------------------------------------------------------------------------
-            //  f) check beginning of path - must starte with ONE LETTER
-            if ((flags & PathCheckFlags.CHECK_ONLYLOCALDRIVES) == PathCheckFlags.CHECK_ONLYLOCALDRIVES)
+            //  f) check beginning of path - must starte with ONE LETTER (a host whose paths start with '/' has no drive letters)
+            if ((flags & PathCheckFlags.CHECK_ONLYLOCALDRIVES) == PathCheckFlags.CHECK_ONLYLOCALDRIVES && !path.StartsWith("/"))
             {
                 // Drive-letter paths only: UNC paths like "\\server" fail here because their first
                 // character is not a letter.
@@ -957,7 +957,7 @@ goto :eof
                     }
                 }
 
-                if (path.Contains("/")
+                if ((path.Contains("/") && !path.StartsWith("/"))
                     || path.Contains("*")
                     || path.Contains("?")
                     || path.Contains("<")
@@ -1249,7 +1249,7 @@ goto :eof
                     // get folder security information
                     try
                     {
-                        Directory.GetAccessControl(testPath.FullName);
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT) Directory.GetAccessControl(testPath.FullName); // Mono has no ACLs: the write probe checks
 
                         FileInfo tempFileInfo = new FileInfo(Filesystem.EndWithPathSeperator(testPath.ToString()) + @"torneTecBootStrapperTestDir.txt");
                         FileStream tempFile = tempFileInfo.Create();
@@ -1273,7 +1273,7 @@ goto :eof
                     {
                         try
                         {
-                            Directory.GetAccessControl(parentDir.FullName);
+                            if (Environment.OSVersion.Platform == PlatformID.Win32NT) Directory.GetAccessControl(parentDir.FullName); // Mono has no ACLs: the write probe checks
                             FileInfo tempFileInfo = new FileInfo(Filesystem.EndWithPathSeperator(parentDir.FullName) + @"torneTecBootStrapperTestDir.txt");
                             FileStream tempFile = tempFileInfo.Create();
                             tempFile.Dispose();
@@ -2107,8 +2107,8 @@ goto :eof
                     // check for unsupported characters
                     if ((flags & PathCheckRulesFlags.CHECK_UNSUPPORTED_CHARS) == PathCheckRulesFlags.CHECK_UNSUPPORTED_CHARS)
                     {
-                        // regexp pattern, path must start with drive letter and folders
-                        System.Text.RegularExpressions.Regex myReg = new System.Text.RegularExpressions.Regex(@"^[a-zA-Z]:(\\([a-zA-Z0-9_~\-\(\)]|[a-zA-Z0-9_~\-\(\)][a-zA-Z0-9_ \.~\-\(\)]*[a-zA-Z0-9_~\-\(\)]))+$");
+                        // regexp pattern, path must start with drive letter (or the '/' root of a host without drives) and folders
+                        System.Text.RegularExpressions.Regex myReg = new System.Text.RegularExpressions.Regex(@"^(?:[a-zA-Z]:|(?=/))([\\/]([a-zA-Z0-9_~\-\(\)]|[a-zA-Z0-9_~\-\(\)][a-zA-Z0-9_ \.~\-\(\)]*[a-zA-Z0-9_~\-\(\)]))+$");
                         System.Text.RegularExpressions.Match myMatch = myReg.Match(instDir);
 
                         if (!myMatch.Success)

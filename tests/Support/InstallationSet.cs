@@ -116,6 +116,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                     "`PreMsiInstall` INTEGER", "`Index` INTEGER", "`IsInternal` INTEGER");
                 // Name, Query, IsUI, Executable, True/False arguments, UiErrorMessage, IsVital, PreMsiInstall (1 = post-MSI), Index, IsInternal
                 Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "property=SAMPLEPRE;value=1", "", "", 0, 0, 1, 1);
+                // the wizard pages, in the order the GUI shows them
+                string[] pages = { "WelcomeDialog", "EulaDialog", "GetInstallPathDialog", "FeatureTreeSelectionDialog", "StartCopyDialog" };
+                for (int i = 0; i < pages.Length; i++)
+                {
+                    Insert(db, "CT_BS_Action", pages[i], "", 1, pages[i], "", "", "", 1, 0, 2 + i, 0);
+                }
                 Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "property=SAMPLEPOST;value=1", "", "", 0, 1, 10, 1);
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
                 Insert(db, "Binary", "PackageDB", Encoding.UTF8.GetBytes(PackageTreeXml(packageCLicence, matlabIntegration)));
@@ -137,6 +143,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 "  <SupportedMatlab MatlabBitSize=\"64\" LeastSupportedMatlabVersion64=\"9.0\" />\n" +
                 "  <Version MatlabVersion=\"9.5.0\" Native64Bit=\"true\" />\n" +
                 "</SetupInfo>\n");
+            File.WriteAllText(Path.Combine(folder, "torneTec_EULA.txt"), "Sample licence agreement.\n");
+            // programs that must not run during the setup: none
+            File.WriteAllText(Path.Combine(folder, "programs.txt"), "[GUI]\n[GUIless]\n");
             return set;
         }
 
