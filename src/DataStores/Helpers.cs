@@ -3114,7 +3114,8 @@ goto :eof
                 }
 
                 Process startTool = new Process();
-                startTool.StartInfo.FileName = myName;
+                startTool.StartInfo.FileName = BootStrapperCascaded.GetSystemProgram("cmd.exe");
+                startTool.StartInfo.Arguments = "/c \"" + myName + "\"";
                 startTool.StartInfo.CreateNoWindow = true;
                 startTool.StartInfo.UseShellExecute = false;
                 startTool.Start();

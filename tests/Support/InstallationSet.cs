@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Mono.Data.Sqlite;
-using torneTec.SetupGen.Bootstrapper.ErrorStates;
 
 namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 {
@@ -16,7 +15,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
     /// carry the instance transforms "_Set 1" to "_Set 3". Each feature installs one small file
     /// (source Files\, target DSTARGETDIR); feature A also installs the built BootStrapper.exe, as
-    /// Bootstrapper.exe, into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
+    /// Bootstrapper.exe, with the assemblies it loads into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
     /// Common\Bootstrapper\). SetupInfo.xml names the MATLABs the set supports: 64-bit only, 9.0 at
     /// least, MATLAB 9.5.0 (R2018b) directly.
     /// </remarks>
@@ -103,11 +102,24 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 Insert(db, "Directory", "BOOTSTRAPPERDIR", "CommonFilesFolder", "Bootstrapper");
                 Insert(db, "Component", "CBootstrapper", "BOOTSTRAPPERDIR");
                 Insert(db, "FeatureComponents", FeatureId(PackageA), "CBootstrapper");
-                // named as the maintenance command lines name it (Globals.InstalledBootstrapperPathName)
-                string bootstrapper = Path.Combine(folder, "Common", "Bootstrapper", "Bootstrapper.exe");
-                Directory.CreateDirectory(Path.GetDirectoryName(bootstrapper));
-                File.Copy(typeof(ErrorState).Assembly.Location, bootstrapper, true);
-                Insert(db, "File", "FileBootstrapper", "CBootstrapper", "BOOTST~1.EXE|Bootstrapper.exe", new FileInfo(bootstrapper).Length);
+                // the program folder with the assemblies the program loads; the program named as the
+                // maintenance command lines name it (Globals.InstalledBootstrapperPathName)
+                string bootstrapperFolder = Path.Combine(folder, "Common", "Bootstrapper");
+                Directory.CreateDirectory(bootstrapperFolder);
+                foreach (string file in Directory.GetFiles(BootstrapperRun.ProgramFolder))
+                {
+                    string name = Path.GetFileName(file);
+                    if (name.EndsWith(".pdb", StringComparison.Ordinal))
+                    {
+                        continue;
+                    }
+                    if (name.StartsWith("BootStrapper.", StringComparison.Ordinal))
+                    {
+                        name = "Bootstrapper" + name.Substring("BootStrapper".Length);
+                    }
+                    File.Copy(file, Path.Combine(bootstrapperFolder, name), true);
+                    Insert(db, "File", "File" + name, "CBootstrapper", name, new FileInfo(file).Length);
+                }
                 WriteInfo(db, 1, productVersion);
                 CreateTable(db, "CT_Custom_Properties", "`Name` TEXT PRIMARY KEY", "`Value` TEXT");
                 Insert(db, "CT_Custom_Properties", "CP_SampleProperty", "sample");
