@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using torneTec.SetupGen.Bootstrapper.Tests.Support;
 using Xunit;
 
@@ -33,10 +34,11 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             get { return Path.Combine(m_run.InstalledBootstrapperFolder(InstallationSet.MainProductCode), "Bootstrapper.exe"); }
         }
 
-        private void Install()
+        private BootstrapperRun.Result Install()
         {
             BootstrapperRun.Result result = m_run.Run("--install", "--nogui", "--load", m_answers, "--msisearchpath", m_set.Folder);
             Assert.True(result.GlobalReturn == 0, result.ToString());
+            return result;
         }
 
         private string TargetFile(System.Guid package)
@@ -205,8 +207,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         }
 
         /// <summary>
-        /// A post-install action of the set runs the bootstrapper of another set (here: the same
-        /// one in another folder) as a cascaded child, which logs into its own folder.
+        /// A post-install action of the set runs the bootstrapper of another set (here: a
+        /// modify of the product from a copy of the set) as a cascaded child; the child logs into
+        /// a folder of its own, whose log the end of the child adds to the product's log.
         /// </summary>
         [Fact]
         public void CascadedSetupRunsAsChild()
@@ -215,10 +218,11 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             // only when installing: the child's modify runs the saved actions again
             m_set.AddActions(new object[] { "RunChild", "[_BsInstall]==1", 0, "RunBootstrapperSetup",
                 "folder=" + child.Folder + ";cmd=--modify " + InstallationSet.MainProductCode + " --nogui", "", "", 1, 1, 20, 1 });
-            Install();
-            string[] childLogs = Directory.GetFiles(Path.Combine(m_run.Folder("TEMP"), "torneTecInstaller_cascaded"), "torneTecInstaller.log", SearchOption.AllDirectories);
-            Assert.Single(childLogs);
-            Assert.Contains("BOOTSTRAPPER_GLOBALRETURN: 0", File.ReadAllText(childLogs[0]));
+            BootstrapperRun.Result result = Install();
+            Assert.Single(Directory.GetDirectories(Path.Combine(m_run.Folder("TEMP"), "torneTecInstaller_cascaded")));
+            Assert.Contains("--cascaded --msisearchpath \"" + child.Folder + "\"", result.Log);
+            Assert.Contains("ended with exit code 0.", result.Log);
+            Assert.Equal(2, Regex.Matches(result.Log, "BOOTSTRAPPER_GLOBALRETURN: 0").Count);
         }
 
         /// <summary>
