@@ -20,8 +20,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
     /// MATLAB integration: the start-up search for the install-service assembly, the MATLAB
     /// selection dialog and the ConfigureMatlab action, in-process against stand-in MATLABs and an
     /// installation set whose SetupInfo.xml supports 64-bit MATLABs from 9.0 on and 9.5.0 directly.
-    /// MatlabStore reads SetupInfo.xml once per process (static constructor): every installation
-    /// set of the tests names the same MATLABs, so whichever test touches it first, it reads these.
+    /// MatlabStore reads SetupInfo.xml once per process (static constructor), from MsiSearchPath
+    /// in an install run: every installation set of the tests names the same MATLABs and every
+    /// test creates the store in an install run from a set, so whichever does it first, it reads these.
     /// </summary>
     public class MatlabTests : IDisposable
     {

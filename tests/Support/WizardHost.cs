@@ -62,12 +62,19 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         }
 
         /// <summary>
-        /// Creates Globals' MATLAB store as the program does at start (pages that take the
-        /// installation folder tell it to the store); the MATLAB service assembly is the one
-        /// beside the tests.
+        /// Creates Globals' MATLAB store as the program does at the start of an install, once the
+        /// installation set is read (pages that take the installation folder tell it to the store);
+        /// the MATLAB service assembly is the one beside the tests. The first store of the process
+        /// reads the set's SetupInfo.xml (MatlabStore's static constructor), so the supported
+        /// MATLABs are the sample set's whichever test creates a store first.
         /// </summary>
         public void CreateMatlabStore()
         {
+            if (m_SetFolder == null)
+            {
+                LoadInstallationSet();
+            }
+            Properties.AddProperty("_BsInstall", "1");
             Properties.AddProperty("_BsMLServiceAssemblyPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CmnDsMLInstallServiceBootstrapper.dll"));
             Globals.CreateMatlabStore();
         }
