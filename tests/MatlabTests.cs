@@ -96,15 +96,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             // an empty installation set: a start that gets past the assembly search ends soon after
             string noSet = Directory.CreateDirectory(Path.Combine(m_Root, "noset")).FullName;
 
-            string log;
-            int exitCode = ChildRun.Run(program, Path.Combine(m_Root, "child"),
-                "--install --nogui --load \"" + answers + "\" --msisearchpath \"" + noSet + "\"", out log);
+            BootstrapperRun.Result run = new BootstrapperRun().RunProgram(Path.Combine(program, "BootStrapper.exe"),
+                "--install", "--nogui", "--load", answers, "--msisearchpath", noSet);
 
-            Assert.Equal(!withAssembly, log.Contains(Resources.Msg_Error_FindMLServiceModule));
-            Assert.Equal(withAssembly, log.Contains("Creating the global background window."));
+            Assert.Equal(!withAssembly, run.Log.Contains(Resources.Msg_Error_FindMLServiceModule));
+            Assert.Equal(withAssembly, run.Log.Contains("Creating the global background window."));
             if (!withAssembly)
             {
-                Assert.Equal(255, exitCode);
+                Assert.Equal(255, run.ExitCode);
             }
         }
 
