@@ -153,7 +153,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             BootstrapperRun.Result result = m_run.RunProgram(InstalledProgram, "--modify", InstallationSet.MainProductCode, "--nogui", "--property", "SAMPLEMODIFY=done");
             Assert.True(result.GlobalReturn == 0, result.ToString());
             Assert.Contains(InstallationSet.SecondProductCode, m_run.InstalledProducts());
-            Assert.Contains("SAMPLEMODIFY", File.ReadAllText(Path.Combine(m_run.InstalledBootstrapperFolder(InstallationSet.MainProductCode), "Bootstrapper.data")));
+            Assert.Contains("p=SAMPLEMODIFY=done", File.ReadAllText(Path.Combine(m_run.InstalledBootstrapperFolder(InstallationSet.MainProductCode), "Bootstrapper.data")));
         }
 
         [Fact]
@@ -260,9 +260,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             BootstrapperRun.Result result = m_run.Run("--install", "--nogui", "--load", m_answers, "--msisearchpath", m_set.Folder, "--searchpath", tools);
             Assert.True(result.GlobalReturn == 0, result.ToString());
             string saved = File.ReadAllText(Path.Combine(m_run.InstalledBootstrapperFolder(InstallationSet.MainProductCode), "Bootstrapper.data"));
-            Assert.Contains("SAMPLEEXTERNAL", saved);
-            Assert.Contains("SAMPLEPRE", saved);
-            Assert.Contains("SAMPLEASKED", saved);
+            Assert.Contains("p=SAMPLEEXTERNAL=yes", saved);
+            Assert.Contains("p=SAMPLEPRE=1", saved);
+            Assert.Contains("p=SAMPLEASKED=1", saved);
             Assert.DoesNotContain("SAMPLENOTASKED", saved);
         }
     }
