@@ -125,6 +125,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         public void SilentUninstallRemovesEverything()
         {
             Install();
+            // a file of the user's in the target folder, which only --deletefolder removes
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(TargetFile(InstallationSet.PackageA)), "notes.txt"), "mine");
             BootstrapperRun.Result result = m_run.RunProgram(InstalledProgram, "--uninstall", InstallationSet.MainProductCode, "--nogui", "--deletefolder", "--noreboot");
             Assert.True(result.GlobalReturn == 0, result.ToString());
             Assert.Empty(m_run.InstalledProducts());
