@@ -77,20 +77,23 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         }
 
         [Fact]
-        public void InstallPathPageRefusesInvalidCharactersAndShowsThePageAgain()
+        public void InstallPathPageRefusesInvalidCharactersAndTakesAValidFolder()
         {
             using (WizardHost host = new WizardHost())
             {
                 host.CreateMatlabStore();
                 host.Properties.AddProperty("DSTARGETDIR", @"C:\torneTec\Sample");
+                // DoInstall sets the platform from SetupInfo.xml before the pages run
+                host.Properties.AddProperty("MsiPlatform", "x64");
+                string valid = Path.Combine(Path.GetTempPath(), "wizard-target-" + Guid.NewGuid().ToString("N").Substring(0, 8));
                 WizardHost.Shown shown = host.Show("GetInstallPathDialog", null,
                     dialog => { ((TornetecGetPathTemplateDialog)dialog).txtPath.Text = @"C:\torneTec\Sam|ple"; DialogDriver.Click("btnNext")(dialog); },
                     DialogDriver.Answer(DialogResult.OK, Resources.Msg_InvalidCharactersInPath),
-                    DialogDriver.Click("btnBack"));
+                    dialog => { ((TornetecGetPathTemplateDialog)dialog).txtPath.Text = valid; DialogDriver.Click("btnNext")(dialog); });
 
                 Assert.IsType<TornetecGetPathTemplateDialog>(shown.Dialogs[2]);
-                Assert.Equal(UIAction.UIActionResult.Back, shown.Result);
-                Assert.Equal(@"C:\torneTec\Sample", host.Properties.GetProperty("DSTARGETDIR"));
+                Assert.Equal(UIAction.UIActionResult.Next, shown.Result);
+                Assert.Contains("DSTARGETDIR=\"" + valid, shown.ResultString);
             }
         }
 
