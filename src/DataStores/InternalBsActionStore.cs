@@ -3862,7 +3862,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 CDNG.CreatePlatformManagerShortcut(version);
             }
-            catch (ControlDeskNGFunctionsException ex)
+            catch (SystemDeskFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -3903,7 +3903,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 CDNG.CreateCDNGLoaaderHelpDeskShortcut(parsedCommandLine["ver"][0].ToString(), parsedCommandLine["release"][0].ToString());
             }
-            catch (ControlDeskNGFunctionsException ex)
+            catch (SystemDeskFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -3943,7 +3943,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 CDNG.CreateCDNGHelpDeskShortcut(parsedCommandLine["ver"][0].ToString(), parsedCommandLine["release"][0].ToString());
             }
-            catch (ControlDeskNGFunctionsException ex)
+            catch (SystemDeskFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -3980,7 +3980,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 // Remove Shortcut
                 CDNG.RemoveHelpDeskShortcut(ver);
             }
-            catch (ControlDeskNGFunctionsException ex)
+            catch (SystemDeskFunctionsException ex)
             {
                 result = ex.Message;
                 return false;
@@ -4691,7 +4691,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 PEFunctions.ConfigurePythonSearchPath(pythonPathString);
             }
-            catch (Exception ex)
+            catch (ControlDeskNGFunctionsException ex)
             {
                 Log.Logger.Error("Caught exception executing ConfigurePythonSearchPath: \"{0}\".", ex.Message);
                 Log.FullStackTrace(ex);
@@ -4749,7 +4749,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 PEFunctions.CleanUpPythonSearchPath(pythonPathString);
             }
-            catch (Exception ex)
+            catch (ControlDeskNGFunctionsException ex)
             {
                 Log.Logger.Error("Caught exception executing CleanUpPythonSearchPath: \"{0}\".", ex.Message);
                 Log.FullStackTrace(ex);

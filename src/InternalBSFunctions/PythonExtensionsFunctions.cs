@@ -51,7 +51,15 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// <param name="sitePackages">The site-packages folder of the Python installation.</param>
         public void ConfigurePythonSearchPath(string sitePackages)
         {
-            ProductConfiguration.WritePythonPathFile(sitePackages, PathFileName, ProductConfiguration.TargetDir.TrimEnd('\\', '/'));
+            try
+            {
+                ProductConfiguration.WritePythonPathFile(sitePackages, PathFileName, ProductConfiguration.TargetDir.TrimEnd('\\', '/'));
+            }
+            catch (Exception ex)
+            {
+                // the callers catch the ControlDesk exception for the Python search path functions
+                throw new ControlDeskNGFunctionsException("Changing the Python search path in \"" + sitePackages + "\" failed: " + ex.Message, ex);
+            }
         }
 
         /// <summary>
@@ -61,7 +69,15 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// <param name="sitePackages">The site-packages folder of the Python installation.</param>
         public void CleanUpPythonSearchPath(string sitePackages)
         {
-            ProductConfiguration.DeletePythonPathFile(sitePackages, PathFileName);
+            try
+            {
+                ProductConfiguration.DeletePythonPathFile(sitePackages, PathFileName);
+            }
+            catch (Exception ex)
+            {
+                // the callers catch the ControlDesk exception for the Python search path functions
+                throw new ControlDeskNGFunctionsException("Changing the Python search path in \"" + sitePackages + "\" failed: " + ex.Message, ex);
+            }
         }
     }
 }
