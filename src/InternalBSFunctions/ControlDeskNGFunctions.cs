@@ -59,7 +59,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// </summary>
         public void CreatePlatformManagerShortcut(string version)
         {
-            DoShortcut("Creating the Platform Manager shortcut", () =>
+            SystemDeskFunctions.Do("Creating the Platform Manager shortcut", () =>
                 ProductConfiguration.CreateShortcut(ProductConfiguration.ProductMenuFolder(Product, version) + "Platform Manager.lnk",
                                                     ProductConfiguration.TargetDir + "Bin\\PlatformManager.exe",
                                                     "torneTec Platform Manager " + version));
@@ -88,7 +88,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// </summary>
         public void RemoveHelpDeskShortcut(string version)
         {
-            DoShortcut("Removing the HelpDesk shortcut", () => ProductConfiguration.RemoveShortcut(HelpDeskShortcutFile(version)));
+            SystemDeskFunctions.Do("Removing the HelpDesk shortcut", () => ProductConfiguration.RemoveShortcut(HelpDeskShortcutFile(version)));
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// </summary>
         private static void CreateHelpDeskShortcut(string version, string release, string program)
         {
-            DoShortcut("Creating the HelpDesk shortcut", () =>
+            SystemDeskFunctions.Do("Creating the HelpDesk shortcut", () =>
                 ProductConfiguration.CreateShortcut(HelpDeskShortcutFile(version),
                     ProductConfiguration.Folder(ProductConfiguration.Property("CommonFilesFolder")) + "torneTec\\HelpDesk " + release + "\\" + program,
                     "torneTec HelpDesk " + release));
@@ -231,22 +231,6 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         private static string HelpDeskShortcutFile(string version)
         {
             return ProductConfiguration.ProductMenuFolder(Product, version) + "ControlDesk HelpDesk.lnk";
-        }
-
-        /// <summary>
-        /// Runs the work of a shortcut function; a failure becomes a SystemDeskFunctionsException,
-        /// the exception the callers of the shortcut functions catch.
-        /// </summary>
-        private static void DoShortcut(string what, System.Action work)
-        {
-            try
-            {
-                work();
-            }
-            catch (Exception ex)
-            {
-                throw new SystemDeskFunctionsException(what + " failed: " + ex.Message, ex);
-            }
         }
 
         /// <summary>

@@ -172,9 +172,10 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Runs the work; a failure becomes a SystemDeskFunctionsException.
+        /// Runs the work; a failure becomes a SystemDeskFunctionsException. The ControlDesk shortcut
+        /// functions use it too: their callers catch that exception.
         /// </summary>
-        private static void Do(string what, System.Action work)
+        internal static void Do(string what, System.Action work)
         {
             try
             {
