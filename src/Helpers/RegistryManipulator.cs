@@ -39,10 +39,6 @@ namespace torneTec.SetupGen.Helpers
         {
             string product = GetRequiredProperty("CLEANMAINPRODUCTCODE");
             string commonAppData = PropertyStore.GlobalProperties.GetProperty("CommonAppDataFolder");
-            if (string.IsNullOrEmpty(commonAppData))
-            {
-                commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            }
 
             string storage = Path.Combine(Path.Combine(commonAppData, "torneTec"), product);
             try
