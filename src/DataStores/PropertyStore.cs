@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
+using torneTec.SetupGen.Helpers.Parser;
+
 namespace torneTec.SetupGen.Bootstrapper.DataStores
 {
     /// <summary>
@@ -111,23 +113,23 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         }
 
         /// <summary>
-        /// Writes the properties one a line as name=value; backslashes, carriage returns and line
-        /// feeds in values are escaped, so that no line is empty and each value stays on its line.
+        /// Writes the properties one a line as name=value, each value escaped as the other saved
+        /// strings are (Parser.EscapeSaveString), so that no line is empty and each value stays on
+        /// its line.
         /// </summary>
         public static string PropertiesToString(IDictionary<string, string> properties)
         {
             StringBuilder builder = new StringBuilder();
             foreach (KeyValuePair<string, string> property in properties)
             {
-                string value = (property.Value ?? String.Empty).Replace("\\", "\\\\").Replace("\r", "\\r").Replace("\n", "\\n");
-                builder.Append(property.Key).Append('=').Append(value).Append("\r\n");
+                builder.Append(property.Key).Append('=').Append(Parser.EscapeSaveString(property.Value)).Append("\r\n");
             }
             return builder.ToString();
         }
 
         /// <summary>
         /// Reads properties written by PropertiesToString. Returns false, with no properties, if a
-        /// line is not of the form name=value.
+        /// line is not of the form name=value or a value is not escaped as written.
         /// </summary>
         public static bool PropertiesFromString(string text, out IDictionary<string, string> properties)
         {
@@ -146,20 +148,14 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     {
                         return false;
                     }
-                    StringBuilder value = new StringBuilder();
-                    for (int i = separator + 1; i < line.Length; i++)
+                    try
                     {
-                        if (line[i] == '\\' && i + 1 < line.Length)
-                        {
-                            i++;
-                            value.Append(line[i] == 'r' ? '\r' : line[i] == 'n' ? '\n' : line[i]);
-                        }
-                        else
-                        {
-                            value.Append(line[i]);
-                        }
+                        result[line.Substring(0, separator)] = Parser.UnescapeSaveString(line.Substring(separator + 1));
                     }
-                    result[line.Substring(0, separator)] = value.ToString();
+                    catch (FormatException)
+                    {
+                        return false;
+                    }
                 }
             }
             properties = result;
