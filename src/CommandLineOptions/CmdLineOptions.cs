@@ -769,7 +769,7 @@ namespace torneTec.SetupGen.Bootstrapper.CommandLineOptions
 			Log.Logger.Info("--nogui                <{0}>", ClOptions.NoGui);
 			// Instance '\0' means "not given". It is logged as the text '\0' rather than as a raw
 			// NUL character.
-			Log.Logger.Info("--instance             <{0}>", ClOptions.Instance == 0 ? "'\0'" : ClOptions.Instance.ToString());
+			Log.Logger.Info("--instance             <{0}>", ClOptions.Instance == 0 ? "'\\0'" : ClOptions.Instance.ToString());
 			Log.Logger.Info("--all                  <{0}>", ClOptions.All);
 			Log.Logger.Info("--feature #:           <{0}>", ClOptions.Features.Count);
 			Log.Logger.Info("--cascaded             <{0}>", ClOptions.Cascaded);
