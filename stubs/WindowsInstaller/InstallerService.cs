@@ -71,12 +71,14 @@ namespace WindowsInstaller
         };
 
         /// <summary>
-        /// An open transaction: what to undo on rollback and what to finish on commit.
+        /// An open transaction: what to undo on rollback and what to finish on commit, and the log
+        /// lines of its operations, written with its end.
         /// </summary>
         private class Transaction
         {
             internal string Name;
             internal uint Handle;
+            internal readonly List<string> Log = new List<string>();
             internal readonly List<Action> Rollback = new List<Action>();
             internal readonly List<Action> Commit = new List<Action>();
             internal bool RebootRequired;
@@ -149,7 +151,7 @@ namespace WindowsInstaller
                 }
                 Transaction transaction = s_Transaction;
                 s_Transaction = null;
-                List<string> log = new List<string>();
+                List<string> log = transaction.Log;
                 try
                 {
                     if (dwTransactionState == MSITRANSACTIONSTATE_COMMIT)
@@ -389,7 +391,7 @@ namespace WindowsInstaller
 
         /// <summary>
         /// Logs later operations to the file (mode 0 or no file: no log); without the append
-        /// attribute (1) each operation starts the file anew.
+        /// attribute (1) each transaction, or operation outside one, starts the file anew.
         /// </summary>
         public static uint MsiEnableLog(int dwLogMode, string szLogFile, int dwLogAttributes)
         {
@@ -459,8 +461,12 @@ namespace WindowsInstaller
                 if (alone)
                 {
                     ClearInProgress();
+                    WriteLog(log);
                 }
-                WriteLog(log);
+                else
+                {
+                    s_Transaction.Log.AddRange(log);
+                }
             }
         }
 
