@@ -48,6 +48,7 @@ namespace WindowsInstaller
         private const int INSTALLUILEVEL_NOCHANGE = 0;
         private const int INSTALLUILEVEL_DEFAULT = 1;
         private const int INSTALLLOGATTRIBUTES_APPEND = 1;
+        private const int INSTALLLOGMODE_VERBOSE = 0x1000;
         private const int MSIINSTALLCONTEXT_MACHINE = 4;
 
         private const string InProgressKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\InProgress";
@@ -391,7 +392,8 @@ namespace WindowsInstaller
 
         /// <summary>
         /// Logs later operations to the file (mode 0 or no file: no log); without the append
-        /// attribute (1) each transaction, or operation outside one, starts the file anew.
+        /// attribute (1) each transaction, or operation outside one, starts the file anew. The
+        /// verbose mode (0x1000) adds the properties, features and files of each operation.
         /// </summary>
         public static uint MsiEnableLog(int dwLogMode, string szLogFile, int dwLogAttributes)
         {
@@ -505,6 +507,14 @@ namespace WindowsInstaller
                     properties[s_SystemFolders[i, 0]] = folder.TrimEnd('\\', '/') + "\\";
                 }
             }
+            bool verbose = (s_LogMode & INSTALLLOGMODE_VERBOSE) != 0;
+            if (verbose)
+            {
+                foreach (KeyValuePair<string, string> property in properties)
+                {
+                    log.Add(string.Format("Property(S): {0} = {1}", property.Key, property.Value));
+                }
+            }
 
             uint forced = ERROR_SUCCESS;
             string forcedText;
@@ -562,6 +572,14 @@ namespace WindowsInstaller
                     }
                 }
             }
+            if (verbose)
+            {
+                foreach (string feature in package.AllFeatures)
+                {
+                    log.Add(string.Format("Feature: {0}; Installed: {1}; Action: {2}.", feature,
+                        existing != null && existing.Features.Contains(feature) ? "Local" : "Absent", features.Contains(feature) ? "Local" : "Absent"));
+                }
+            }
 
             string name;
             string version;
@@ -581,7 +599,7 @@ namespace WindowsInstaller
             List<Action> undo = new List<Action>();
             List<Action> done = new List<Action>();
             if (!package.Files.Apply(existing != null ? existing.Features : new List<string>(), features, reinstallFeatures,
-                properties, package.SourceFolder, undo, done, log))
+                properties, package.SourceFolder, undo, done, log, verbose))
             {
                 for (int i = undo.Count - 1; i >= 0; i--)
                 {

@@ -68,11 +68,12 @@ namespace WindowsInstaller
         /// <paramref name="oldFeatures"/> did not (or that <paramref name="reinstallFeatures"/> name
         /// again), and removes those of the components no new feature needs. Each change is added to
         /// <paramref name="rollback"/> to undo it; <paramref name="commit"/> gets the deletion of the
-        /// backups of replaced and removed files.
+        /// backups of replaced and removed files. Each file laid down or removed is logged when
+        /// <paramref name="verbose"/>.
         /// </summary>
         /// <returns>false when a path cannot be resolved or a file not be copied or removed (logged)</returns>
         internal bool Apply(ICollection<string> oldFeatures, ICollection<string> newFeatures, ICollection<string> reinstallFeatures,
-            IDictionary<string, string> properties, string sourceFolder, List<Action> rollback, List<Action> commit, List<string> log)
+            IDictionary<string, string> properties, string sourceFolder, List<Action> rollback, List<Action> commit, List<string> log, bool verbose)
         {
             HashSet<string> had = Components(oldFeatures);
             HashSet<string> need = Components(newFeatures);
@@ -98,12 +99,18 @@ namespace WindowsInstaller
                         string source = Path.Combine(Source(directory, sourceFolder), name);
                         CreateFolders(folder, rollback);
                         Replace(Path.Combine(folder, name), source, rollback, commit);
-                        log.Add(string.Format("Installed file \"{0}\" from \"{1}\".", Path.Combine(folder, name), source));
+                        if (verbose)
+                        {
+                            log.Add(string.Format("Installed file \"{0}\" from \"{1}\".", Path.Combine(folder, name), source));
+                        }
                     }
                     else
                     {
                         Replace(Path.Combine(folder, name), null, rollback, commit);
-                        log.Add(string.Format("Removed file \"{0}\".", Path.Combine(folder, name)));
+                        if (verbose)
+                        {
+                            log.Add(string.Format("Removed file \"{0}\".", Path.Combine(folder, name)));
+                        }
                         emptied.Add(folder);
                     }
                 }
