@@ -157,6 +157,15 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             AssertInstalled(m_run, m_run.Run("@" + responseFile));
         }
 
+        private static string MsiLog(string folder)
+        {
+            return File.ReadAllText(Assert.Single(Directory.GetFiles(folder, "MSI*.log")));
+        }
+
+        /// <summary>
+        /// The MSI log holds the operations of the transaction; with --verbose it also names the
+        /// files laid down, without it not.
+        /// </summary>
         [Fact]
         public void LogfileAndVerboseCopyTheLogs()
         {
@@ -165,8 +174,17 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             BootstrapperRun.Result result = m_run.Run(SilentInstall("--logfile", logs, "--verbose"));
             Assert.True(result.GlobalReturn == 0, result.ToString());
             Assert.True(File.Exists(Path.Combine(logs, "torneTecInstaller.log")));
-            Assert.NotEmpty(Directory.GetFiles(logs, "MSI*.log"));
-            Assert.Contains("BsVerboseMsiLog", result.Log);
+            string fileOfA = InstallationSet.FileName(InstallationSet.PackageA);
+            string verbose = MsiLog(logs);
+            Assert.Contains("Installation completed successfully", verbose);
+            Assert.Contains(fileOfA, verbose);
+
+            BootstrapperRun other = new BootstrapperRun();
+            result = other.Run(SilentInstall());
+            Assert.True(result.GlobalReturn == 0, result.ToString());
+            string reduced = MsiLog(other.LogFolder(InstallationSet.MainProductCode));
+            Assert.Contains("Installation completed successfully", reduced);
+            Assert.DoesNotContain(fileOfA, reduced);
         }
 
         [Fact]
