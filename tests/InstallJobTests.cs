@@ -136,6 +136,21 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         }
 
         /// <summary>
+        /// Answers that deselect package C: A and B are installed without C's file, and with them
+        /// the installed bootstrapper, which both require.
+        /// </summary>
+        [Fact]
+        public void SilentInstallLeavesOutADeselectedFeature()
+        {
+            File.WriteAllText(m_answers, File.ReadAllText(m_answers).Replace("f=all", "f=custom") +
+                "[CustomFeatureTreeDeSelection]\nc=Package A\\\\Package C\n");
+            AssertInstalled(m_run, m_run.Run(SilentInstall()));
+            string target = Path.Combine(m_run.Folder("ProgramFiles"), "torneTec", "Sample");
+            Assert.True(File.Exists(Path.Combine(target, InstallationSet.FileName(InstallationSet.PackageA))));
+            Assert.False(File.Exists(Path.Combine(target, InstallationSet.FileName(InstallationSet.PackageC))));
+        }
+
+        /// <summary>
         /// The second package asks for a restart (3010): a silent run asks no one and restarts
         /// (through the stand-in, which only records the call).
         /// </summary>

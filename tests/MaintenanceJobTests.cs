@@ -21,8 +21,6 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         public MaintenanceJobTests()
         {
             m_set = InstallationSet.Write(Path.Combine(m_run.Root, "Set"));
-            // the install path page needs Windows drive letters: the set's default folder is taken
-            m_set.Change(m_set.MainPackage, "DELETE FROM CT_BS_Action WHERE Name = ?", "GetInstallPathDialog");
             m_answers = Path.Combine(m_run.Root, "answers.ini");
             File.WriteAllText(m_answers, "[SystemInfo]\nMAINPRODUCTCODE=" + InstallationSet.MainProductCode + "\n" +
                 "[FeatureTreeSelectionDialog]\ng=true\nf=all\n");
@@ -61,22 +59,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         private const string Next = "^&Next >$";
 
         /// <summary>
-        /// The wizard pages only when installing; maintenance starts on the maintenance page.
-        /// </summary>
-        private void AddMaintenancePage()
-        {
-            m_set.Change(m_set.MainPackage, "UPDATE CT_BS_Action SET Query = ? WHERE IsUI = 1", "[_BsInstall]==1");
-            m_set.AddActions(new object[] { "ModifyRepairOrUninstallDialog", "[_BsInstall]!=1", 1, "ModifyRepairOrUninstallDialog", "", "", "", 1, 0, 7, 0 });
-        }
-
-        /// <summary>
         /// Add/Remove Programs' Change: the maintenance page opens on Modify, the user chooses
         /// Uninstall and confirms; the products and the entry go.
         /// </summary>
         [Fact]
         public void MaintenancePageUninstalls()
         {
-            AddMaintenancePage();
             Install();
             BootstrapperRun.Result result = m_run.Drive(InstalledProgram, () =>
             {
@@ -106,6 +94,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             {
                 Screen.Click("^Welcome$", Next);
                 Screen.Click("^License Agreement$", Next);
+                Screen.Click("^Installation Folder$", Next);
                 Screen.Click("^Select Features$", Next);
                 Screen.Click("^Start Installation$", Next);
                 Screen.Click(Screen.Settled("^OK$"));
@@ -179,10 +168,12 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                 m_set.Change(package, "INSERT INTO Property VALUES (?, ?)", "Transformations", "1");
             }
             m_set.Change(m_set.MainPackage, "INSERT INTO CT_BS_Info VALUES (?, ?)", "Transformations", "1");
-            m_set.AddActions(new object[] { "SelectProductInstanceToInstallDialog", "", 1, "SelectProductInstanceToInstallDialog", "", "", "", 1, 0, 4, 0 });
+            m_set.AddActions(new object[] { "SelectProductInstanceToInstallDialog", "", 1, "SelectProductInstanceToInstallDialog", "", "", "", 1, 0, 7, 0 });
             Install();
-            // the slot of a silent install: the product code its answers give to the instance page
-            File.AppendAllText(m_answers, "[SelectProductInstanceToInstallDialog]\ng=true\np=SetProperty MAINPRODUCTCODE=\"" + Instance(InstallationSet.MainProductCode, '2') + "\"\n");
+            // the slot of a silent install: the product code its answers give to the instance page;
+            // the second instance goes into a folder of its own
+            File.AppendAllText(m_answers, "[SelectProductInstanceToInstallDialog]\ng=true\np=SetProperty MAINPRODUCTCODE=\"" + Instance(InstallationSet.MainProductCode, '2') + "\"\n" +
+                "[GetInstallPathDialog]\ng=true\np=SetProperty DSTARGETDIR=\"" + Path.Combine(m_run.Root, "Second instance") + "\"\n");
             Install();
             foreach (char instance in new[] { '1', '2' })
             {
@@ -202,7 +193,6 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         {
             Install();
             InstallationSet.Write(m_set.Folder, productVersion: "1.3.0");
-            m_set.Change(m_set.MainPackage, "DELETE FROM CT_BS_Action WHERE Name = ?", "GetInstallPathDialog");
             SetSetupInfo("SetupKind=\"GR\"");
             Install();
             Assert.Equal("1.3.0", m_run.RegistryValue(ArpKey + InstallationSet.MainProductCode, "DisplayVersion"));
@@ -235,7 +225,6 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         public void NoRebootLeavesTheRestartRequestAlone()
         {
             InstallationSet.Write(m_set.Folder, "3010");
-            m_set.Change(m_set.MainPackage, "DELETE FROM CT_BS_Action WHERE Name = ?", "GetInstallPathDialog");
             BootstrapperRun.Result result = m_run.Run("--install", "--nogui", "--noreboot", "--load", m_answers, "--msisearchpath", m_set.Folder);
             Assert.True(result.GlobalReturn == 0, result.ToString());
             Assert.Contains("msiFileRebootRequired == true", result.Log);

@@ -68,7 +68,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.Equal(0, ErrorState.PreMsiErrorLevel_3);
             Assert.Contains("SetSamplePre", Names(Globals.Actions.PreMsiActions.Values));
             Assert.Equal(new[] { "SetSamplePost" }, Names(Globals.Actions.PostMsiActions.Values));
-            Assert.Equal(new[] { InstallationSet.PackageA, InstallationSet.PackageC, InstallationSet.PackageB },
+            Assert.Equal(new[] { InstallationSet.PackageA, InstallationSet.BootstrapperPackage, InstallationSet.PackageC, InstallationSet.PackageB },
                 new List<Guid>(Globals.FeatureSizes.Keys));
             Assert.Equal(2, Globals.InstallerFiles.InstallerFileInfos.Count);
             Assert.Equal(InstallationSet.SecondProductCode, Globals.InstallerFiles.InstallerFileInfos[1].ProductCode);

@@ -132,7 +132,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
                     });
 
                 Assert.Equal(UIAction.UIActionResult.Next, shown.Result);
-                Assert.Equal(new[] { InstallationSet.PackageB }, Globals.Features.SelectedPackageGuids.ToArray());
+                // B with the package it requires, which has no node of its own
+                Assert.Equal(new[] { InstallationSet.PackageB, InstallationSet.BootstrapperPackage }, Globals.Features.SelectedPackageGuids.ToArray());
                 Assert.Equal(Globals.Features.TreeStateToString(), shown.ResultString);
             }
         }

@@ -13,10 +13,11 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
     /// Main.msi (install sequence 1) carries the features of packages A and C, the actions, the
     /// custom properties and the PackageDB and ActionDB data; Second.msi (sequence 2) the feature of
     /// package B. Feature identifiers carry the package GUIDs (F_xxxxxxxx_xxxx_...). Both packages
-    /// carry the instance transforms "_Set 1" to "_Set 3". Each feature installs one small file
-    /// (source Files\, target DSTARGETDIR); feature A also installs the built BootStrapper.exe, as
-    /// Bootstrapper.exe, with the assemblies it loads into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
-    /// Common\Bootstrapper\). SetupInfo.xml names the MATLABs the set supports: 64-bit only, 9.0 at
+    /// carry the instance transforms "_Set 1" to "_Set 3". The features of A, B and C install one small file each
+    /// (source Files\, target DSTARGETDIR). A and B require the package of the installed bootstrapper,
+    /// whose feature in Main.msi installs the built BootStrapper.exe, as Bootstrapper.exe, with the
+    /// assemblies it loads into [CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper (source
+    /// Common\Bootstrapper\), whichever features are chosen. SetupInfo.xml names the MATLABs the set supports: 64-bit only, 9.0 at
     /// least, MATLAB 9.5.0 (R2018b) directly.
     /// </remarks>
     internal sealed class InstallationSet
@@ -31,6 +32,9 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
         public static readonly Guid PackageA = new Guid("3B8D2F4E-9A1C-4E67-8B25-D4C7E1F9A2B3");
         public static readonly Guid PackageB = new Guid("7C1E5A9D-2B4F-4D83-9E61-A3B8C5D2F7E4");
         public static readonly Guid PackageC = new Guid("E4A7C2B9-5D3E-4F16-A8C9-1B6D4E7F3A25");
+
+        /// <summary>The package of the installed bootstrapper, required by packages A and B.</summary>
+        public static readonly Guid BootstrapperPackage = new Guid("6D4B9E27-8C3A-4F15-9B72-E1A5C8D3F604");
 
         /// <summary>The package whose state the MATLAB integration follows (a top-level package of Main.msi).</summary>
         public static readonly Guid MatlabIntegrationPackage = new Guid("9F2C6B1D-3E8A-4C57-B4D1-6A2E8F5C3B71");
@@ -96,12 +100,13 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 Insert(db, "Property", "DSTARGETDIR", @"[ProgramFilesFolder]torneTec\Sample");
                 WriteFeatures(db, folder, matlabIntegration ? new object[] { PackageA, 1000, PackageC, 500, MatlabIntegrationPackage, 100 }
                     : new object[] { PackageA, 1000, PackageC, 500 });
-                // the installed bootstrapper, part of feature A
+                // the installed bootstrapper, the feature of the package that A and B require
                 Insert(db, "Property", "BOOTSTRAPPERDIR", @"[CommonFilesFolder]torneTec\Setup\[MAINPRODUCTCODE]\Bootstrapper\");
                 Insert(db, "Directory", "CommonFilesFolder", "TARGETDIR", ".:Common");
                 Insert(db, "Directory", "BOOTSTRAPPERDIR", "CommonFilesFolder", "Bootstrapper");
+                Insert(db, "Feature", FeatureId(BootstrapperPackage), null, FeatureId(BootstrapperPackage), null, 0, 1, "TARGETDIR", 0);
                 Insert(db, "Component", "CBootstrapper", "BOOTSTRAPPERDIR");
-                Insert(db, "FeatureComponents", FeatureId(PackageA), "CBootstrapper");
+                Insert(db, "FeatureComponents", FeatureId(BootstrapperPackage), "CBootstrapper");
                 // the program folder with the assemblies the program loads; the program named as the
                 // maintenance command lines name it (Globals.InstalledBootstrapperPathName)
                 string bootstrapperFolder = Path.Combine(folder, "Common", "Bootstrapper");
@@ -127,12 +132,19 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                     "`TrueActionArguments` TEXT", "`FalseActionArguments` TEXT", "`UiErrorMessage` TEXT", "`IsVital` INTEGER",
                     "`PreMsiInstall` INTEGER", "`Index` INTEGER", "`IsInternal` INTEGER");
                 // Name, Query, IsUI, Executable, True/False arguments, UiErrorMessage, IsVital, PreMsiInstall (1 = post-MSI), Index, IsInternal
-                Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "property=SAMPLEPRE;value=1", "", "", 0, 0, 1, 1);
-                // the wizard pages, in the order the GUI shows them
-                string[] pages = { "WelcomeDialog", "EulaDialog", "GetInstallPathDialog", "FeatureTreeSelectionDialog", "StartCopyDialog" };
-                for (int i = 0; i < pages.Length; i++)
+                Insert(db, "CT_BS_Action", "SetSamplePre", "[_BsInstall]==1", 0, "SetDefaultProperty", "property=SAMPLEPRE;value=1", "", "", 0, 0, 0, 1);
+                // the wizard pages, in the order the GUI shows them, each with the runs that show it:
+                // the maintenance page in a modify, repair or uninstall, the feature page in an install or modify
+                string[,] pages = {
+                    { "ModifyRepairOrUninstallDialog", "[_BsInstall]!=1" },
+                    { "WelcomeDialog", "[_BsInstall]==1" },
+                    { "EulaDialog", "[_BsInstall]==1" },
+                    { "GetInstallPathDialog", "[_BsInstall]==1" },
+                    { "FeatureTreeSelectionDialog", "[_BsRepair]!=1&&[_BsUninstall]!=1" },
+                    { "StartCopyDialog", "[_BsInstall]==1" } };
+                for (int i = 0; i < pages.GetLength(0); i++)
                 {
-                    Insert(db, "CT_BS_Action", pages[i], "", 1, pages[i], "", "", "", 1, 0, 2 + i, 0);
+                    Insert(db, "CT_BS_Action", pages[i, 0], pages[i, 1], 1, pages[i, 0], "", "", "", 1, 0, 1 + i, 0);
                 }
                 Insert(db, "CT_BS_Action", "SetSamplePost", "", 0, "SetDefaultProperty", "property=SAMPLEPOST;value=1", "", "", 0, 1, 10, 1);
                 CreateTable(db, "Binary", "`Name` TEXT PRIMARY KEY", "`Data` BLOB");
@@ -179,7 +191,8 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
 
         /// <summary>
         /// The package tree as PackageTree.SerializePackageTree writes it: package A with its
-        /// child C (needing the given licence, if any), and package B (and the MATLAB integration package).
+        /// child C (needing the given licence, if any), and package B (and the MATLAB integration package);
+        /// A and B require the package of the installed bootstrapper, which the tree folds into them.
         /// </summary>
         private static string PackageTreeXml(string packageCLicence, bool matlabIntegration)
         {
@@ -187,12 +200,14 @@ namespace torneTec.SetupGen.Bootstrapper.Tests.Support
                 ? "<Package GUID=\"" + MatlabIntegrationPackage + "\" Name=\"" + MatlabIntegrationFeature + "\" UIName=\"MATLAB integration\" UIDescription=\"Integrates with MATLAB\" />" +
                   "<TopLevelPackage GUID=\"" + MatlabIntegrationPackage + "\" />"
                 : "";
+            string bootstrapper = "<Child GUID=\"" + BootstrapperPackage + "\" IsRequired=\"true\" IsOptional=\"false\" />";
             return "<PackageTree Name=\"" + DisplayName + "\">" +
                 "<Package GUID=\"" + PackageA + "\" Name=\"PackageA\" UIName=\"Package A\" UIDescription=\"The main part\">" +
-                "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" /></Package>" +
+                "<Child GUID=\"" + PackageC + "\" IsRequired=\"false\" IsOptional=\"true\" />" + bootstrapper + "</Package>" +
                 "<Package GUID=\"" + PackageC + "\" Name=\"PackageC\" UIName=\"Package C\" UIDescription=\"An option of A\">" +
                 (packageCLicence == null ? "" : "<LicenseInformation>" + packageCLicence + "</LicenseInformation>") + "</Package>" +
-                "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\" />" +
+                "<Package GUID=\"" + PackageB + "\" Name=\"PackageB\" UIName=\"Package B\" UIDescription=\"The second part\">" + bootstrapper + "</Package>" +
+                "<Package GUID=\"" + BootstrapperPackage + "\" Name=\"Bootstrapper\" UIName=\"Setup program\" UIDescription=\"The installed setup program\" />" +
                 "<TopLevelPackage GUID=\"" + PackageA + "\" /><TopLevelPackage GUID=\"" + PackageB + "\" />" +
                 matlabPackage + "</PackageTree>";
         }
