@@ -2650,7 +2650,7 @@ namespace torneTec.SetupGen.Bootstrapper
             // license handling and PostMsi actions.
             if (String.IsNullOrEmpty(packageTargetDirectoryName))
             {
-                ErrorState.PreMsiErrorLevel_3 = 100;
+                ErrorState.PreMsiErrorLevel_3 = -100;
                 Log.Logger.Error("Error installing the msi files. Can't continue.");
                 return;
             }
