@@ -661,10 +661,10 @@ namespace torneTec.SetupGen.Bootstrapper.CommandLineOptions
 
 			for (int i = 0; i < args.Length; ++i)
 			{
-				// Arguments in @-file form, such as name=value with no leading dash or quote, are
+				// Arguments in @-file form, such as name=value with no leading dash, slash or quote, are
 				// wrapped whole in quotes so the parser takes them as one token. For example,
 				// INSTALLDIR=C:\x becomes "INSTALLDIR=C:\x".
-				if (!args[i].StartsWith("-") && !args[i].StartsWith("\"") && args[i].Contains("=")) // @-Option
+				if (!args[i].StartsWith("-") && !args[i].StartsWith("/") && !args[i].StartsWith("\"") && args[i].Contains("=")) // @-Option
 				{
 					Log.Logger.Trace("Surround complete parameter {0} == <{1}> with quotes (\")", i, args[i]);
 					string str = args[i];
