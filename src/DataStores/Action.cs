@@ -118,9 +118,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 
 				// Build the fully qualified commandline and execute the command.
 				string commandOutput;
-				// The return value is ignored here. A vital non-zero exit has already thrown, and
+				// The return value is kept for the final result. A vital non-zero exit has already thrown, and
 				// a non-vital one still yields its output for parsing.
-				this.ExecuteCommand(resolvedExecutable, commandParameters, out commandOutput);
+				bool commandSucceeded = this.ExecuteCommand(resolvedExecutable, commandParameters, out commandOutput);
 
 				// Retrieve the valid output lines from the overall output:
 				string shortError, longError;
@@ -160,7 +160,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 				Log.Logger.Trace("Finished processing bootstrapper action name: \"{0}\", excecutable: \"{1}\" .",
 					this.Name, this.Executable);
 
-				return true;
+				return commandSucceeded;
 			}
 		}
 
