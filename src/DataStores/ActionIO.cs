@@ -49,7 +49,14 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     Log.Logger.Trace("  Line {0}: \"{1}\"", lineNumber, line);
 
                     // Interpret each line.
-                    bool validLine = InterpretCommandOutputLine(line, out shortError, out longError);
+                    string lineShortError;
+                    string lineLongError;
+                    bool validLine = InterpretCommandOutputLine(line, out lineShortError, out lineLongError);
+                    if (0 != lineShortError.Length)
+                    {
+                        shortError = lineShortError;
+                        longError = lineLongError;
+                    }
                     // The first non-command line ends parsing. For output "SetProperty A="1"",
                     // then "hello", then "SetProperty B="2"", only A is set.
                     if (validLine)
@@ -81,10 +88,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         private static bool InterpretCommandOutputLine(string line, out string shortError, out string longError)
         {
             // Lines come from ReadLine on non-empty text, but an empty line inside the output
-            // reaches here and throws. The caller does not catch that exception.
+            // can reach here. It carries no command.
             if (null == line || 0 == line.Length)
             {
-                throw new System.ArgumentNullException("line", "line must not be empty.");
+                shortError = string.Empty;
+                longError = string.Empty;
+                return false;
             }
 
             shortError = string.Empty;
