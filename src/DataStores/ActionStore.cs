@@ -402,6 +402,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             //current position in the BsAction list:
             uint posInList = 0;
 
+            // Positions recorded for an earlier list do not apply to this one.
+            UIActionCallStack.Clear();
+
             //get a sorted copy of the keys:
             IList<uint> sortedActionKeys = bsActions.Keys;
 
