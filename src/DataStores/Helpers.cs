@@ -1918,7 +1918,7 @@ goto :eof
 
                 if (Globals.InfoStore.Info.TryGetValue("TransformationsNamePrefix", out helper))
                 {
-                    instanceName = instanceName + helper;
+                    instanceName = instanceName + helper + lastDigit;
                 }
                 else
                 {
