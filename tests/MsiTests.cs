@@ -227,7 +227,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         {
             m_Set.Change(m_Set.SecondPackage, "UPDATE `Property` SET `Value` = ? WHERE `Property` = ?", code, property);
 
-            Read();
+            Assert.Throws<MsiAccessException>(() => Read());
 
             Assert.Equal(-100, ErrorState.PreMsiErrorLevel_3);
         }

@@ -114,7 +114,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 string prodCode = MsiPropertyStore.Properties["ProductCode"];
                 char lastDigit = InstanceGuids.GetLastDigit(prodCode);
                 // An invalid code shows a message box only when not cascaded, then calls
-                // Application.Exit; this method still returns a value afterwards.
+                // Application.Exit and throws, so no code is returned.
                 if (('0' != lastDigit))
                 {
                     ErrorStates.ErrorState.PreMsiErrorLevel_3 = -100;
@@ -123,9 +123,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     {
                         System.Windows.Forms.MessageBox.Show(UserInterface.BackgroundWindow.backgroundForm, string.Format("Invalid PRODUCTCODE im MSI file: {0}. Must end with '0'", prodCode), UserInterface.Forms.Resources.Resources.Title_TornetecSetup, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
-                    // Application.Exit does not stop this method, so the code below still runs and
-                    // a rewritten code is returned.
+                    // Application.Exit does not stop this method, so it throws afterwards.
                     System.Windows.Forms.Application.Exit();
+                    throw new MsiAccessException(string.Format("Invalid PRODUCTCODE im MSI file: {0}. Must end with '0'", prodCode));
                 }
 
                 lastDigit = '0';
@@ -166,6 +166,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         System.Windows.Forms.MessageBox.Show(UserInterface.BackgroundWindow.backgroundForm, string.Format("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", prodCode), UserInterface.Forms.Resources.Resources.Title_TornetecSetup, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
                     System.Windows.Forms.Application.Exit();
+                    throw new MsiAccessException(string.Format("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", prodCode));
                 }
 
                 lastDigit = '0';
