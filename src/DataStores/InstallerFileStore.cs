@@ -1578,7 +1578,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         @"Error uninstalling product ""{0}"". Returned error code: {1} (0x{1:x8}). Initiate rollback.",
                         productCode, transactionResult);
                     Log.Logger.Fatal("MSI Message: {0}.", Msi.MsiErrorMessage(transactionResult));
-                    if (!CmdLineOptions.ClOptions.Cascaded)
+                    if (!CmdLineOptions.ClOptions.NoGui && !CmdLineOptions.ClOptions.Cascaded)
                     {
                         MessageBox.Show(BackgroundWindow.backgroundForm,
                                         String.Format("Error uninstalling product \"{0}\". Returned error code: {1} (0x{1:x8}). {2}. Initiate rollback.", productCode, transactionResult, Msi.MsiErrorMessage(transactionResult)),
@@ -1912,7 +1912,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                 @"Failed to repair installation for product ""{0}"". Returned error code: {1} (0x{1:x8}).",
                                 productCode, result);
                             Log.Logger.Error("MSI Message: {0}.", Msi.MsiErrorMessage(result));
-                            if (!CmdLineOptions.ClOptions.Cascaded)
+                            if (!CmdLineOptions.ClOptions.NoGui && !CmdLineOptions.ClOptions.Cascaded)
                             {
                                 MessageBox.Show(BackgroundWindow.backgroundForm,
                                                 String.Format("Failed to repair installation for product \"{0}\". Returned error code: {1} (0x{1:x8}). {2}", productCode, result, Msi.MsiErrorMessage(result)),
@@ -1955,6 +1955,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 if (endTransaction)
                 {
                     result = MsiEndTransaction(installSucceded);
+                    Helpers.RemovePathExtensionRegistryValue();
                 }
             }
         }
