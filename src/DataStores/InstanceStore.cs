@@ -21,7 +21,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             {
                 // The old list is cleared before being replaced, so anyone still holding the
                 // previous list reference sees it emptied.
-                InstanceStore.m_installedInstances.Clear();
+                if (!object.ReferenceEquals(InstanceStore.m_installedInstances, value))
+                    InstanceStore.m_installedInstances.Clear();
                 InstanceStore.m_installedInstances = value;
             }
 
