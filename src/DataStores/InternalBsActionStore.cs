@@ -2383,7 +2383,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                          * Code Composer Studio path records need additional subfolder extensions.
                          */
                         if (System.IO.File.Exists(Filesystem.EndWithPathSeperator(tms320c3xCompilerPath)
-                                                   + "c2000\\cgtools\\tic2xx\\c2000\\cgtools\\bin\\dspcl.exe"))
+                                                   + "tic2xx\\c2000\\cgtools\\bin\\dspcl.exe"))
                         {
                             Log.Logger.Trace("The path \"{0}\" points to the Code Composer Studio. Extending it with \"{1}\".",
                                                 tms320c3xCompilerPath,
@@ -2624,7 +2624,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 string bsRestoreFile = string.Empty;
                 if (null != parsedCommandLine["bscmd"] && null != parsedCommandLine["bscmd"][0])
                 {
-                    targetDir = parsedCommandLine["bscmd"][0].ToString();
+                    bsRestoreFile = parsedCommandLine["bscmd"][0].ToString();
                 }
 
                 // do installation
