@@ -215,14 +215,16 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             XmlNodeList xmlNodesMATLABVersion = infoDocument.GetElementsByTagName("Version");
             foreach (XmlNode xmlNodesMATLABVersionNode in xmlNodesMATLABVersion)
             {
-                if (!string.IsNullOrEmpty(xmlNodesMATLABVersionNode.Attributes["MatlabVersion"].Value))
+                XmlAttribute xmlMatlabVersionAttribute = xmlNodesMATLABVersionNode.Attributes["MatlabVersion"];
+                if (xmlMatlabVersionAttribute != null && !string.IsNullOrEmpty(xmlMatlabVersionAttribute.Value))
                 {
                     MATLABVersion mv = new MATLABVersion();
                     mv.Version = xmlNodesMATLABVersionNode.Attributes["MatlabVersion"].Value;
                     // Only "true", in any case, marks a version as native 64-bit. An empty value
                     // or any other value means 32-bit.
-                    if (!string.IsNullOrEmpty(xmlNodesMATLABVersionNode.Attributes["Native64Bit"].Value) &&
-                        xmlNodesMATLABVersionNode.Attributes["Native64Bit"].Value.Equals("true", StringComparison.OrdinalIgnoreCase))
+                    XmlAttribute xmlNative64BitAttribute = xmlNodesMATLABVersionNode.Attributes["Native64Bit"];
+                    if (xmlNative64BitAttribute != null && !string.IsNullOrEmpty(xmlNative64BitAttribute.Value) &&
+                        xmlNative64BitAttribute.Value.Equals("true", StringComparison.OrdinalIgnoreCase))
                         mv.Is64Bit = true;
                     else
                         mv.Is64Bit = false;
