@@ -199,8 +199,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                             {
                                 var d1 = new DirectoryInfo(targetpath);
                                 // Only setup kind "GR" looks for an existing installation. A
-                                // target that starts with that installation's location, ignoring
-                                // case, counts as an upgrade.
+                                // target that is that installation's location or lies inside it,
+                                // ignoring case, counts as an upgrade.
                                 if ("GR" == Globals.Properties.GetProperty("_BsSetupKind"))
                                 {
                                     var mainarp = new ArpMainEntry(Globals.Properties.GetProperty("MAINPRODUCTCODE"));
@@ -216,7 +216,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                                             // becomes "C:\App".
                                             upinstloc = upinstloc.TrimEnd(directoryPathSplitChar);
 
-                                            if (targetpath.StartsWith(upinstloc, StringComparison.OrdinalIgnoreCase))
+                                            if (targetpath.Equals(upinstloc, StringComparison.OrdinalIgnoreCase) ||
+                                                targetpath.StartsWith(upinstloc + "\\", StringComparison.OrdinalIgnoreCase))
                                             {
                                                 Log.Logger.Trace("Update installation in <{0}>", targetpath);
                                                 updInstallation = true;
@@ -330,6 +331,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
             else
             {
                 //DSTARGETDIR is always ready in before the instlmode command is executed.
+                bool systemDriveBlocked = false;
                 if (!DeviceIoControl.Is8dot3Enabled(Environment.GetFolderPath(Environment.SpecialFolder.Windows)))
                 {
                     if (warn8dot3)
@@ -342,6 +344,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                         // The step is marked as Cancel here, but the checks below still run.
                         ErrorState.PreMsiErrorLevel_3 = -100;
                         result.uiActionResult = UIAction.UIActionResult.Cancel;
+                        systemDriveBlocked = true;
                     }
                 }
 
@@ -425,7 +428,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                                         // transformation.
                                         dsTarget = dsTarget.TrimEnd(directoryPathSplitChar);
 
-                                        if (dsTarget.StartsWith(upinstloc, StringComparison.OrdinalIgnoreCase))
+                                        if (dsTarget.Equals(upinstloc, StringComparison.OrdinalIgnoreCase) ||
+                                            dsTarget.StartsWith(upinstloc + "\\", StringComparison.OrdinalIgnoreCase))
                                         {
                                             Log.Logger.Trace("Update installation in <{0}>", dsTarget);
                                             updInstallation = true;
@@ -491,7 +495,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                     }
 
                     // Any failure maps to Cancel and sets PreMsiErrorLevel_3.
-                    if (!errWhiteSpaceInPath)
+                    if (!errWhiteSpaceInPath || systemDriveBlocked)
                     {
                         ErrorState.PreMsiErrorLevel_3 = -100;
                         result.uiActionResult = UIAction.UIActionResult.Cancel;
