@@ -201,7 +201,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                 // DSTARGETDIR is compared by ordinal prefix, ignoring case. A
                                 // library path inside the target install folder is rejected with
                                 // the same message as a product root.
-                                if (strDestinationDir.StartsWith(GlobalProperties.GetProperty("DSTARGETDIR"), StringComparison.OrdinalIgnoreCase) && false == bPathInvalid)
+                                if (!String.IsNullOrEmpty(GlobalProperties.GetProperty("DSTARGETDIR")) && strDestinationDir.StartsWith(GlobalProperties.GetProperty("DSTARGETDIR"), StringComparison.OrdinalIgnoreCase) && false == bPathInvalid)
                                 {
                                     /* Show error message box and start again to validate user input (note that cancel will cause termination of the app!) */
                                     MessageBox.Show(BackgroundWindow.backgroundForm, Resources.Msg_Path_Inside_TORNETEC_ROOT,
@@ -462,7 +462,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                 bPathInvalid = true;
                             }
 
-                            if (strDestinationDir.StartsWith(GlobalProperties.GetProperty("DSTARGETDIR"), StringComparison.OrdinalIgnoreCase) && false == bPathInvalid)
+                            if (!String.IsNullOrEmpty(GlobalProperties.GetProperty("DSTARGETDIR")) && strDestinationDir.StartsWith(GlobalProperties.GetProperty("DSTARGETDIR"), StringComparison.OrdinalIgnoreCase) && false == bPathInvalid)
                             {
                                 /* Show error message box and start again to validate user input (note that cancel will cause termination of the app!) */
                                 MessageBox.Show(BackgroundWindow.backgroundForm, Resources.Msg_Path_Inside_TORNETEC_ROOT,
@@ -569,7 +569,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     }
                     // The DSTARGETDIR and MD3DLIB checks run even when bOk is already false, so
                     // every matching error is logged, not just the first.
-                    if (strCustomObjectsPathTransf.StartsWith(GlobalProperties.GetProperty("DSTARGETDIR"), StringComparison.OrdinalIgnoreCase))
+                    if (!String.IsNullOrEmpty(GlobalProperties.GetProperty("DSTARGETDIR")) && strCustomObjectsPathTransf.StartsWith(GlobalProperties.GetProperty("DSTARGETDIR"), StringComparison.OrdinalIgnoreCase))
                     {
                         bOk = false;
                         Log.Logger.Error(Resources.Msg_Path_Inside_TORNETEC_ROOT);
