@@ -793,14 +793,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             }
             else
             {
-                if (Globals.Properties.GetProperty("INSTALL32BITON64BITOS") != "1")
-                {
-                    result.uiActionResult = UIAction.UIActionResult.Cancel;
-                }
-                else
-                {
-                    result.uiActionResult = UIAction.UIActionResult.Next;
-                }
+                result.uiActionResult = UIAction.UIActionResult.Cancel;
             }
             LastDlgResult = result;
             return result;
