@@ -42,7 +42,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 // The regex takes the first bracket pair that holds no inner brackets, so nested
                 // patterns resolve innermost first; "a[x[y]]" replaces "[y]" before "[x...]" is
                 // considered.
-                foreach (Match m in Regex.Matches(result.ToString(), @"(?<Prefix>.*?)\[(?<ReplType>[%&?$#]?)(?<ReplPattern>[^\]\[]+)\](?<Postfix>.*)"))
+                foreach (Match m in Regex.Matches(result.ToString(), @"(?<Prefix>.*?)\[(?<ReplType>[%&?$#]?)(?<ReplPattern>[^\]\[]+)\](?<Postfix>.*)", RegexOptions.Singleline))
                 {
                     // Any match forces another pass, because the substituted text may expose a new
                     // innermost bracket pair in the outer pattern.
@@ -66,9 +66,10 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         Log.Logger.Error("Variable replace: can't replace pattern \"{0}\" of type \"{1}\", exception: \"{2}\"", replacementPattern, replacementType, ex.Message);
                         throw;
                     }
-                    // If the replacement still contains the whole current string, substituting
-                    // would grow it forever; the loop stops for this match instead.
-                    if (replacementString.Contains(result.ToString()))
+                    // If the replacement still contains the whole current string or its own
+                    // bracket pattern, substituting would grow it forever; the loop stops for
+                    // this match instead.
+                    if (replacementString.Contains(result.ToString()) || replacementString.Contains("[" + replacementType + replacementPattern + "]"))
                     {
                         changedSomething = false;
                     }
