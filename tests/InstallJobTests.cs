@@ -151,6 +151,19 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         }
 
         /// <summary>
+        /// A package that fails to install: the transaction is rolled back and the run ends with a
+        /// negative code.
+        /// </summary>
+        [Fact]
+        public void SilentInstallOfAFailingPackageEndsWithAnError()
+        {
+            InstallationSet.Write(m_set.Folder, "1603");
+            BootstrapperRun.Result result = m_run.Run(SilentInstall());
+            Assert.True(result.GlobalReturn < 0, result.ToString());
+            Assert.Empty(m_run.InstalledProducts());
+        }
+
+        /// <summary>
         /// The second package asks for a restart (3010): a silent run asks no one and restarts
         /// (through the stand-in, which only records the call).
         /// </summary>
