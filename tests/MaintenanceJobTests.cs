@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using torneTec.SetupGen.Bootstrapper.Tests.Support;
 using Xunit;
@@ -136,6 +137,25 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.True(File.Exists(TargetFile(InstallationSet.PackageB)));
         }
 
+        /// <summary>
+        /// A silent uninstall or repair whose products fail ends with an error instead of waiting
+        /// for a click on a message; the products stay.
+        /// </summary>
+        [Theory]
+        [InlineData("--uninstall")]
+        [InlineData("--repair")]
+        public void SilentMaintenanceOfFailingProductsEndsWithoutAsking(string job)
+        {
+            Install();
+            foreach (string package in Directory.GetFiles(Path.Combine(m_run.Folder("windir"), "Installer"), "*.msi"))
+            {
+                m_set.Change(package, "INSERT INTO Property VALUES (?, ?)", "FORCERESULT", "1603");
+            }
+            BootstrapperRun.Result result = m_run.RunProgram(InstalledProgram, job, InstallationSet.MainProductCode, "--nogui", "--noreboot");
+            Assert.True(result.GlobalReturn < 0, result.ToString());
+            Assert.Contains(InstallationSet.MainProductCode, m_run.InstalledProducts());
+        }
+
         /// <summary>A modify keeps the products and saves the property given on its command line.</summary>
         [Fact]
         public void SilentModifySavesItsProperties()
@@ -239,11 +259,7 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
         [Fact]
         public void AuthorActionsSetProperties()
         {
-            string tools = Path.Combine(m_run.Root, "Tools");
-            Directory.CreateDirectory(tools);
-            string program = Path.Combine(tools, "ask.sh");
-            File.WriteAllText(program, "#!/bin/sh\necho 'SetProperty SAMPLEEXTERNAL = \"yes\"'\n");
-            Process.Start("chmod", "+x " + program).WaitForExit();
+            string tools = AskTool("SetProperty SAMPLEEXTERNAL = \"yes\"");
             m_set.AddActions(
                 new object[] { "AskTool", "", 0, "ask.sh", "", "", "", 1, 0, 7, 0 },
                 new object[] { "SetWhenAsked", "[SAMPLEEXTERNAL]==yes", 0, "SetDefaultProperty", "property=SAMPLEASKED;value=1", "", "", 0, 1, 11, 1 },
@@ -255,6 +271,39 @@ namespace torneTec.SetupGen.Bootstrapper.Tests
             Assert.Contains("p=SAMPLEPRE=1", saved);
             Assert.Contains("p=SAMPLEASKED=1", saved);
             Assert.DoesNotContain("SAMPLENOTASKED", saved);
+        }
+
+        /// <summary>
+        /// An error that the author's vital program reports stops the installation, also when a
+        /// later line of its output sets a property.
+        /// </summary>
+        [Fact]
+        public void AuthorActionErrorStopsTheInstall()
+        {
+            string tools = AskTool("Error \"Disk full\" (\"Need 2 GB\")", "SetProperty SAMPLEEXTERNAL = \"yes\"");
+            m_set.AddActions(new object[] { "AskTool", "", 0, "ask.sh", "", "", "", 1, 0, 7, 0 });
+            BootstrapperRun.Result result = m_run.Run("--install", "--nogui", "--load", m_answers, "--msisearchpath", m_set.Folder, "--searchpath", tools);
+            Assert.True(result.GlobalReturn < 0, result.ToString());
+            Assert.Empty(m_run.InstalledProducts());
+        }
+
+        /// <summary>
+        /// Writes the author's program ask.sh, which prints the given lines, into a folder of its
+        /// own; returns the folder.
+        /// </summary>
+        private string AskTool(params string[] lines)
+        {
+            string tools = Path.Combine(m_run.Root, "Tools");
+            Directory.CreateDirectory(tools);
+            string program = Path.Combine(tools, "ask.sh");
+            StringBuilder script = new StringBuilder("#!/bin/sh\n");
+            foreach (string line in lines)
+            {
+                script.Append("echo '").Append(line).Append("'\n");
+            }
+            File.WriteAllText(program, script.ToString());
+            Process.Start("chmod", "+x " + program).WaitForExit();
+            return tools;
         }
     }
 }
