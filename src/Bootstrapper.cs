@@ -569,7 +569,7 @@ namespace torneTec.SetupGen.Bootstrapper
                         // Here a true result from the poll is treated as "an MSI operation is
                         // still running" and aborts with -2. The same reading is used at every
                         // other call site.
-                        if (MsiInProgress.PollIsNoMsiInProgress(1, 10))
+                        if (MsiInProgress.PollIsMsiInProgress(1, 10))
                         {
                             if ((CmdLineOptions.ClOptions.NoGui == false) && (CmdLineOptions.ClOptions.Cascaded == false))
                             {
@@ -624,7 +624,7 @@ namespace torneTec.SetupGen.Bootstrapper
                         // This second, longer poll gives a running MSI operation more time to
                         // finish before any install work starts. Its result is deliberately
                         // discarded.
-                        MsiInProgress.PollIsNoMsiInProgress(1, 60); // the result is not relevant here
+                        MsiInProgress.PollIsMsiInProgress(1, 60); // the result is not relevant here
 
                         // The options parsed from the command line are stored in a static singleton class
                         // which can be accessed at every location of this program via CmdLineOptions.ClOptions.
@@ -1935,7 +1935,7 @@ namespace torneTec.SetupGen.Bootstrapper
             // Waits up to the polling limit for an external MSI operation. In GUI mode the user
             // can retry the poll indefinitely or cancel; in silent mode the maintenance stops
             // without an error level.
-            if (MsiInProgress.PollIsNoMsiInProgress(1, 60))
+            if (MsiInProgress.PollIsMsiInProgress(1, 60))
             {
                 Log.Logger.Warn("An external MSI operation is still in progress. torneTec Setup has timed out.");
 
@@ -1950,7 +1950,7 @@ namespace torneTec.SetupGen.Bootstrapper
                             Log.Logger.Info("User cancelled waiting for pending external MSI Operations dialog. torneTec Setup aborts now.");
                             return;
                         }
-                        msiOperationPending = MsiInProgress.PollIsNoMsiInProgress(1, 60);
+                        msiOperationPending = MsiInProgress.PollIsMsiInProgress(1, 60);
                     }
                 }
                 else
@@ -2605,7 +2605,7 @@ namespace torneTec.SetupGen.Bootstrapper
 
             // Same wait as in maintenance: in GUI mode a Retry/Cancel loop, in silent or cascaded
             // mode an immediate return. Returning here leaves _BsSkipSetupByUser at "0".
-            if (MsiInProgress.PollIsNoMsiInProgress(1, 60))
+            if (MsiInProgress.PollIsMsiInProgress(1, 60))
             {
                 Log.Logger.Warn("An external MSI operation is still in progress. torneTec Setup has timed out.");
 
@@ -2620,7 +2620,7 @@ namespace torneTec.SetupGen.Bootstrapper
                             Log.Logger.Info("User cancelled waiting for pending external MSI Operations dialog. torneTec Setup aborts now.");
                             return;
                         }
-                        msiOperationPending = MsiInProgress.PollIsNoMsiInProgress(1, 60);
+                        msiOperationPending = MsiInProgress.PollIsMsiInProgress(1, 60);
                     }
                 }
                 else

@@ -572,7 +572,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                             Resources.BackgroundWindow_Activity_WaitMSI);
 
                         //wait for a long time: external msi invocations during setup are not a sound practice! 
-                        if (MsiInProgress.PollIsNoMsiInProgress(1, 60))
+                        if (MsiInProgress.PollIsMsiInProgress(1, 60))
                         {
                             Log.Logger.Warn("An external MSI operation is still in progress. torneTec Setup has timed out.");
 
@@ -600,7 +600,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                     {
                                         // Retry polls again, and the loop keeps going only while
                                         // another MSI operation is still reported as running.
-                                        waitForMsi = MsiInProgress.PollIsNoMsiInProgress(1, 60);
+                                        waitForMsi = MsiInProgress.PollIsMsiInProgress(1, 60);
                                     }
                                 }
 

@@ -13,9 +13,9 @@ namespace torneTec.SetupGen.Helpers
         /// </summary>
         /// <param name="pollIntervalSeconds">seconds between two polls</param>
         /// <param name="maxPolls">the number of polls at most</param>
-        /// <returns>true if an operation still runs after the last poll (all callers read the
-        /// result so), false as soon as none runs</returns>
-        public static bool PollIsNoMsiInProgress(int pollIntervalSeconds, int maxPolls)
+        /// <returns>true if an operation still runs after the last poll, false as soon as none
+        /// runs</returns>
+        public static bool PollIsMsiInProgress(int pollIntervalSeconds, int maxPolls)
         {
             for (int poll = 1; ; poll++)
             {
