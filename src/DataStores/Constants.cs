@@ -104,8 +104,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
       #region FACADE CONSTANTS
 
-      // BTSPALL-13 BEGIN
-
       /// <summary>
       /// The registry branch name where the MasterSetup stores all the relevant values.
       /// </summary>

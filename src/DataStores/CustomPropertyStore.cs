@@ -18,7 +18,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
    /// </summary>
    internal class CustomPropertyStore
    {
-      // BTSPALL-13 BEGIN
 
       /// <summary>
       /// The loaded Custom properties.
@@ -31,7 +30,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
          internal set { m_Info = (Dictionary<string, string>)value; }
       }
       private Dictionary<string, string> m_Info = new Dictionary<string, string>();
-      // BTSPALL-13 END
 
 
       /// <summary>
@@ -77,10 +75,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
    // FEATURE MSID END
          catch (Exception caught)
          {
-            // BTSBS-597 BEGIN
             // Mark a fatal error during Bootstrapper MSI table read in Pre-MSI process.
             ErrorStates.ErrorState.PreMsiErrorLevel_3 = -100;
-            // BTSBS-597 END
             string exceptionMessage = string.Format("Could not get the cutom properties from MSI file \"{0}\".", cnMsiDB.MsiFile.FullName);
             Log.Logger.Error("Could not get the cutom properties from MSI file \"{0}\".", cnMsiDB.MsiFile.FullName);
             throw new MsiAccessException(exceptionMessage, caught);
@@ -89,13 +85,11 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
          Log.Logger.Trace("Finished collecting custom properties");
       }
 
-      // BTSPALL-13 BEGIN
       /// <summary>
       /// Initializes a new instance of the CustomPropertyStore class.
       /// </summary>
       internal CustomPropertyStore()
       {}
-      // BTSPALL-13 END
 
       /// <summary>
       /// Save an info list to a string.
@@ -122,10 +116,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
          }
          catch (Exception caught)
          {
-            // BTSBS-597 BEGIN
             // Mark a fatal error in Pre-MSI process.
             ErrorStates.ErrorState.PreMsiErrorLevel_3 = -100;
-            // BTSBS-597 END
             Log.Logger.Error("Can't save the info list: exception \"{0}\".", caught);
             throw new InvalidOperationException("Can't save the info list");
          }
@@ -178,10 +170,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                   }
                   else
                   {
-                     // BTSBS-597 BEGIN
                      // Mark a fatal error in Pre-MSI process.
                      ErrorStates.ErrorState.PreMsiErrorLevel_3 = -100;
-                     // BTSBS-597 END
                      Log.Logger.Error("Error parsing info list line: \"{0}\".", line);
                      returnValue = false;
                      infoList.Clear();
