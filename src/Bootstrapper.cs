@@ -1435,7 +1435,7 @@ namespace torneTec.SetupGen.Bootstrapper
 
         static private bool AskAndMarkForReboot()
         {
-            bool rebootMarkedForDeletion = false;
+            bool rebootNow = false;
 
             bool pendingFileRenameOperations = false;
             // As at startup, pending file renames are checked only when the bootstrapper's own
@@ -1447,9 +1447,9 @@ namespace torneTec.SetupGen.Bootstrapper
             }
 
             bool msiFileReboot = false;
-            string SORebootRequiredString = Globals.Properties.GetProperty("_BsMsiRebootNeeded"); // set by a custom action of the MSI packages
+            string msiRebootRequiredString = Globals.Properties.GetProperty("_BsMsiRebootNeeded"); // set by a custom action of the MSI packages
             // Any non-empty value other than "0" counts as a reboot request.
-            if (!string.IsNullOrEmpty(SORebootRequiredString) && !SORebootRequiredString.Equals("0", StringComparison.OrdinalIgnoreCase))
+            if (!string.IsNullOrEmpty(msiRebootRequiredString) && !msiRebootRequiredString.Equals("0", StringComparison.OrdinalIgnoreCase))
             {
                 msiFileReboot = true;
             }
@@ -1554,7 +1554,7 @@ namespace torneTec.SetupGen.Bootstrapper
                         Log.Logger.Warn("------------------!!! Important message begin: !!!------------------");
                         Log.Logger.Warn("torneTec Setup will ignore required reboots before or after installing torneTec products.");
                         Log.Logger.Warn("------------------!!! Important message end. !!!--------------------");
-                        rebootMarkedForDeletion = false;
+                        rebootNow = false;
                     }
                     else
                     {
@@ -1564,7 +1564,7 @@ namespace torneTec.SetupGen.Bootstrapper
                         if (DialogResult.OK == ret)
                         {
                             Log.Logger.Trace("User allowed the reboot.");
-                            rebootMarkedForDeletion = true;
+                            rebootNow = true;
                         }
                         else
                         {
@@ -1580,7 +1580,7 @@ namespace torneTec.SetupGen.Bootstrapper
             {
                 Log.Logger.Info("No Reboot required");
             }
-            return rebootMarkedForDeletion;
+            return rebootNow;
         }
 
         /// <summary>
@@ -1709,7 +1709,7 @@ namespace torneTec.SetupGen.Bootstrapper
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
             WindowsPrincipal principal = new WindowsPrincipal(identity);
             SecurityIdentifier adminSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
-            SecurityIdentifier administratorSid = new SecurityIdentifier(WellKnownSidType.BuiltinSystemOperatorsSid, null);
+            SecurityIdentifier systemOperatorsSid = new SecurityIdentifier(WellKnownSidType.BuiltinSystemOperatorsSid, null);
             if (principal.IsInRole(WindowsBuiltInRole.Administrator) == false && principal.IsInRole(WindowsBuiltInRole.SystemOperator) == false)
             {
                 UserInterface.MessageBoxes.Bootstrapper_CheckPreconditions_NotAdminError();
@@ -1834,7 +1834,7 @@ namespace torneTec.SetupGen.Bootstrapper
                 throw;
             }
 
-            string setupinfoxmlfileFullName = String.Empty;
+            string displayName = String.Empty;
             String cleanSetupInfoFullName = String.Empty;
 
             if ("1" == DataStores.Globals.Properties.GetProperty("_BsInstall"))
@@ -1849,7 +1849,7 @@ namespace torneTec.SetupGen.Bootstrapper
             // Get the name of the product version that is going to be modified, repaired or uninstalled.
             try
             {
-                setupinfoxmlfileFullName = DataStores.Helpers.GetAttributeInfoFromXML(cleanSetupInfoFullName, "DisplayName");
+                displayName = DataStores.Helpers.GetAttributeInfoFromXML(cleanSetupInfoFullName, "DisplayName");
             }
             catch (Exception e)
             {
@@ -1872,13 +1872,13 @@ namespace torneTec.SetupGen.Bootstrapper
                 Log.Logger.Warn("Failed to get SetupKind from SetupInfo.xml. Exception: \"{0}\".", e.Message);
             }
 
-            if (!String.IsNullOrEmpty(setupinfoxmlfileFullName))
+            if (!String.IsNullOrEmpty(displayName))
             {
-                UserInterface.BackgroundWindow.SetLblDisplayname(setupinfoxmlfileFullName);
+                UserInterface.BackgroundWindow.SetLblDisplayname(displayName);
             }
-            else if (Globals.InfoStore.Info.TryGetValue("DisplayName", out setupinfoxmlfileFullName) && setupinfoxmlfileFullName != null)
+            else if (Globals.InfoStore.Info.TryGetValue("DisplayName", out displayName) && displayName != null)
             {
-                UserInterface.BackgroundWindow.SetLblDisplayname(setupinfoxmlfileFullName);
+                UserInterface.BackgroundWindow.SetLblDisplayname(displayName);
             }
 
             String subtitle = DataStores.Helpers.GetAttributeInfoFromXML(cleanSetupInfoFullName, "Subtitle");
@@ -1886,10 +1886,10 @@ namespace torneTec.SetupGen.Bootstrapper
             {
                 UserInterface.BackgroundWindow.SetLblSubtitle(subtitle);
             }
-            else if (Globals.InfoStore.Info.TryGetValue("Subtitle", out subtitle) && setupinfoxmlfileFullName != null)
+            else if (Globals.InfoStore.Info.TryGetValue("Subtitle", out subtitle) && displayName != null)
             {
                 // No subtitle is available here, the display name is shown instead.
-                UserInterface.BackgroundWindow.SetLblSubtitle(setupinfoxmlfileFullName);
+                UserInterface.BackgroundWindow.SetLblSubtitle(displayName);
             }
 
             Globals.Properties.AddProperty("NOTLASTINSTANCE", "0");
@@ -2052,8 +2052,8 @@ namespace torneTec.SetupGen.Bootstrapper
                         Log.Logger.Warn("Uninstall failed! Delete temporary copy of BootStrapper: \"{0}\"", newTempBootstrapperDirFullName);
                         try
                         {
-                            DirectoryInfo tempsomeRandomDir = new DirectoryInfo(newTempBootstrapperDirFullName);
-                            Filesystem.DeleteDirectoryRecursive(tempsomeRandomDir);
+                            DirectoryInfo tempBootstrapperDir = new DirectoryInfo(newTempBootstrapperDirFullName);
+                            Filesystem.DeleteDirectoryRecursive(tempBootstrapperDir);
                         }
                         catch (Exception)
                         {
@@ -2403,8 +2403,8 @@ namespace torneTec.SetupGen.Bootstrapper
                     Log.Logger.Trace("Delete temporary copy of BootStrapper: \"{0}\"", newTempBootstrapperDirFullName);
                     try
                     {
-                        DirectoryInfo tempsomeRandomDir = new DirectoryInfo(newTempBootstrapperDirFullName);
-                        Filesystem.DeleteDirectoryRecursive(tempsomeRandomDir);
+                        DirectoryInfo tempBootstrapperDir = new DirectoryInfo(newTempBootstrapperDirFullName);
+                        Filesystem.DeleteDirectoryRecursive(tempBootstrapperDir);
                     }
                     catch (Exception)
                     {
@@ -2995,17 +2995,17 @@ namespace torneTec.SetupGen.Bootstrapper
 
             if (originalBoostrapperProcess != null)
             {
-                int waitThird = 0;
+                int waitedSeconds = 0;
                 // Polls once per second for up to 121 checks (0 through 120 inclusive), so the
-                // wait is roughly two minutes. waitThird only exceeds 120 when the process was
+                // wait is roughly two minutes. waitedSeconds only exceeds 120 when the process was
                 // still running at every check.
-                for (; waitThird <= 120 && !originalBoostrapperProcess.HasExited; ++waitThird)
+                for (; waitedSeconds <= 120 && !originalBoostrapperProcess.HasExited; ++waitedSeconds)
                 {
                     Thread.Sleep(1000); // [ms]
                 }
                 // Reached only when the loop ran to the end without the process exiting. An early
-                // exit leaves waitThird at 120 or less.
-                if (120 < waitThird)
+                // exit leaves waitedSeconds at 120 or less.
+                if (120 < waitedSeconds)
                 {
                     Log.Logger.Fatal("The the original Bootstrapper didn't finish in time. Exiting.");
                     throw new InvalidOperationException("The the original Bootstrapper didn't finish in time. Exiting.");

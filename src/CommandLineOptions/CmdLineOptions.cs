@@ -742,9 +742,7 @@ namespace torneTec.SetupGen.Bootstrapper.CommandLineOptions
 				Console.WriteLine("Stack trace: {0}", Log.FullStackTrace(ex));
 
 				// The usage text is wrapped at 78 columns to fit a standard 80-column console.
-				string usageInfo = ClParser.UsageInfo.ToString(78, true);
-
-				Console.WriteLine(usageInfo);
+				Console.WriteLine(ClParser.UsageInfo.ToString(78, true));
 
 				Console.WriteLine();
 				Console.WriteLine("Error parsing command line parameters, exception: {0}", ex.Message);

@@ -208,7 +208,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     EnvironmentVariableTarget.Machine );
                 // Process-level variables include inherited and in-process changes, so they take
                 // precedence over machine values with the same name.
-                IDictionary userVariables = System.Environment.GetEnvironmentVariables(
+                IDictionary processVariables = System.Environment.GetEnvironmentVariables(
                     EnvironmentVariableTarget.Process );
 
                 // Copy the machine variables, then let the process variables add to or override them.
@@ -216,7 +216,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     // We don't expect and contradictions and thus expect the add operation to succeed.
                     process.StartInfo.EnvironmentVariables.Add((String)pair.Key, (String)pair.Value);
                 }
-                foreach (DictionaryEntry pair in userVariables) {
+                foreach (DictionaryEntry pair in processVariables) {
                     if(!process.StartInfo.EnvironmentVariables.ContainsKey((String)pair.Key)) {
                         // We don't expect and contradictions and thus expect the add operation to succeed.
                         process.StartInfo.EnvironmentVariables.Add((String)pair.Key, (String)pair.Value);

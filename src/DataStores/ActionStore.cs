@@ -483,11 +483,11 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                             }
                             else
                             {
-                                string errorString;
-                                // PropertyChanged + FeatureChanged not required for BS.
-                                string propertyChangedString;
-                                ActionIO.InterpretCommandOutput(actionResultString, out actionResultRaw, out propertyChangedString,
-                                                                out errorString);
+                                // The error texts are not needed here.
+                                string shortError;
+                                string longError;
+                                ActionIO.InterpretCommandOutput(actionResultString, out actionResultRaw, out shortError,
+                                                                out longError);
                             }
                             // The call stack records list positions, not sequence keys, and only
                             // for steps that were shown and accepted. Steps skipped by a false
@@ -848,12 +848,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     else
                     {
                         Log.Logger.Trace("Applying the loaded action results for action {0}.", uiActionId);
-                        string setPropertyString;
-                        string setFeatureString;
-                        string errorString;
+                        string validCommandLines;
+                        string shortError;
+                        string longError;
                         bool success = ActionIO.InterpretCommandOutput(actionResult,
-                                                                               out setPropertyString, out setFeatureString,
-                                                                               out errorString);
+                                                                               out validCommandLines, out shortError,
+                                                                               out longError);
                         if (!success)
                         {
                             ErrorState.PreMsiErrorLevel_3 = -100;
@@ -1126,9 +1126,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 {
                     //allow installation across different internal versions:
 
-                    string Main_ProductCode_LastDigit =
-                        InstanceGuids.ReplaceLastDigit(Globals.Properties.GetProperty("MAINPRODUCTCODE"), '0');
-                    iniFile.Sections.AddSetting("MAINPRODUCTCODE", Main_ProductCode_LastDigit);
+                    iniFile.Sections.AddSetting("MAINPRODUCTCODE",
+                        InstanceGuids.ReplaceLastDigit(Globals.Properties.GetProperty("MAINPRODUCTCODE"), '0'));
                 }
 
                 try
@@ -1200,9 +1199,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 //allow installation across different internal versions:
                 string thisMainProductCode = Globals.Properties.GetProperty("MAINPRODUCTCODE");
-                string ourMainProductCode = section.Setting("MAINPRODUCTCODE");
+                string savedMainProductCode = section.Setting("MAINPRODUCTCODE");
 
-                settingsMatch &= Helpers.ValidateMainProductCode(thisMainProductCode, ourMainProductCode);
+                settingsMatch &= Helpers.ValidateMainProductCode(thisMainProductCode, savedMainProductCode);
 
                 if (!settingsMatch)
                 {
@@ -1559,8 +1558,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                             string Name = match.Groups["Name"].Captures[0].ToString();
                             bool IsUI = bool.Parse(match.Groups["IsUI"].Captures[0].ToString());
                             bool IsVital = bool.Parse(match.Groups["IsVital"].Captures[0].ToString());
-                            // This field holds ExecutePostMsiInstall, despite its local name.
-                            bool PreMsiInstall = bool.Parse(match.Groups["ExecutePostMsiInstall"].Captures[0].ToString());
+                            bool ExecutePostMsiInstall = bool.Parse(match.Groups["ExecutePostMsiInstall"].Captures[0].ToString());
                             bool IsInternal = bool.Parse(match.Groups["IsInternal"].Captures[0].ToString());
                             string Executable = Parser.UnescapeSaveString(match.Groups["Executable"].Captures[0].ToString());
                             string TrueActionArguments = Parser.UnescapeSaveString(match.Groups["TrueActionArguments"].Captures[0].ToString());
@@ -1573,7 +1571,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                             action.Name = Name;
                             action.IsUI = IsUI;
                             action.IsVital = IsVital;
-                            action.ExecutePostMsiInstall = PreMsiInstall;
+                            action.ExecutePostMsiInstall = ExecutePostMsiInstall;
                             action.IsInternal = IsInternal;
                             action.Executable = Executable;
 

@@ -161,12 +161,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                   // discards pairs already read.
                   if (true == pairMatch.Success)
                   {
-                     string formatName = pairMatch.Groups["Name"].Captures[0].ToString();
-                     string formatValue = Parser.UnescapeSaveString(pairMatch.Groups["Value"].Captures[0].ToString());
+                     string name = pairMatch.Groups["Name"].Captures[0].ToString();
+                     string value = Parser.UnescapeSaveString(pairMatch.Groups["Value"].Captures[0].ToString());
 
                      // A repeated name throws here and is handled by the catch below, which
                      // returns false and an empty list.
-                     infoList.Add(formatName, formatValue);
+                     infoList.Add(name, value);
                   }
                   else
                   {

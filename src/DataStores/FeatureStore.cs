@@ -622,8 +622,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             {
                 // There is always at most one feature per GUID, so the collection holds a single
                 // item.
-                List<Feature> ret = new List<Feature>() { result };
-                return ret;
+                return new List<Feature>() { result };
             }
             return null;
         }

@@ -559,8 +559,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 // Only non-bootstrapper properties are saved. Default properties are rebuilt on
                 // each run by AddDefaultProperties.
-                IDictionary<string, string> tmpProps = Globals.Properties.NonBootstrapperProperties;
-                string propsAsString = PropertyStore.PropertiesToString(tmpProps);
+                string propsAsString = PropertyStore.PropertiesToString(Globals.Properties.NonBootstrapperProperties);
                 using (System.IO.TextReader reader = new System.IO.StringReader(propsAsString))
                 {
                     string line = reader.ReadLine();
@@ -577,8 +576,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 iniHandler.Sections.AddSection("Info");
 
-                IDictionary<string, string> tmpInfos = Globals.InfoStore.Info;
-                string infoAsString = torneTec.SetupGen.Bootstrapper.DataStores.InfoStore.InfoListToString(tmpInfos);
+                string infoAsString = torneTec.SetupGen.Bootstrapper.DataStores.InfoStore.InfoListToString(Globals.InfoStore.Info);
                 using (System.IO.TextReader reader = new System.IO.StringReader(infoAsString))
                 {
                     string line = reader.ReadLine();

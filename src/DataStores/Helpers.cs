@@ -309,9 +309,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             try
             {
                 // get version information from the file
-                MsiVersion osVersionInfo = Filesystem.GetFileVersionInfo(kernel32Dll);
-
-                return osVersionInfo;
+                return Filesystem.GetFileVersionInfo(kernel32Dll);
             }
             catch (Exception ex)
             {
@@ -2519,13 +2517,13 @@ goto :eof
 
             try
             {
-                FileInfo licDspInfo = new FileInfo(configDir + @"BootStrapper.data");
+                FileInfo obsoleteFile = new FileInfo(configDir + @"BootStrapper.data");
                 // Delete single file
-                if (licDspInfo.Exists)
+                if (obsoleteFile.Exists)
                 {
-                    Log.Logger.Info("Removing obsolete data file: \"{0}\"", licDspInfo.FullName);
-                    licDspInfo.IsReadOnly = false;
-                    licDspInfo.Delete();
+                    Log.Logger.Info("Removing obsolete data file: \"{0}\"", obsoleteFile.FullName);
+                    obsoleteFile.IsReadOnly = false;
+                    obsoleteFile.Delete();
                 }
             }
             catch (Exception ex)
@@ -2536,13 +2534,13 @@ goto :eof
             // also remove Baseline Setup files
             try
             {
-                FileInfo licDspInfo = new FileInfo(configDir + @"SetupInfo.xml");
+                FileInfo obsoleteFile = new FileInfo(configDir + @"SetupInfo.xml");
                 // Delete single file
-                if (licDspInfo.Exists)
+                if (obsoleteFile.Exists)
                 {
-                    Log.Logger.Info("Removing obsolete data file: \"{0}\"", licDspInfo.FullName);
-                    licDspInfo.IsReadOnly = false;
-                    licDspInfo.Delete();
+                    Log.Logger.Info("Removing obsolete data file: \"{0}\"", obsoleteFile.FullName);
+                    obsoleteFile.IsReadOnly = false;
+                    obsoleteFile.Delete();
                 }
             }
             catch (Exception ex)
@@ -2552,13 +2550,13 @@ goto :eof
 
             try
             {
-                FileInfo licDspInfo = new FileInfo(configDir + @"programs.txt");
+                FileInfo obsoleteFile = new FileInfo(configDir + @"programs.txt");
                 // Delete single file
-                if (licDspInfo.Exists)
+                if (obsoleteFile.Exists)
                 {
-                    Log.Logger.Info("Removing obsolete data file: \"{0}\"", licDspInfo.FullName);
-                    licDspInfo.IsReadOnly = false;
-                    licDspInfo.Delete();
+                    Log.Logger.Info("Removing obsolete data file: \"{0}\"", obsoleteFile.FullName);
+                    obsoleteFile.IsReadOnly = false;
+                    obsoleteFile.Delete();
                 }
             }
             catch (Exception ex)
@@ -3178,15 +3176,15 @@ goto :eof
                                     if (!string.IsNullOrEmpty(ValuePatchVersion.ToString()))
                                     {
 
-                                        object ValueDisplayIcon = regKeySubKey.GetValue("UninstallString", "");
-                                        string displayIcon = ValueDisplayIcon.ToString();
-                                        if (!string.IsNullOrEmpty(displayIcon))
+                                        object uninstallStringValue = regKeySubKey.GetValue("UninstallString", "");
+                                        string uninstallString = uninstallStringValue.ToString();
+                                        if (!string.IsNullOrEmpty(uninstallString))
                                         {
 
-                                            int pos = displayIcon.IndexOf(@"PatchInstaller\MergedPatchInstaller.exe");
+                                            int pos = uninstallString.IndexOf(@"PatchInstaller\MergedPatchInstaller.exe");
                                             if (pos >= 0)
                                             {
-                                                string patchpath = displayIcon.Substring(0, pos);
+                                                string patchpath = uninstallString.Substring(0, pos);
                                                 char[] convtrimm = { '\\' };
                                                 if (!string.IsNullOrEmpty(patchpath) && patchpath.Length > 2)
                                                 {

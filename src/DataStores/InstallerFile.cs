@@ -155,18 +155,18 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             Log.Logger.Trace("GetUpgradeCode");
             if (MsiPropertyStore.Properties.ContainsKey("UpgradeCode"))
             {
-                string prodCode = MsiPropertyStore.Properties["UpgradeCode"];
-                char lastDigit = InstanceGuids.GetLastDigit(prodCode);
+                string upgradeCode = MsiPropertyStore.Properties["UpgradeCode"];
+                char lastDigit = InstanceGuids.GetLastDigit(upgradeCode);
                 if (('0' != lastDigit))
                 {
                     ErrorStates.ErrorState.PreMsiErrorLevel_3 = -100;
-                    Log.Logger.Fatal("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", prodCode);
+                    Log.Logger.Fatal("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", upgradeCode);
                     if (!CommandLineOptions.CmdLineOptions.ClOptions.Cascaded)
                     {
-                        System.Windows.Forms.MessageBox.Show(UserInterface.BackgroundWindow.backgroundForm, string.Format("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", prodCode), UserInterface.Forms.Resources.Resources.Title_TornetecSetup, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show(UserInterface.BackgroundWindow.backgroundForm, string.Format("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", upgradeCode), UserInterface.Forms.Resources.Resources.Title_TornetecSetup, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
                     System.Windows.Forms.Application.Exit();
-                    throw new MsiAccessException(string.Format("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", prodCode));
+                    throw new MsiAccessException(string.Format("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", upgradeCode));
                 }
 
                 lastDigit = '0';
@@ -176,8 +176,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     lastDigit = InstanceGuids.GetLastDigit(mainProductCode);
                 }
 
-                prodCode = InstanceGuids.ReplaceLastDigit(prodCode, lastDigit);
-                return prodCode;
+                upgradeCode = InstanceGuids.ReplaceLastDigit(upgradeCode, lastDigit);
+                return upgradeCode;
             }
             else
             {

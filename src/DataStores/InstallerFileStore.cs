@@ -690,12 +690,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     // 0 is stored ending in 3.
                     if (!productCodes.Contains(installerFileInfo.ProductCode))
                     {
-                        string fileName = installerFileInfo.ProductCode;
+                        string productCode = installerFileInfo.ProductCode;
                         if (instanceChar != '0' && instanceChar != 0)
                         {
-                            fileName = InstanceGuids.ReplaceLastDigit(fileName, instanceChar);
+                            productCode = InstanceGuids.ReplaceLastDigit(productCode, instanceChar);
                         }
-                        productCodes.Add(fileName);
+                        productCodes.Add(productCode);
                     }
                 }
 
@@ -2210,9 +2210,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 // Flushing each line keeps the log complete up to the last action even if the
                 // process ends abruptly.
-                MsInstallerComInterop.LogAttributes nonConstAttr = MsInstallerComInterop.LogAttributes.msiLogFlushEachLine;
+                MsInstallerComInterop.LogAttributes logAttributes = MsInstallerComInterop.LogAttributes.msiLogFlushEachLine;
 
-                UInt32 result = MsInstallerComInterop.MsiEnableLog(msiLogMode, logFile, nonConstAttr);
+                UInt32 result = MsInstallerComInterop.MsiEnableLog(msiLogMode, logFile, logAttributes);
 
                 if (0 == result)
                 {

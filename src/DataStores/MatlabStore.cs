@@ -271,12 +271,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         public override string ToString()
         {
             // For example, "9.1" with Is64Bit gives "9.1 (64-bit)".
-            string fria = this.Version;
+            string text = this.Version;
             if (this.Is64Bit)
-                fria += " (64-bit)";
+                text += " (64-bit)";
             else
-                fria += " (32-bit)";
-            return fria;
+                text += " (32-bit)";
+            return text;
         }
 
         public override bool Equals(object obj)

@@ -380,9 +380,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     if (0 != tmpVarName.Length)
                     {
                         // Value names are compared case-sensitively here.
-                        foreach (String regRuleName in regKey.GetValueNames())
+                        foreach (String valueName in regKey.GetValueNames())
                         {
-                            if (regRuleName == tmpVarName)
+                            if (valueName == tmpVarName)
                             {
                                 result = "1";
                             }

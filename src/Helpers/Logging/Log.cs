@@ -49,8 +49,7 @@ namespace torneTec.SetupGen.Helpers.Logging
             Directory.CreateDirectory(Path.GetDirectoryName(fullName));
 
             LoggingConfiguration config = LogManager.Configuration;
-            Target old = config.FindTargetByName("file");
-            if (old != null)
+            if (config.FindTargetByName("file") != null)
             {
                 config.RemoveTarget("file");
             }
