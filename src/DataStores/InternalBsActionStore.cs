@@ -729,7 +729,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             Log.Logger.Trace("Executing CreateInstallationsetInstanceProduct method");
             try
             {
-                InstallationSetInstanceProduct instSetInstProd = new InstallationSetInstanceProduct(args);
+                new InstallationSetInstanceProduct(args);
             }
             catch (InstallationSetInstanceProductException ex)
             {
@@ -946,7 +946,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             catch (Exception ex)
             {
                 Log.Logger.Fatal("InstallServiceException occurred in LocalConfigureMatlab: {0}",
-                                 ex.Message.ToString());
+                                 ex.Message);
 
                 Log.Logger.Fatal("Stack trace: {0}", Log.FullStackTrace(ex));
                 // Only an error outside the per-installation loop fails this action.
@@ -3588,7 +3588,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 string odsVersion = string.Empty;
                 /* true if install else false */
-                bool odsCmd = false;
+                bool configInstall = false;
 
                 // check argument install/remove
                 if ((null == parsedCommandLine["install"]) && (null == parsedCommandLine["remove"]))
@@ -3600,7 +3600,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 // set install or uninstall depending on the option install / remove
                 if (null != parsedCommandLine["install"])
                 {
-                    odsCmd = true;
+                    configInstall = true;
                 }
 
                 // determine version
@@ -3611,7 +3611,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 }
 
                 odsVersion = parsedCommandLine["ver"][0].ToString();
-                sd.ConfigureOfflineSimulator(odsVersion, odsCmd);
+                sd.ConfigureOfflineSimulator(odsVersion, configInstall);
             }
             catch (SystemDeskFunctionsException ex)
             {
@@ -4200,8 +4200,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["sourceDir"] || null == parsedCommandLine["sourceDir"][0]
@@ -4298,8 +4297,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["propertyName"] || null == parsedCommandLine["propertyName"][0])
@@ -4310,9 +4308,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     return false;
                 }
 
-                string srcPath = parsedCommandLine["propertyName"][0].ToString();
+                string propertyName = parsedCommandLine["propertyName"][0].ToString();
 
-                GlobalResourcesSetups.ConfigureMsiPythonPath(srcPath); 
+                GlobalResourcesSetups.ConfigureMsiPythonPath(propertyName); 
             }
             catch (Exception ex)
             {
@@ -4334,8 +4332,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["ver"] || null == parsedCommandLine["ver"][0])
@@ -4367,8 +4364,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["ver"] || null == parsedCommandLine["ver"][0])
@@ -4400,8 +4396,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["ver"] || null == parsedCommandLine["ver"][0])
@@ -4455,8 +4450,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["ver"] || null == parsedCommandLine["ver"][0])
@@ -4510,8 +4504,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["ver"] || null == parsedCommandLine["ver"][0])
@@ -4819,8 +4812,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["sourceDir"] || null == parsedCommandLine["sourceDir"][0] 
@@ -4856,8 +4848,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["sourceDir"] || null == parsedCommandLine["sourceDir"][0]
@@ -4894,8 +4885,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["sourceDir"] || null == parsedCommandLine["sourceDir"][0]
@@ -4952,8 +4942,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["sourceDir"] || null == parsedCommandLine["sourceDir"][0]
@@ -5011,8 +5000,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
             try
             {
-                string[] args2 = args.Split(';');
-                CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+                CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
                 // sanity check of arguments
                 if (null == parsedCommandLine["sourceDir"] || null == parsedCommandLine["sourceDir"][0]
@@ -5152,7 +5140,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 return false;
             }
 
-            fileStr = msis[0].ToString();
+            fileStr = msis[0];
 
             // catch parsing errors etc.
             try
@@ -5216,16 +5204,16 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             // catch parsing errors etc.
             try
             {
-                string messageFileSearchPath = Globals.Properties.GetProperty("MsiSearchPath");
+                string msiSearchPath = Globals.Properties.GetProperty("MsiSearchPath");
                 // A missing search path is logged, yet the action succeeds.
-                if (string.IsNullOrEmpty(messageFileSearchPath))
+                if (string.IsNullOrEmpty(msiSearchPath))
                 {
                     Log.Logger.Error("The property \"{0}\" is not set. Can not search for the custom batch file."
                             , "MsiSearchPath");
                 }
                 else
                 {
-                    CustomInstallBatch customInstallBatch = new CustomInstallBatch(messageFileSearchPath);
+                    CustomInstallBatch customInstallBatch = new CustomInstallBatch(msiSearchPath);
                     customInstallBatch.Execute();
                 }
             }
@@ -5315,8 +5303,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
 
             // catch parsing errors etc.
-            string[] args2 = args.Split(';');
-            CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+            CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
             // check argument dirToDelete
             if (null == parsedCommandLine["dirToDelete"] || null == parsedCommandLine["dirToDelete"][0])
@@ -5391,8 +5378,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
 
             // sanity check of arguments
-            string[] args2 = args.Split(';');
-            CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+            CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
             if (null == parsedCommandLine["file"] || null == parsedCommandLine["file"][0])
             {
@@ -5521,8 +5507,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             result = string.Empty;
 
             // sanity check of arguments
-            string[] args2 = args.Split(';');
-            CmdArgParser parsedCommandLine = new CmdArgParser(args2);
+            CmdArgParser parsedCommandLine = new CmdArgParser(args.Split(';'));
 
             // check requered argument filename
             if (null == parsedCommandLine["FileName"] || null == parsedCommandLine["FileName"][0])

@@ -20,10 +20,10 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// <summary>
         /// Initializes a new instance of the <see cref="CustomInstallBatch" /> class.
         /// </summary>
-        /// <param name="messageFileSearchPath">The folder of the installation set.</param>
-        public CustomInstallBatch(string messageFileSearchPath)
+        /// <param name="searchPath">The folder of the installation set.</param>
+        public CustomInstallBatch(string searchPath)
         {
-            m_searchPath = messageFileSearchPath;
+            m_searchPath = searchPath;
         }
 
         /// <summary>
