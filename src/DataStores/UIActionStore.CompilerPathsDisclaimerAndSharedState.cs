@@ -81,8 +81,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         // into the text box, so the emitted property never ends with a separator,
                         // e.g. " C:\ti\c2000\ " becomes "C:\ti\c2000".
                         dlg.txtPath.Text = dlg.txtPath.Text.Trim();
-                        char[] remCh = { '\\' };
-                        dlg.txtPath.Text = dlg.txtPath.Text.TrimEnd(remCh);
+                        dlg.txtPath.Text = dlg.txtPath.Text.TrimEnd('\\');
                         string normalizedPath = dlg.txtPath.Text;
 
                         doLoop = false;
@@ -259,8 +258,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     if (UIAction.UIActionResult.Next == ret.uiActionResult)
                     {
                         dlg.txtPath.Text = dlg.txtPath.Text.Trim();
-                        char[] remCh = { '\\' };
-                        dlg.txtPath.Text = dlg.txtPath.Text.TrimEnd(remCh);
+                        dlg.txtPath.Text = dlg.txtPath.Text.TrimEnd('\\');
                         string normalizedPath = dlg.txtPath.Text;
 
                         doLoop = false;

@@ -373,13 +373,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
               // message below.
               _dlg.txtPath.Text = _dlg.txtPath.Text.Trim();
               _newMsiSearchPath = _dlg.txtPath.Text;
-              int _idx;
+              int _validationResult;
 
               if (!string.IsNullOrEmpty(_newMsiSearchPath))
               {
-                _idx = Helpers.ValidateMsiSearchPath(_newMsiSearchPath);
+                _validationResult = Helpers.ValidateMsiSearchPath(_newMsiSearchPath);
 
-                if (_idx == -1)// invalid path? ask again
+                if (_validationResult == -1)// invalid path? ask again
                 {
                   Log.Logger.Warn(Resources.Msg_Wrong_MsiSearchPath);
 
@@ -455,9 +455,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         else
         {
           // Backward compatibility: use msisearchpath directly as searchpath
-          int _idx = Helpers.ValidateMsiSearchPath(_oldMsiSearchPath);
+          int _validationResult = Helpers.ValidateMsiSearchPath(_oldMsiSearchPath);
 
-          if (_idx == -1)// invalidpath? Quit Action with failure
+          if (_validationResult == -1)// invalidpath? Quit Action with failure
           {
             Log.Logger.Warn(Resources.Msg_Wrong_MsiSearchPath);
             // Returning null makes ShowGetMsiSearchPathDialog report Cancel, and because the run

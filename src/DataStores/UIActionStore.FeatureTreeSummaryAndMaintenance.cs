@@ -479,8 +479,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             {
                 StringBuilder tmpStringBuilder = new StringBuilder();
                 StartCopyDialog scDialog = new StartCopyDialog();
-                string tmpString = Helpers.CollectSetupSummary();
-                tmpStringBuilder.Append(tmpString);
+                tmpStringBuilder.Append(Helpers.CollectSetupSummary());
 
                 scDialog.textBoxSetupDetails.Text = tmpStringBuilder.ToString();
                 // Select(0, 0) places the caret at the start without a selection, so the summary

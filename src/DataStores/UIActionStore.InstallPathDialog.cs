@@ -367,32 +367,32 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                 {
 
                     // true means "no failure so far". Each failed check below sets it to false.
-                    bool errWhiteSpaceInPath = true;
+                    bool isPathOk = true;
 
                     var errLevel = Helpers.ValidateDestinationPath(dsTarget,
                         Helpers.PathCheckFlags.CHECK_ALLRULES);
                     if (errLevel == 1)
                     {
                         Log.Logger.Error(Resources.Msg_Error_InvalidPath);
-                        errWhiteSpaceInPath = false;
+                        isPathOk = false;
                     }
                     else if (errLevel == 2)
                     {
                         Log.Logger.Error(Resources.Msg_InvalidCharactersInPath);
-                        errWhiteSpaceInPath = false;
+                        isPathOk = false;
                     }
                     else if (errLevel == 3)
                     {
                         Log.Logger.Error(Resources.Msg_Error_InvalidPath);
-                        errWhiteSpaceInPath = false;
+                        isPathOk = false;
                     }
                     else if (errLevel == 4)
                     {
                         Log.Logger.Error(Resources.Msg_Error_AcessDenied);
-                        errWhiteSpaceInPath = false;
+                        isPathOk = false;
                     }
 
-                    if (errWhiteSpaceInPath)
+                    if (isPathOk)
                     {
                         int verr = Helpers.ValidateInstallationDirRules(dsTarget,
                             Helpers.PathCheckRulesFlags.CHECK_PATHLENGTH |
@@ -401,11 +401,11 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                         if (verr != 0)
                         {
                             Log.Logger.Error(Resources.Msg_Error_InvalidPath);
-                            errWhiteSpaceInPath = false;
+                            isPathOk = false;
                         }
                     }
 
-                    if (errWhiteSpaceInPath)
+                    if (isPathOk)
                     {
                         try
                         {
@@ -445,7 +445,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                                 var dir = d1.GetDirectories();
                                 if (dir.Length > 0)
                                 {
-                                    errWhiteSpaceInPath = false;
+                                    isPathOk = false;
                                     Log.Logger.Error(
                                         Resources.UIAction_ShowGetInstallPathDialog_Error_Text, dsTarget);
                                     ErrorState.PreMsiErrorLevel_3 = -100;
@@ -455,7 +455,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                                     var file = d1.GetFiles();
                                     if (file.Length > 0)
                                     {
-                                        errWhiteSpaceInPath = false;
+                                        isPathOk = false;
                                         Log.Logger.Error(
                                             Resources.UIAction_ShowGetInstallPathDialog_Error_Text, dsTarget);
                                         ErrorState.PreMsiErrorLevel_3 = -100;
@@ -465,7 +465,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                         }
                         catch (Exception ex)
                         {
-                            errWhiteSpaceInPath = false;
+                            isPathOk = false;
                             Log.Logger.Error("Can't get info of path \"{0}\".", dsTarget);
                             Log.Logger.Error("Stack trace: {0}", Log.FullStackTrace(ex));
                         }
@@ -473,9 +473,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
 
                     // This runs only if every earlier check passed, and it is skipped for an
                     // upgrade.
-                    if (errWhiteSpaceInPath && !updInstallation && Helpers.FindDSInstallationInPath(dsTarget))
+                    if (isPathOk && !updInstallation && Helpers.FindDSInstallationInPath(dsTarget))
                     {
-                        errWhiteSpaceInPath = false;
+                        isPathOk = false;
                         Log.Logger.Error(Resources.Msg_PathAlreadyInUse);
                     }
 
@@ -490,12 +490,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                         if (block8dot3)
                         {
                             Log.Logger.Error("8.3 name creation disabled for installation drive!");
-                            errWhiteSpaceInPath = false;
+                            isPathOk = false;
                         }
                     }
 
                     // Any failure maps to Cancel and sets PreMsiErrorLevel_3.
-                    if (!errWhiteSpaceInPath || systemDriveBlocked)
+                    if (!isPathOk || systemDriveBlocked)
                     {
                         ErrorState.PreMsiErrorLevel_3 = -100;
                         result.uiActionResult = UIAction.UIActionResult.Cancel;

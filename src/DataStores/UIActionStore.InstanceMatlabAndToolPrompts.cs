@@ -338,10 +338,10 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
             // First, check which matlab versions do support this torneTec version
             string matlabVersionsInstallationSets = Globals.Properties.GetProperty("_BsMatlabSets");
-            char[] dollars = { ';' };
+            char[] separators = { ';' };
             // The separator is ';' and empty entries are dropped. For example, ";a;b;" gives 2
             // sets, and ";" alone gives 0.
-            string[] mlSetsArray = matlabVersionsInstallationSets.Split(dollars, StringSplitOptions.RemoveEmptyEntries);
+            string[] mlSetsArray = matlabVersionsInstallationSets.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             int mlSetCount = mlSetsArray.Length;
 
             // With no sets, the PREFERRED properties are removed and execution falls through to
@@ -505,8 +505,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 // IsIntegrated is checked against DSTARGETDIR, so the target directory must
                 // already be set when this step runs.
-                String setupRoot1 = Globals.Properties.GetProperty("DSTARGETDIR");
-                Log.Logger.Info("installationsetRoot is: {0}", setupRoot1);
+                String targetDir = Globals.Properties.GetProperty("DSTARGETDIR");
+                Log.Logger.Info("installationsetRoot is: {0}", targetDir);
 
                 if (UIAction.UIActionResult.Next == asyncShowDialogResult.uiActionResult)
                 {
@@ -524,16 +524,16 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                             // installation does not stop the others being checked.
                             try
                             {
-                                if (Globals.MATLABStore.matlabIntegrationInfo.IsIntegrated(setupRoot1, matlabVersionInstallationSet))
+                                if (Globals.MATLABStore.matlabIntegrationInfo.IsIntegrated(targetDir, matlabVersionInstallationSet))
                                 {
-                                    Log.Logger.Info("IsIntegrated contains: for installationsetRoot {0}: {1}", setupRoot1, matlabVersionInstallationSet);
+                                    Log.Logger.Info("IsIntegrated contains: for installationsetRoot {0}: {1}", targetDir, matlabVersionInstallationSet);
                                     matlabVersionsInstallationSetsBuilder.Append(matlabVersionInstallationSet);
                                     matlabVersionsInstallationSetsBuilder.Append(";");
                                 }
                             }
                             catch (Exception ex)
                             {
-                                Log.Logger.Warn("Not a valid MATLAB installation: instRoot: \"{0}\", mlSet2: \"{1}\"", setupRoot1, matlabVersionInstallationSet);
+                                Log.Logger.Warn("Not a valid MATLAB installation: instRoot: \"{0}\", mlSet2: \"{1}\"", targetDir, matlabVersionInstallationSet);
                                 Log.Logger.Warn("Message: {0}", ex.Message);
                             }
                         }

@@ -151,20 +151,20 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                     // for again.
                                     string[] fileContent = File.ReadAllLines(toCheckFile);
 
-                                    string version = "% MATLAB Version ";
-                                    string vMATLABPath = "";
+                                    string versionLinePrefix = "% MATLAB Version ";
+                                    string matlabVersion = "";
 
                                     foreach (string line in fileContent)
                                     {
                                         // Once a version is found, later lines are not examined,
                                         // so the first matching line wins.
-                                        if (vMATLABPath == "")
+                                        if (matlabVersion == "")
                                         {
-                                            if (line.Contains(version))
+                                            if (line.Contains(versionLinePrefix))
                                             {
-                                                vMATLABPath = line.Substring(version.Length - 1, 5);
-                                                vMATLABPath.Trim();
-                                                Log.Logger.Info("MATLAB Version: {0}", vMATLABPath);
+                                                matlabVersion = line.Substring(versionLinePrefix.Length - 1, 5);
+                                                matlabVersion.Trim();
+                                                Log.Logger.Info("MATLAB Version: {0}", matlabVersion);
                                             }
                                         }
                                     }

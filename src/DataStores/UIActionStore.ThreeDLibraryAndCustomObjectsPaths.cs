@@ -160,7 +160,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                 // order is: inside a product root, then the folder already exists,
                                 // then inside DSTARGETDIR, then the name contains MD3DLIB.
                                 string[] existingTornetecRoots = Helpers.GetTornetecRoots();
-                                bool bPathInValid = false;
+                                bool insideTornetecRoot = false;
 
                                 // check that arbitrary path does ot lie within any TORNETEC_ROOT
                                 if (null != existingTornetecRoots)
@@ -172,13 +172,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                         // "C:\Products".
                                         if (strDestinationDir.ToUpper().StartsWith(currentTornetecRoot.ToUpper()))
                                         {
-                                            bPathInValid = true;
+                                            insideTornetecRoot = true;
                                             break;
                                         }
                                     }
                                 }
 
-                                if (bPathInValid)
+                                if (insideTornetecRoot)
                                 {
                                     /* Show error message box and start again to validate user input (note that cancel will cause termination of the app!) */
                                     MessageBox.Show(BackgroundWindow.backgroundForm, Resources.Msg_Path_Inside_TORNETEC_ROOT,
@@ -439,7 +439,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                             // The checks follow the same order and guarding as in the library
                             // dialog, except that there is no prompt for an existing folder.
                             string[] existingTornetecRoots = Helpers.GetTornetecRoots();
-                            bool bPathInValid = false;
+                            bool insideTornetecRoot = false;
 
                             // check that arbitrary path does ot lie within any TORNETEC_ROOT
                             if (null != existingTornetecRoots)
@@ -448,13 +448,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                                 {
                                     if (strDestinationDir.ToUpper().StartsWith(currentTornetecRoot.ToUpper()))
                                     {
-                                        bPathInValid = true;
+                                        insideTornetecRoot = true;
                                         break;
                                     }
                                 }
                             }
 
-                            if (bPathInValid)
+                            if (insideTornetecRoot)
                             {
                                 /* Show error message box and start again to validate user input (note that cancel will cause termination of the app!) */
                                 MessageBox.Show(BackgroundWindow.backgroundForm, Resources.Msg_Path_Inside_TORNETEC_ROOT,

@@ -238,7 +238,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 return UIAction.UIActionResult.Cancel;
             }
             
-            String msiFilePath = msiInPath[0].ToString();
+            String msiFilePath = msiInPath[0];
             String msiProductVersion = InternalMSIHelper.GetMsiProductVersionProperty(msiFilePath);
 
             Log.Logger.Trace("ProductVersion: {0}", msiProductVersion);
@@ -425,7 +425,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 return UIAction.UIActionResult.Cancel;
             }
 
-            String msiFilePath = msiInPath[0].ToString();
+            String msiFilePath = msiInPath[0];
             String msiProductVersion = InternalMSIHelper.GetMsiProductVersionProperty(msiFilePath);
 
             Log.Logger.Trace("ProductVersion: {0}", msiProductVersion);
@@ -599,7 +599,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 return UIAction.UIActionResult.Cancel;
             }
 
-            String msiFilePath = msiInPath[0].ToString();
+            String msiFilePath = msiInPath[0];
             String msiProductVersion = InternalMSIHelper.GetMsiProductVersionProperty(msiFilePath);
 
             Log.Logger.Trace("ProductVersion: {0}", msiProductVersion);
@@ -794,7 +794,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 return UIAction.UIActionResult.Cancel;
             }
 
-            String msiFilePath = msiInPath[0].ToString();
+            String msiFilePath = msiInPath[0];
             String msiProductVersion = InternalMSIHelper.GetMsiProductVersionProperty(msiFilePath);
 
             Log.Logger.Trace("ProductVersion: {0}", msiProductVersion);

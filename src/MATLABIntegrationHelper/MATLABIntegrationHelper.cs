@@ -202,9 +202,9 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("CanAddDsMatlabHook");
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("CanAddDsMatlabHook");
                 // The unboxing cast throws if the property returns null or a non-Boolean.
-                return (Boolean)val.GetValue(ObjectProvider, null);
+                return (Boolean)propertyInfo.GetValue(ObjectProvider, null);
             }
         }
 
@@ -216,8 +216,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("CanRemoveDsMatlabHook");
-                return (Boolean)val.GetValue(ObjectProvider, null);
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("CanRemoveDsMatlabHook");
+                return (Boolean)propertyInfo.GetValue(ObjectProvider, null);
             }
         }
 
@@ -240,8 +240,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("IsDSMatlabHookInstalled");
-                return (Boolean)val.GetValue(ObjectProvider, null);
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("IsDSMatlabHookInstalled");
+                return (Boolean)propertyInfo.GetValue(ObjectProvider, null);
             }
         }
 
@@ -254,8 +254,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("IsLocalInstallation");
-                return (Boolean)val.GetValue(ObjectProvider, null);
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("IsLocalInstallation");
+                return (Boolean)propertyInfo.GetValue(ObjectProvider, null);
             }
         }
 
@@ -266,8 +266,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("IsNative64Bit");
-                return (Boolean)val.GetValue(ObjectProvider, null);
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("IsNative64Bit");
+                return (Boolean)propertyInfo.GetValue(ObjectProvider, null);
             }
         }
 
@@ -280,9 +280,9 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("MatlabRelease");
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("MatlabRelease");
                 // String results are null rather than an exception when the value is not a string.
-                return val.GetValue(ObjectProvider, null) as String;
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -294,8 +294,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("MatlabRootFullPath");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("MatlabRootFullPath");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -306,8 +306,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("MatlabVersionLong");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("MatlabVersionLong");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
         
@@ -318,8 +318,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("MatlabVersionNormal");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("MatlabVersionNormal");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -331,8 +331,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("MatlabVersionShort");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("MatlabVersionShort");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -343,8 +343,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("RealTimeWorkshopVersionLong");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("RealTimeWorkshopVersionLong");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -355,8 +355,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("RealTimeWorkshopVersionNormal");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("RealTimeWorkshopVersionNormal");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -368,8 +368,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("RealTimeWorkshopVersionShort");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("RealTimeWorkshopVersionShort");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -393,8 +393,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("SimulinkVersionLong");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("SimulinkVersionLong");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -405,8 +405,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("SimulinkVersionNormal");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("SimulinkVersionNormal");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -418,8 +418,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("SimulinkVersionShort");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("SimulinkVersionShort");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -430,8 +430,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("StateflowVersionLong");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("StateflowVersionLong");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -442,8 +442,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("StateflowVersionNormal");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("StateflowVersionNormal");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -455,8 +455,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("StateflowVersionShort");
-                return val.GetValue(ObjectProvider, null) as String;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("StateflowVersionShort");
+                return propertyInfo.GetValue(ObjectProvider, null) as String;
             }
         }
 
@@ -596,8 +596,7 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
             if (File.Exists(filepath))
             {
                 assemblyFilepath = filepath;
-                System.Diagnostics.FileVersionInfo localVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(filepath);
-                localVersion = localVersionInfo.FileVersion;
+                localVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(filepath).FileVersion;
                 Log.Logger.Trace("\"{0}\" Version: {1}", filepath, localVersion);
 
                 // Searches the legacy assembly cache folder under the Windows directory
@@ -609,8 +608,7 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
                     // skip temporary copies
                     if (!gacFilepath.ToUpper().Contains("TEMP") && !gacFilepath.ToUpper().Contains("TMP"))
                     {
-                        System.Diagnostics.FileVersionInfo gacVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(gacFilepath);
-                        gacVersion = gacVersionInfo.FileVersion;
+                        gacVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(gacFilepath).FileVersion;
                         Log.Logger.Trace("Found in GAC: \"{0}\", FileVersion: {1}", gacFilepath, gacVersion);
                         if (File.Exists(gacFilepath))
                         {
@@ -792,8 +790,8 @@ namespace torneTec.SetupGen.Bootstrapper.MATLABIntegrationHelper
         {
             get
             {
-                System.Reflection.PropertyInfo val = ObjectInterface.GetProperty("InstallationSets");
-                return val.GetValue(ObjectProvider, null) as IList<String>;
+                System.Reflection.PropertyInfo propertyInfo = ObjectInterface.GetProperty("InstallationSets");
+                return propertyInfo.GetValue(ObjectProvider, null) as IList<String>;
             }
         }
 

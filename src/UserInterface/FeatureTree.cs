@@ -258,12 +258,10 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
             long size = 0;
             ICollection<Feature> featureList = new System.Collections.Generic.List<Feature>();
             System.Collections.Generic.ICollection<System.Guid> guidList = Globals.Features.SelectedPackageGuids;
-            bool isSelected;
             Log.Logger.Trace("Packages to be installed start");
             foreach (Feature feature in FeatureStore.Features)
             {
-                isSelected = feature.ToBeInstalled;
-                if (isSelected && !featureList.Contains(feature))
+                if (feature.ToBeInstalled && !featureList.Contains(feature))
                 {
                     size += feature.Size;
                     featureList.Add(feature);
@@ -653,14 +651,14 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
             {
                 if (curParentNode.isSelectable && curParentNode.AutomaticDeselect && curParentNode.Selected)
                 {
-                    bool allChildrenDeselected = false;
+                    bool anyChildSelected = false;
                     IEnumerator<FeatureTreeNode> enumOfChildNodes = curParentNode.enumOfChildren();
                     // The scan stops at the first selected child found.
-                    while (!allChildrenDeselected && enumOfChildNodes.MoveNext())
+                    while (!anyChildSelected && enumOfChildNodes.MoveNext())
                     {
-                        allChildrenDeselected = enumOfChildNodes.Current.Selected;
+                        anyChildSelected = enumOfChildNodes.Current.Selected;
                     }
-                    if (!allChildrenDeselected)
+                    if (!anyChildSelected)
                     {
                         curParentNode.Selected = false;
                         curParentNode = curParentNode.getParent();

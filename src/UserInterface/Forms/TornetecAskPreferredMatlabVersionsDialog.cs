@@ -65,8 +65,7 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.Forms
             // installs with the same display text still get separate keys.
             SortedList sl = new SortedList();
 
-            string buf = dirs;
-            string[] tmpDirs = buf.Split(Convert.ToChar(";"));
+            string[] tmpDirs = dirs.Split(Convert.ToChar(";"));
             int j = 0;
 
             // Rows = parts after splitting minus the empty first and last part. For example,
@@ -187,19 +186,19 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.Forms
         private void btnNext_Click(object sender, EventArgs e)
         {
             string matlabRoot = string.Empty;
-            string matlabLongToShortVersion = string.Empty;
+            string matlabShortVersion = string.Empty;
             for (int i = 0; i < (matlabVersions.Length / 3); ++i)
             {
                 if (cbSelectMatlab.Text.Equals(matlabVersions[i, 0]))
                 {
                     matlabRoot = matlabVersions[i, 1];
-                    matlabLongToShortVersion = matlabVersions[i, 2];
+                    matlabShortVersion = matlabVersions[i, 2];
                     break;
                 }
             }
 
             GlobalProperties.AddProperty("PREFERREDMATLAB", matlabRoot);
-            GlobalProperties.AddProperty("PREFERREDMATLABVERSION", matlabLongToShortVersion);
+            GlobalProperties.AddProperty("PREFERREDMATLABVERSION", matlabShortVersion);
 
             this.DialogResult = System.Windows.Forms.DialogResult.OK;
         }

@@ -98,10 +98,10 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.MatlabIntegration
                 if (matlabAddable)
                 {
                     //Check 32 / 64 bit
-                    string matlabBitSize64Environment = Globals.Properties.GetProperty("MATLABBitSize");
+                    string matlabBitSize = Globals.Properties.GetProperty("MATLABBitSize");
                     // A missing or empty property counts as a 32-bit setup. Any value other than
                     // "32" or "64" skips the bitness check entirely.
-                    if (String.IsNullOrEmpty(matlabBitSize64Environment) || matlabBitSize64Environment.Equals("32"))
+                    if (String.IsNullOrEmpty(matlabBitSize) || matlabBitSize.Equals("32"))
                     {
                         //Setup is configured to work with 32 bit
                         if (installService.IsNative64Bit)
@@ -112,7 +112,7 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.MatlabIntegration
                             matlabAddable = false;
                         }
                     }
-                    else if (matlabBitSize64Environment.Equals("64") && !installService.IsNative64Bit)
+                    else if (matlabBitSize.Equals("64") && !installService.IsNative64Bit)
                     {
                         //Setup is configured to work with 64 bit, but the MATLAB installation is "old" school 32 bit
                         usedTitle = UserInterfaceResource.MatlabVersionIsNotSupportedTitle;

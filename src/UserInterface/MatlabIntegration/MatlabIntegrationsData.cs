@@ -386,22 +386,22 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface.MatlabIntegration
         public bool IsMatlabVersionInofficiallySupported(MATLABVersion matlabVersion)
         {
             var installServiceProvider = new InstallServiceProviderShim();
-            bool check;
+            bool olderThanLeastSupported;
 
             MatlabQueryShim matlabQuery = installServiceProvider.CreateMatlabQuery();
             if (matlabVersion.Is64Bit)
             {
                 // The floor is picked by the bitness of the installation itself, not by the
                 // platform flag stored in native64Bit.
-                check = matlabQuery.IsSourceVersionGreaterDestinationVersion(leastSupportedMatlabVersion64, matlabVersion.Version);
+                olderThanLeastSupported = matlabQuery.IsSourceVersionGreaterDestinationVersion(leastSupportedMatlabVersion64, matlabVersion.Version);
             }
             else
             {
-                check = matlabQuery.IsSourceVersionGreaterDestinationVersion(leastSupportedMatlabVersion32, matlabVersion.Version);
+                olderThanLeastSupported = matlabQuery.IsSourceVersionGreaterDestinationVersion(leastSupportedMatlabVersion32, matlabVersion.Version);
             }
             // IsSourceVersionGreaterDestinationVersion is true when the floor is above the given
             // version, so negating it accepts versions equal to the floor as well as newer ones.
-            return !check;
+            return !olderThanLeastSupported;
         }
         #endregion
     }
